@@ -1,0 +1,17 @@
+namespace RaldaRix.Admin.Client.Stuff
+{
+    /// <summary>
+    /// Connection and work state of the client shown in the user interface.
+    /// </summary>
+    public enum ClientState
+    {
+        /// <summary>Keine Verbindung</summary>
+        NoConnection,
+        /// <summary>Der letzte Befehl wird ausgeführt</summary>
+        Busy,
+        /// <summary>Auf Befehl wartend, oder bereit</summary>
+        Idle,
+        /// <summary>Client konnte keine Verbindung aufbauen</summary>
+        NoServiceConnectionAvailable
+    } // enum ClientState
+}
