@@ -42,7 +42,7 @@ namespace RaldaRix.Core.Ctrls
       this.iOriginalWidth= this.Width;
 
       // gibt es Werte aus der Sektion
-      if (!inst.Values.GetBool("default"))
+      if (inst.Values["default"] != null && !inst.Values.GetBool("default")) // leere Sektion: Standard
       {
         // Werte werden gesetzt
         lSectionValuesChanging = true;
