@@ -88,7 +88,7 @@ namespace RaldaRix.Admin.Overview.Configuration
 		private void LoadData()
 		{
 			// Lade die Einstellungen
-			using(WaitCursor wait = new WaitCursor())
+			using(var wait = new ZENVEVO.Controls.WaitCursor())
 			{
 				UpdateSection = new AppDataSectionInstanceClone(AppEnv.Data.Sections["Update"]);
 				BackupSection = new AppDataSectionInstanceClone(AppEnv.Data.Sections["Tasks\\Backup"]);
