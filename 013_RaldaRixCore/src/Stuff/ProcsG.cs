@@ -125,7 +125,7 @@ namespace RaldaRix.Core.Stuff
       Draw3DFrame(g, rc, SystemColors.Window);
     } // proc Draw3DFrame
 
-    public static void DrawLighterImage(Graphics g, Image oImg, Rectangle rcDst, bool lEnabled)
+    public static void DrawLighterImage(this Graphics g, Image oImg, Rectangle rcDst, bool lEnabled)
     {
       // Disabled images are drawn gray with a fixed alpha of 0.3. Enabled images are drawn at 0.65
       // alpha.
