@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using RaldaRix.Core.Attributes;
-using RaldaRix.Core.Const;
 using RaldaRix.Core.Data;
 using RaldaRix.Core.Stuff;
 
