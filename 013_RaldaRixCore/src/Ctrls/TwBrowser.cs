@@ -1515,6 +1515,8 @@ namespace RaldaRix.Core.Ctrls
       if (FilteringEnabled && col.Name != "colDUMMY")
       {
         col.DefaultHeaderCellType = typeof(TwBrowserColumnFilterHeaderCell);
+        // Mono creates the header cell with the column, so the type set above would not reach it.
+        col.HeaderCell = new TwBrowserColumnFilterHeaderCell();
       }
       return col;
     } // func OnCreateStandardDescriptionColumn

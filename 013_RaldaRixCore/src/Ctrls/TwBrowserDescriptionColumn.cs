@@ -52,8 +52,9 @@ namespace RaldaRix.Core.Ctrls
         {
           Visible = inst.Values.GetBool("visible");
           // Width is only stored or restored for columns the grid does not size itself.
-          if (AutoSizeMode == System.Windows.Forms.DataGridViewAutoSizeColumnMode.None ||
-            AutoSizeMode == System.Windows.Forms.DataGridViewAutoSizeColumnMode.NotSet)
+          // A width is only saved while the column is not auto-sized, so it may be missing here.
+          if ((AutoSizeMode == System.Windows.Forms.DataGridViewAutoSizeColumnMode.None ||
+            AutoSizeMode == System.Windows.Forms.DataGridViewAutoSizeColumnMode.NotSet) && inst.Values["width"] != null)
             Width = inst.Values.GetInt32("width");
         }
         finally

@@ -189,6 +189,25 @@ namespace RaldaRix.Core.Ctrls
 
 		#endregion
 
+		#region -- DataSource ---------------------------------------------------------
+
+		/// <summary>Gives bound columns the type of their field before the DataSourceChanged handlers
+		/// read it, as .NET does; Mono leaves ValueType empty.</summary>
+		protected override void OnDataSourceChanged(EventArgs e)
+		{
+			IListSource src = DataSource as IListSource;
+			ITypedList list = (src != null ? src.GetList() : DataSource) as ITypedList;
+			foreach (DataGridViewColumn col in Columns)
+			{
+				PropertyDescriptor prop = list == null || String.IsNullOrEmpty(col.DataPropertyName) ? null : list.GetItemProperties(null).Find(col.DataPropertyName, true);
+				if (col.ValueType == null && prop != null)
+					col.ValueType = prop.PropertyType;
+			}
+			base.OnDataSourceChanged(e);
+		} // proc OnDataSourceChanged
+
+		#endregion
+
 		#region -- DataRowView --------------------------------------------------------
 
 		/// <summary>Row of the bound DataView (or BindingSource over a DataTable) behind the grid row.</summary>
@@ -243,7 +262,7 @@ namespace RaldaRix.Core.Ctrls
 		/// rows as CSV: the text the grid shows, separated by the list separator of the current
 		/// culture, UTF-8 with BOM so Excel reads the umlauts.
 		/// </summary>
-		public void ExportToCSV(string sFileName)
+		private void ExportToCSV(string sFileName)
 		{
 			// Image and button columns have no text, columns without a header are fillers.
 			List<DataGridViewColumn> cols = new List<DataGridViewColumn>();

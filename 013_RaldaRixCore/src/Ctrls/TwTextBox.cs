@@ -52,6 +52,8 @@ namespace RaldaRix.Core.Ctrls
 
 		public TwTextBox()
 		{
+			// Mono's TextBox keeps its own menu in front of the ContextMenuStrip
+			ContextMenu = null;
 			ContextMenuStrip = TwContextMenuStrip.MenuStrip;
 		} // ctor
 

@@ -372,7 +372,9 @@ namespace RaldaRix.Core.Print
 		private Point ScreenDPI() {
 			using (Graphics g = Graphics.FromHwnd(this.Handle)) {
 				IntPtr hdc = g.GetHdc();
-				return new Point( GetDeviceCaps( hdc, LOGPIXELSX ), GetDeviceCaps( hdc, LOGPIXELSY ) );
+				Point pt = new Point( GetDeviceCaps( hdc, LOGPIXELSX ), GetDeviceCaps( hdc, LOGPIXELSY ) );
+				g.ReleaseHdc( hdc );
+				return pt;
 			}
 		} // func ScreenDPI
 		
