@@ -49,7 +49,7 @@ namespace RaldaRix.Core.Ctrls
 		/// Call before showing the dialog. A null or empty sText keeps the defaults &gt;= and
 		/// &lt;=, which is a range.
 		/// </summary>
-		public void Init(bool lForDate, string sText)
+		public void Init(bool lForDate, string sText, string sColumn)
 		{
 			this.lForDate = lForDate;
 
@@ -86,7 +86,7 @@ namespace RaldaRix.Core.Ctrls
 					rdbOr.Checked = sText[p] == '|';
 				}
 			}
-			bevHeader.Text = lForDate ? global::RaldaRix.Core.Properties.Resources.rsBrowserExFilterDate : global::RaldaRix.Core.Properties.Resources.rsBrowserExFilterNumber;
+			bevHeader.Text = String.Format(lForDate ? global::RaldaRix.Core.Properties.Resources.rsBrowserExFilterDate : global::RaldaRix.Core.Properties.Resources.rsBrowserExFilterNumber, sColumn);
 			ActiveControl = !lForDate ? txtValue1 : (Control)dtpValue1;
 		} // proc Init
 

@@ -311,7 +311,7 @@ namespace RaldaRix.Core.Ctrls
 			{
 				using (BrowserExtendedFilterForm filter = new BrowserExtendedFilterForm())
 				{
-					filter.Init(iFilterType == FilterType.DateTime, Text);
+					filter.Init(iFilterType == FilterType.DateTime, Text, Header.Column.HeaderText);
 
 					if (filter.ShowDialog(this) == DialogResult.OK)
 						Text = filter.GetFilterExpression(Header.DataPropertyName);
