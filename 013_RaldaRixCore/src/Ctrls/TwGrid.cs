@@ -8,6 +8,8 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 
+using RaldaRix.Core.Data;
+
 namespace RaldaRix.Core.Ctrls
 {
 	#region -- class TwGrid -----------------------------------------------------------
@@ -285,7 +287,7 @@ namespace RaldaRix.Core.Ctrls
 					{
 						if (i > 0)
 							sw.Write(sSep);
-						sw.Write(CsvField(cols[i].HeaderText, sSep));
+						sw.Write(DBConExtra.CsvField(cols[i].HeaderText, sSep));
 					}
 					sw.WriteLine();
 
@@ -300,7 +302,7 @@ namespace RaldaRix.Core.Ctrls
 							if (i > 0)
 								sw.Write(sSep);
 							object v = row.Cells[cols[i].Index].FormattedValue;
-							sw.Write(CsvField(v == null || v == DBNull.Value ? String.Empty : Convert.ToString(v, CultureInfo.CurrentCulture), sSep));
+							sw.Write(DBConExtra.CsvField(v == null || v == DBNull.Value ? String.Empty : Convert.ToString(v, CultureInfo.CurrentCulture), sSep));
 						}
 						sw.WriteLine();
 					}
@@ -311,14 +313,6 @@ namespace RaldaRix.Core.Ctrls
 				Cursor.Current = oldCursor;
 			}
 		} // proc ExportToCSV
-
-		/// <summary>Quotes a field that holds the separator, a quote or a line break.</summary>
-		private static string CsvField(string sValue, string sSep)
-		{
-			if (sValue.IndexOf(sSep, StringComparison.Ordinal) >= 0 || sValue.IndexOfAny(new char[] { '"', '\r', '\n' }) >= 0)
-				return "\"" + sValue.Replace("\"", "\"\"") + "\"";
-			return sValue;
-		} // func CsvField
 
 		#endregion
 

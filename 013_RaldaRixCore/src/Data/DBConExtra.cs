@@ -5,6 +5,8 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 
+using RaldaRix.Core.Stuff;
+
 namespace RaldaRix.Core.Data
 {
 	#region -- class DBConExtra -------------------------------------------------------
@@ -101,17 +103,22 @@ namespace RaldaRix.Core.Data
 			if (value == null || value is DBNull)
 				return;
 			else if (value is byte[])
-				s = "0x" + BitConverter.ToString((byte[])value).Replace("-", String.Empty);
+				s = "0x" + Procs.BytesToHex((byte[])value);
 			else if (value is IFormattable)
 				s = ((IFormattable)value).ToString(null, ci);
 			else
 				s = value.ToString();
 
-			if (s.IndexOf(cSep) >= 0 || s.IndexOfAny(new char[] { '"', '\r', '\n' }) >= 0)
-				tw.Write("\"" + s.Replace("\"", "\"\"") + "\"");
-			else
-				tw.Write(s);
+			tw.Write(CsvField(s, cSep.ToString()));
 		} // proc WriteCsvValue
+
+		/// <summary>Quotes a CSV field that holds the separator, a quote or a line break.</summary>
+		internal static string CsvField(string sValue, string sSep)
+		{
+			if (sValue.IndexOf(sSep, StringComparison.Ordinal) >= 0 || sValue.IndexOfAny(new char[] { '"', '\r', '\n' }) >= 0)
+				return "\"" + sValue.Replace("\"", "\"\"") + "\"";
+			return sValue;
+		} // func CsvField
 
 		#endregion
 	} // class DBConExtra
