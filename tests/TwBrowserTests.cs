@@ -1,8 +1,12 @@
 using System;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using RaldaRix.Core;
 using RaldaRix.Core.Ctrls;
+using RaldaRix.Core.Data;
+using RaldaRix.Core.Print;
 using Xunit;
 
 namespace Tests
@@ -65,6 +69,106 @@ namespace Tests
 				browser.FilterVisible = false;
 				Assert.Equal("", browser.DataView.RowFilter);
 				Assert.Equal(4, browser.View.Rows.Count);
+			}
+		}
+	}
+
+	[Collection("AppEnv")]
+	public class TwBrowserSettingsTests : IDisposable
+	{
+		private readonly string dir = Path.Combine(Path.GetTempPath(), "browser" + Guid.NewGuid().ToString("N"));
+		private readonly string oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+		private readonly DataTable dt = new DataTable("Artikel");
+
+		public TwBrowserSettingsTests()
+		{
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
+			AppEnv.Init("BrowserTest", "1.0", new AppData(new AppDataFiles()));
+			dt.Columns.Add("Nr", typeof(int));
+			dt.Columns.Add("Name", typeof(string));
+			dt.Rows.Add(1, "Schraube");
+		}
+
+		public void Dispose()
+		{
+			AppEnv.Done();
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldDataHome);
+			if (Directory.Exists(dir))
+				Directory.Delete(dir, true);
+		}
+
+		private TwBrowser ShowBrowser(Form form, bool filterVisible)
+		{
+			var browser = new TwBrowser { Dock = DockStyle.Fill, SectionId = "Test" };
+			browser.VirtualColumnsCreate += (sender, e) =>
+			{
+				foreach (DataColumn col in dt.Columns)
+					e.Columns.Add(e.CreateColumn(col.ColumnName));
+			};
+			form.Controls.Add(browser);
+			browser.DataView = dt.DefaultView;
+			browser.FilterVisible = filterVisible;
+			form.Show();
+			Application.DoEvents();
+			return browser;
+		}
+
+		[Fact]
+		public void FilterRowKeepsTheControlsValueUntilTheSettingIsStored()
+		{
+			using (var form = new Form())
+			{
+				var browser = ShowBrowser(form, true);
+				Assert.True(browser.FilterVisible);
+				Assert.Null(browser.Section.Values["FilterVisible"]);
+
+				browser.FilterVisible = false;
+				Assert.Equal(false, browser.Section.Values["FilterVisible"]);
+			}
+
+			// the stored setting wins over the control's value on the next start
+			using (var form = new Form())
+				Assert.False(ShowBrowser(form, true).FilterVisible);
+		}
+
+		private static T FindControl<T>(Control parent) where T : Control
+		{
+			foreach (Control c in parent.Controls)
+			{
+				T found = c as T ?? FindControl<T>(c);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
+		[Fact]
+		public void ColumnSwitchedOffForPrintingOpensUntickedWithItsScreenWidth()
+		{
+			using (var form = new Form())
+			{
+				var browser = ShowBrowser(form, false);
+				browser.Section.Values["Print\\colNAME@column\\width"] = 0;
+
+				object ticked = null;
+				int width = 0;
+				EventHandler idle = null;
+				idle = (sender, e) =>
+				{
+					var preview = Application.OpenForms.OfType<PrintPreviewForm>().FirstOrDefault();
+					if (preview == null)
+						return;
+					Application.Idle -= idle;
+					var layout = FindControl<TwGrid>(preview);
+					ticked = layout["colNAME", 0].Value;
+					width = layout.Columns["colNAME"].Width;
+					preview.Close();
+				};
+				Application.Idle += idle;
+				browser.PrintBrowser();
+
+				Assert.Equal(false, ticked);
+				Assert.Equal(browser.View.Columns["colNAME"].Width, width);
 			}
 		}
 	}

@@ -713,7 +713,9 @@ namespace RaldaRix.Core.Ctrls
       }
       if (oSection != null && !String.IsNullOrEmpty(sValueName))
       {
-        DataBindings.Add(sProperty, oSection, sValueName, true, DataSourceUpdateMode.OnPropertyChanged);
+        // A value that the section does not hold yet leaves the control's own value as it is.
+        DataBindings.Add(sProperty, oSection, sValueName, true, DataSourceUpdateMode.OnPropertyChanged).Format +=
+          (sender, e) => { if (e.Value == null) e.Value = TypeDescriptor.GetProperties(this)[sProperty].GetValue(this); };
       }
     } // proc AddBinding
 

@@ -251,6 +251,9 @@ namespace RaldaRix.Core.Print
 
 		void IPrintReport.PrintToDevice() {
 			SavePrinterSettings();
+			// Mono's preview leaves its own print controller on the document, which would print
+			// into the preview again instead of to the printer.
+			Document.PrintController = new StandardPrintController();
 			Document.Print();
 		} // proc IPrintReport.PrintToDevice
 

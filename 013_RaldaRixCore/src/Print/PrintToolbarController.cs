@@ -123,6 +123,8 @@ namespace RaldaRix.Core.Print
             // Page Anzeige/Check
             txtPageCur = new ToolStripTextBox();
             txtPageCur.Size = new Size(30, 22);
+            // Mono lays a toolbar text box out at its text box's preferred width, which is 0.
+            txtPageCur.TextBox.MinimumSize = new Size(30, 0);
             txtPageCur.Font = new Font("Tahoma", 8.25f);
             
             txtPageCur.KeyPress += new KeyPressEventHandler(txtPageCur_KeyPress);
@@ -177,6 +179,7 @@ namespace RaldaRix.Core.Print
             } // for i
 
             txtZoom = new ToolStripTextBox();
+            txtZoom.TextBox.MinimumSize = new Size(60, 0);
             txtZoom.KeyPress += new KeyPressEventHandler(txtZoom_KeyPress);
             txtZoom.Font = new Font("Tahoma", 8.25f);
             cmdZoom.DropDownItems.Add(txtZoom);
@@ -290,6 +293,7 @@ namespace RaldaRix.Core.Print
         {
             Procs.FreeAndNil(ref cmdDrilldownPrev);
             Procs.FreeAndNil(ref cmdDrilldownNext);
+            Procs.FreeAndNil(ref sepDrillDown);
 
             Procs.FreeAndNil(ref cmdPageFirst);
             Procs.FreeAndNil(ref cmdPagePrev);
@@ -309,6 +313,7 @@ namespace RaldaRix.Core.Print
             Procs.FreeAndNil(ref sepSearch);
             Procs.FreeAndNil(ref txtSearch);
             Procs.FreeAndNil(ref cmdSearch);
+            Procs.FreeAndNil(ref cmdSearchDone);
             
             Procs.FreeAndNil(ref cmdMail);
             Procs.FreeAndNil(ref cmdExport);

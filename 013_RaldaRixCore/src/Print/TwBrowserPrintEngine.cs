@@ -276,6 +276,13 @@ namespace RaldaRix.Core.Print
 
 		private void pd_PrintPage(object sender, PrintPageEventArgs e)
 		{
+			// Mono places text on a printer page in points whatever the page unit, so the page is
+			// drawn in points scaled to hundredths of an inch (the same unit on Windows).
+			if (!pdUsed.PrintController.IsPreview)
+			{
+				e.Graphics.PageUnit = GraphicsUnit.Point;
+				e.Graphics.ScaleTransform(0.72F, 0.72F);
+			}
 			bool bMorePages = PrintPage(e.Graphics);
 			if (bMorePages)
 				e.HasMorePages = true;

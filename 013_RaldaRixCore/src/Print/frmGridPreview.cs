@@ -56,10 +56,9 @@ namespace RaldaRix.Core.Print
 						iWidth = oSection.Values.GetInt32( sKey );
 					}
 
-					// A stored width of 0 marks a column switched off for printing; a missing
-					// entry (negative) falls back to the on-screen width and prints the column.
-					if (iWidth < 0) iWidth = c.Width;
-					else bPrint = iWidth > 0;
+					// A stored width of 0 marks a column switched off for printing; it and a missing
+					// entry (negative) fall back to the on-screen width, only the missing one prints.
+					if (iWidth <= 0) { bPrint = iWidth < 0; iWidth = c.Width; }
 
 					Viewer.ColumnLayOut.Add( c.Name, new GridPrintColumnPropertys() { Width = iWidth, Print = bPrint } );
 				}
