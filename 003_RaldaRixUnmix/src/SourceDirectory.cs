@@ -29,7 +29,7 @@ namespace RaldaRix.Unmix
 			if (String.IsNullOrEmpty(sResult))
 				throw new ArgumentNullException();
 
-			if (sResult[0] == '\\')
+			if (sResult[0] == '\\' || sResult[0] == '/')
 				sResult = sResult.Substring(1);
 
 			return sResult;
