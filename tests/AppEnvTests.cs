@@ -120,6 +120,34 @@ namespace Tests
 		}
 
 		[Fact]
+		public void DefaultsBesideTheProgramLieUnderTheUsersValuesAndAreNotSaved()
+		{
+			string defaults = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, app + ".defaults.xml");
+			File.WriteAllText(defaults, "<appdata><value name='CommandTimeout' type='System.Int32'>30</value><section name='Tasks'><section name='Backup'><value name='Timeout'>0</value></section></section>"
+				+ "<section name='LocInst'><value name='LoginType' type='System.Int32'>1</value></section></appdata>");
+			try
+			{
+				Restart(app);
+				var d = AppEnv.Data;
+				Assert.Equal(30, d.Values.GetInt32("CommandTimeout"));
+				Assert.Equal(0, d.Values.GetInt32("Tasks\\Backup\\Timeout"));
+				Assert.Equal(1, d.Sections["srv@LocInst"].Values.GetInt32("LoginType"));
+				Assert.Equal("0", new AppDataSectionInstanceClone(d.Sections["Tasks\\Backup"]).Copy.Values.GetString("Timeout"));
+				d.Values["CommandTimeout"] = 60;
+
+				Restart(app);
+				Assert.Equal(60, AppEnv.Data.Values.GetInt32("CommandTimeout"));
+				string user = File.ReadAllText(Path.Combine(AppEnv.UserPathLocal.FullName, "AppData.xml"));
+				Assert.DoesNotContain("Backup", user);
+				Assert.DoesNotContain("LoginType", user);
+			}
+			finally
+			{
+				File.Delete(defaults);
+			}
+		}
+
+		[Fact]
 		public void CloneKeepsEditsUntilUpdate()
 		{
 			var section = AppEnv.Data.Sections["Update"];

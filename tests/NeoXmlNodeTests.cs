@@ -59,8 +59,6 @@ namespace Tests
 			Assert.Empty(y.Find("module")[0].Find("shortcut"));
 
 			Assert.Null(NeoXmlNode.FromFile(Path.Combine(dir, "fehlt.xml")));
-			File.WriteAllText(Path.Combine(dir, "kaputt.xml"), "<a><b></a>");
-			Assert.Null(NeoXmlNode.FromFile(Path.Combine(dir, "kaputt.xml")));
 		}
 
 		[Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Security.Cryptography;
 using RaldaRix.Core.Stuff;
 using Xunit;
 
@@ -23,17 +24,15 @@ namespace Tests
 		private const string csStoredEarlier = "3989ADF09084962291E16AC261F182634CDC6FE30B9B26779BF4AC813E5B60AEEF00636F9CE39D5C";
 
 		[Fact]
-		public void DecryptLeavesEmptyAndPlainValuesAsTheyAre()
+		public void DecryptLeavesEmptyValuesAndRefusesDamagedOnes()
 		{
 			Assert.Equal("", Strs.EncryptString(""));
 			Assert.Equal("", Strs.DecryptString(""));
 			Assert.Null(Strs.DecryptString(null));
-			Assert.Equal("klartext", Strs.DecryptString("klartext"));
 
-			// A damaged value is not taken for an encrypted one.
 			string sStored = Strs.EncryptString("x");
 			string sDamaged = sStored.Substring(0, 10) + (sStored[10] == '0' ? '1' : '0') + sStored.Substring(11);
-			Assert.Equal(sDamaged, Strs.DecryptString(sDamaged));
+			Assert.Throws<CryptographicException>(() => Strs.DecryptString(sDamaged));
 		}
 
 		[Fact]

@@ -25,7 +25,8 @@ namespace RaldaRix.Core
 
 		#region -- Init/Done ----------------------------------------------------------
 
-		/// <summary>Startet die Umgebung: lädt die Einstellungen, ruft <c>ArgInit()</c> aller
+		/// <summary>Startet die Umgebung: lädt die Einstellungen (mit den Vorgaben
+		/// <c>&lt;sAppName&gt;.defaults.xml</c> neben dem Programm), ruft <c>ArgInit()</c> aller
 		/// Klassen mit <see cref="AppStaticProcsAttribute"/> auf, liest die Befehlszeile und ruft
 		/// dann ihr <c>Init()</c> auf.</summary>
 		public static void Init(string sAppName, string sVersion, AppData data)
@@ -45,7 +46,7 @@ namespace RaldaRix.Core
 				AppEnv.sAppName = sAppName;
 				AppEnv.sVersion = sVersion;
 
-				data.Files.Load(Path.Combine(UserPathLocal.FullName, "AppData.xml"), sVersion);
+				data.Files.Load(Path.Combine(UserPathLocal.FullName, "AppData.xml"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, sAppName + ".defaults.xml"), sVersion);
 				oData = data;
 				lInitCalled = true;
 

@@ -10,12 +10,15 @@ namespace RaldaRix.Core.Data
 	/// <summary>Einstellungen der Anwendung: ein Baum aus Sektionen mit Werten. Pfade trennen
 	/// Sektionen mit <c>\</c>, z.B. <c>Values["Update\\WebAccess"]</c> ist der Wert
 	/// "WebAccess" der Sektion "Update". Eine Sektion heißt <c>name@def</c> (Instanz "name" der
-	/// Definition "def") oder nur <c>name</c> (die Standardinstanz der Definition "name").</summary>
+	/// Definition "def") oder nur <c>name</c> (die Standardinstanz der Definition "name").
+	/// Fehlt ein Wert, gilt der Wert der Vorgaben (Datei <c>&lt;Anwendung&gt;.defaults.xml</c>
+	/// neben dem Programm, siehe AppDataFiles) an derselben Stelle.</summary>
 	public sealed class AppData
 	{
 		private readonly object syncRoot = new object();
 		private readonly AppDataFiles files;
 		private readonly AppDataSectionInstance root;
+		private readonly AppDataSectionInstance defaults;
 		private readonly Dictionary<string, AppDataSectionDef> defs = new Dictionary<string, AppDataSectionDef>(StringComparer.OrdinalIgnoreCase);
 
 		public AppData(AppDataFiles files)
@@ -24,7 +27,8 @@ namespace RaldaRix.Core.Data
 				throw new ArgumentNullException("files");
 
 			this.files = files;
-			this.root = new AppDataSectionInstance(this, null, String.Empty, null);
+			this.defaults = new AppDataSectionInstance(this, null, String.Empty, null, null);
+			this.root = new AppDataSectionInstance(this, null, String.Empty, null, defaults);
 			files.Attach(this);
 		} // ctor
 
@@ -54,12 +58,15 @@ namespace RaldaRix.Core.Data
 				root.WriteContent(xml);
 		} // proc Write
 
-		internal void Read(NeoXmlNode xml)
+		internal void Read(NeoXmlNode xml, NeoXmlNode xmlDefaults)
 		{
 			lock (syncRoot)
 			{
 				root.Clear();
 				root.ReadContent(xml);
+				defaults.Clear();
+				if (xmlDefaults != null)
+					defaults.ReadContent(xmlDefaults);
 			}
 		} // proc Read
 
@@ -119,7 +126,9 @@ namespace RaldaRix.Core.Data
 			this.section = section;
 		} // ctor
 
-		private AppDataSectionInstance GetSection(string sPath, bool lCreate, out string sName)
+		/// <summary>Die Sektion des Werts; fehlt sie, wird sie leer angelegt (leer wird sie nicht
+		/// gespeichert), so gelten beim Lesen auch die Vorgaben.</summary>
+		private AppDataSectionInstance GetSection(string sPath, out string sName)
 		{
 			int iPos = sPath.LastIndexOf('\\');
 			if (iPos < 0)
@@ -130,7 +139,7 @@ namespace RaldaRix.Core.Data
 			else
 			{
 				sName = sPath.Substring(iPos + 1);
-				return section.GetSection(sPath.Substring(0, iPos), lCreate);
+				return section.GetSection(sPath.Substring(0, iPos), true);
 			}
 		} // func GetSection
 
@@ -141,13 +150,12 @@ namespace RaldaRix.Core.Data
 			get
 			{
 				string sName;
-				AppDataSectionInstance s = GetSection(sPath, false, out sName);
-				return s == null ? null : s.GetValue(sName);
+				return GetSection(sPath, out sName).GetValue(sName);
 			}
 			set
 			{
 				string sName;
-				GetSection(sPath, true, out sName).SetValue(sName, value);
+				GetSection(sPath, out sName).SetValue(sName, value);
 			}
 		} // prop this
 

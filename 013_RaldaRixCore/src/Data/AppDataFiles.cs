@@ -8,7 +8,9 @@ namespace RaldaRix.Core.Data
 
 	/// <summary>Liest und schreibt die Einstellungen einer AppData als Xml-Datei
 	/// (<c>AppData.xml</c> im Benutzerverzeichnis der Anwendung, siehe AppEnv.UserPathLocal).
-	/// Geladen wird in AppEnv.Init, gespeichert mit <see cref="Save"/> und beim Freigeben.</summary>
+	/// Geladen wird in AppEnv.Init, gespeichert mit <see cref="Save"/> und beim Freigeben.
+	/// Die Vorgaben (gleiches Format) werden nur gelesen, gespeichert werden nur die Werte des
+	/// Benutzers.</summary>
 	public class AppDataFiles : IDisposable
 	{
 		private const string csRootName = "appdata";
@@ -47,19 +49,20 @@ namespace RaldaRix.Core.Data
 
 		#region -- Load/Save ----------------------------------------------------------
 
-		/// <summary>Liest die Einstellungen; fehlt die Datei oder ist sie nicht lesbar, beginnen
-		/// sie leer.</summary>
-		internal void Load(string sFileName, string sVersion)
+		/// <summary>Liest die Einstellungen und ihre Vorgaben; fehlt die Datei, beginnen sie
+		/// leer.</summary>
+		internal void Load(string sFileName, string sDefaultsFileName, string sVersion)
 		{
 			if (data == null)
 				throw new InvalidOperationException("Die Dateien gehören zu keiner AppData.");
 
 			NeoXmlNode xml = NeoXmlNode.FromFile(sFileName);
+			NeoXmlNode xmlDefaults = NeoXmlNode.FromFile(sDefaultsFileName);
 			lock (data.SyncRoot)
 			{
 				this.sFileName = sFileName;
 				this.sVersion = sVersion;
-				data.Read(xml != null && xml.Name == csRootName ? xml : NeoXmlNode.FromNew(csRootName));
+				data.Read(xml != null && xml.Name == csRootName ? xml : NeoXmlNode.FromNew(csRootName), xmlDefaults);
 				sLastSaved = CreateXml().SaveToString();
 				lChanged = false;
 			}
@@ -113,9 +116,6 @@ namespace RaldaRix.Core.Data
 		} // proc Save
 
 		#endregion
-
-		/// <summary>Pfad der Einstellungsdatei, null solange nicht geladen.</summary>
-		public string FileName { get { return sFileName; } }
 	} // class AppDataFiles
 
 	#endregion

@@ -96,18 +96,21 @@ namespace RaldaRix.Core.Data
 		private readonly AppDataSectionInstance parent;
 		private readonly string sName;
 		private readonly AppDataSectionDef def;
+		private readonly AppDataSectionInstance defaults;
 		private readonly Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 		private readonly List<AppDataSectionInstance> children = new List<AppDataSectionInstance>();
 		private readonly Dictionary<string, ValueDescriptor> descriptors = new Dictionary<string, ValueDescriptor>(StringComparer.OrdinalIgnoreCase);
 		private readonly AppDataValues oValues;
 		private readonly AppDataSectionCollection oSections;
 
-		internal AppDataSectionInstance(AppData owner, AppDataSectionInstance parent, string sName, AppDataSectionDef def)
+		/// <param name="defaults">Nur ohne parent: die Sektion mit den Vorgaben.</param>
+		internal AppDataSectionInstance(AppData owner, AppDataSectionInstance parent, string sName, AppDataSectionDef def, AppDataSectionInstance defaults)
 		{
 			this.owner = owner;
 			this.parent = parent;
 			this.sName = sName;
 			this.def = def;
+			this.defaults = defaults;
 			this.oValues = new AppDataValues(this);
 			this.oSections = new AppDataSectionCollection(this);
 		} // ctor
@@ -156,9 +159,25 @@ namespace RaldaRix.Core.Data
 			lock (owner.SyncRoot)
 			{
 				object v;
-				return values.TryGetValue(sValueName, out v) ? v : null;
+				if (values.TryGetValue(sValueName, out v))
+					return v;
+				AppDataSectionInstance d = DefaultSection;
+				return d == null ? null : d.GetValue(sValueName);
 			}
 		} // func GetValue
+
+		/// <summary>Die Sektion der Vorgaben an derselben Stelle; für eine Instanz ohne eigene
+		/// Vorgaben die Standardinstanz ihrer Definition (z.B. für "srv@LocInst" "LocInst").</summary>
+		private AppDataSectionInstance DefaultSection
+		{
+			get
+			{
+				if (parent == null)
+					return defaults;
+				AppDataSectionInstance p = parent.DefaultSection;
+				return p == null ? null : p.FindChild(sName, def) ?? p.FindChild(def.Name, def);
+			}
+		} // prop DefaultSection
 
 		internal void SetValue(string sValueName, object value)
 		{
@@ -205,7 +224,7 @@ namespace RaldaRix.Core.Data
 		{
 			AppDataSectionInstance c = FindChild(sChildName, childDef);
 			if (c == null && lCreate)
-				children.Add(c = new AppDataSectionInstance(owner, this, sChildName, childDef));
+				children.Add(c = new AppDataSectionInstance(owner, this, sChildName, childDef, null));
 			return c;
 		} // func GetChild
 
@@ -272,10 +291,10 @@ namespace RaldaRix.Core.Data
 				c.ClearCore();
 		} // proc ClearCore
 
-		/// <summary>Tiefe Kopie, die nicht zur AppData gehört.</summary>
+		/// <summary>Tiefe Kopie, die nicht zur AppData gehört (mit denselben Vorgaben).</summary>
 		internal AppDataSectionInstance CreateCopy()
 		{
-			AppDataSectionInstance copy = new AppDataSectionInstance(owner, null, sName, def);
+			AppDataSectionInstance copy = new AppDataSectionInstance(owner, null, sName, def, DefaultSection);
 			copy.Assign(this);
 			return copy;
 		} // func CreateCopy

@@ -284,7 +284,6 @@ namespace RaldaRix.Core.Data
 		public DbConnection Connection { get { return connection; } }
 		/// <summary>Reflects the real connection, also when it was closed directly.</summary>
 		public bool IsConnected { get { return connection != null && (connection.State & ConnectionState.Open) != 0; } }
-		public string Database { get { return connection == null ? null : connection.Database; } }
 		/// <summary>Timeout in seconds for every command created here (0 = unlimited).</summary>
 		public int CommandTimeout { get { return iCommandTimeout; } set { iCommandTimeout = value; } }
 	} // class DBCon

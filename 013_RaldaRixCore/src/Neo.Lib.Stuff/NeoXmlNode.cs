@@ -50,29 +50,14 @@ namespace Neo.Lib.Stuff
 			return FromDocument(xDoc);
 		} // func FromStream
 
-		/// <summary>Lädt die Datei; fehlt sie oder ist sie nicht lesbar, ist das Ergebnis null.</summary>
+		/// <summary>Lädt die Datei; fehlt sie, ist das Ergebnis null.</summary>
 		public static NeoXmlNode FromFile(string sFileName)
 		{
 			if (!File.Exists(sFileName))
 				return null;
-			try
-			{
-				XmlDocument xDoc = new XmlDocument();
-				xDoc.Load(sFileName);
-				return FromDocument(xDoc);
-			}
-			catch (XmlException)
-			{
-				return null;
-			}
-			catch (IOException)
-			{
-				return null;
-			}
-			catch (UnauthorizedAccessException)
-			{
-				return null;
-			}
+			XmlDocument xDoc = new XmlDocument();
+			xDoc.Load(sFileName);
+			return FromDocument(xDoc);
 		} // func FromFile
 
 		#endregion

@@ -77,24 +77,17 @@ namespace RaldaRix.Core.Stuff
 			}
 		} // func EncryptString
 
-		/// <summary>
-		/// Entschlüsselt einen mit EncryptString abgelegten Text. Ein Wert, der nicht von
-		/// EncryptString stammt (leer, null, von Hand eingetragener Klartext), wird unverändert
-		/// zurückgegeben, damit solche Einstellungen weiter gelten.
-		/// </summary>
+		/// <summary>Entschlüsselt einen mit EncryptString abgelegten Text; leer (oder null) bleibt,
+		/// wie es ist.</summary>
 		public static string DecryptString(string sText)
 		{
-			byte[] bData = HexToBytes(sText);
-			if (bData == null || bData.Length < ciIVLength + 16 + ciMacLength || (bData.Length - ciIVLength - ciMacLength) % 16 != 0)
+			if (String.IsNullOrEmpty(sText))
 				return sText;
 
+			byte[] bData = HexToBytes(sText);
 			int iMacOffset = bData.Length - ciMacLength;
-			byte[] bMac = ComputeMac(bData, iMacOffset);
-			for (int i = 0; i < ciMacLength; i++)
-			{
-				if (bMac[i] != bData[iMacOffset + i])
-					return sText;
-			}
+			if (!ComputeMac(bData, iMacOffset).SequenceEqual(bData.Skip(iMacOffset)))
+				throw new CryptographicException("Der Text ist nicht mit EncryptString verschlüsselt.");
 
 			using (Aes aes = CreateAes(bData.Take(ciIVLength).ToArray()))
 			using (ICryptoTransform dec = aes.CreateDecryptor())
@@ -106,32 +99,11 @@ namespace RaldaRix.Core.Stuff
 
 		private static byte[] HexToBytes(string sHex)
 		{
-			if (String.IsNullOrEmpty(sHex) || sHex.Length % 2 != 0)
-				return null;
-
 			byte[] bRes = new byte[sHex.Length / 2];
 			for (int i = 0; i < bRes.Length; i++)
-			{
-				int iHi = HexValue(sHex[i * 2]);
-				int iLo = HexValue(sHex[i * 2 + 1]);
-				if (iHi < 0 || iLo < 0)
-					return null;
-				bRes[i] = (byte)((iHi << 4) | iLo);
-			}
+				bRes[i] = Convert.ToByte(sHex.Substring(i * 2, 2), 16);
 			return bRes;
 		} // func HexToBytes
-
-		private static int HexValue(char c)
-		{
-			if (c >= '0' && c <= '9')
-				return c - '0';
-			else if (c >= 'A' && c <= 'F')
-				return c - 'A' + 10;
-			else if (c >= 'a' && c <= 'f')
-				return c - 'a' + 10;
-			else
-				return -1;
-		} // func HexValue
 
 		#endregion
 
