@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Configuration;
 using System.Data.Common;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -229,7 +230,11 @@ namespace RaldaRix.Core.Data
 				}
 				else if (String.Compare(sProvider, value, StringComparison.OrdinalIgnoreCase) != 0)
 				{
-					DbProviderFactory f = DbProviderFactories.GetFactory(value);
+					// DbProviderFactories puts the framework's own providers before the program's .config
+					// entries, so a provider that the .config maps anew is taken from that section first.
+					DataTable configured = (ConfigurationManager.GetSection("system.data") as DataSet)?.Tables["DbProviderFactories"];
+					DataRow row = configured == null ? null : configured.Rows.Find(value);
+					DbProviderFactory f = row != null ? DbProviderFactories.GetFactory(row) : DbProviderFactories.GetFactory(value);
 					factory = f;
 					sProvider = value;
 					csb = f.CreateConnectionStringBuilder() ?? new DbConnectionStringBuilder();

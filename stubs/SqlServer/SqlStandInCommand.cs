@@ -1,0 +1,433 @@
+// Stand-in for System.Data.SqlClient.SqlCommand: runs the T-SQL that the project sends on the
+// SQLite files of the instance. A batch is split at ';'; `use`, `exec`, `reconfigure` and
+// `create database` are done here, every other statement is translated to SQLite (three-part
+// names, brackets, top n, the sys views, SERVERPROPERTY, DATABASEPROPERTYEX, @@SPID,
+// @@SERVICENAME, @@VERSION). Results are read whole, with SQL Server's types (an integer
+// expression is an int).
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace SqlServerStandIn
+{
+	#region -- class SqlStandInCommand ------------------------------------------------
+
+	public sealed class SqlStandInCommand : DbCommand
+	{
+		private readonly SqlStandInParameterCollection parameters = new SqlStandInParameterCollection();
+
+		public override string CommandText { get; set; }
+		public override int CommandTimeout { get; set; } = 30;
+		public override CommandType CommandType { get; set; } = CommandType.Text;
+		public override bool DesignTimeVisible { get; set; }
+		public override UpdateRowSource UpdatedRowSource { get; set; }
+		protected override DbConnection DbConnection { get; set; }
+		protected override DbParameterCollection DbParameterCollection { get { return parameters; } }
+		protected override DbTransaction DbTransaction { get; set; }
+		protected override DbParameter CreateDbParameter() { return new SqlStandInParameter(); }
+
+		public override void Cancel() { throw new NotSupportedException("Der SQL-Server-Ersatz führt Befehle nur synchron aus."); }
+		public override void Prepare() { throw new NotSupportedException("Der SQL-Server-Ersatz übersetzt jeden Befehl beim Ausführen."); }
+
+		private Batch Run()
+		{
+			var con = Connection as SqlStandInConnection;
+			if (con == null || con.State != ConnectionState.Open)
+				throw new InvalidOperationException("ExecuteReader requires an open and available Connection.");
+
+			var args = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+			foreach (DbParameter p in parameters)
+				if (p.ParameterName != null && (p.Direction == ParameterDirection.Input || p.Direction == ParameterDirection.InputOutput))
+					args[p.ParameterName.StartsWith("@") ? p.ParameterName : "@" + p.ParameterName] = p.Value ?? DBNull.Value;
+
+			var b = new Batch(con);
+			if (CommandType == CommandType.StoredProcedure)
+			{
+				object result = b.Exec(CommandText, new List<object>(), args);
+				foreach (DbParameter p in parameters)
+				{
+					if (p.Direction == ParameterDirection.ReturnValue)
+						p.Value = Batch.ToDbType(result, p.DbType);
+					else if (p.Direction != ParameterDirection.Input && p.ParameterName != null && args.ContainsKey(p.ParameterName))
+						p.Value = Batch.ToDbType(args[p.ParameterName], p.DbType);
+				}
+			}
+			else
+				b.Run(CommandText, args);
+			return b;
+		} // func Run
+
+		public override int ExecuteNonQuery() { return Run().Affected; }
+
+		public override object ExecuteScalar()
+		{
+			DataTable t = Run().Tables.FirstOrDefault();
+			return t == null || t.Rows.Count == 0 ? null : t.Rows[0][0];
+		} // func ExecuteScalar
+
+		protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
+		{
+			List<DataTable> tables = Run().Tables;
+			return new DataTableReader(tables.Count == 0 ? new DataTable[] { new DataTable() } : tables.ToArray());
+		} // func ExecuteDbDataReader
+	} // class SqlStandInCommand
+
+	#endregion
+
+	#region -- class Batch ------------------------------------------------------------
+
+	/// <summary>One run of a command: its result sets and the rows it changed.</summary>
+	internal sealed class Batch
+	{
+		private static readonly Regex tokenizer = new Regex(@"\s+|--[^\n]*|/\*[\s\S]*?\*/|[Nn]?'(?:[^']|'')*'|\[(?:[^\]]|\]\])*\]|""(?:[^""]|"""")*""|@@?\w+|[\p{L}_#][\w$#@]*|\d+(?:\.\d+)?|<>|!=|<=|>=|\S");
+		private static readonly string[] serverViews = { "databases", "configurations", "dm_exec_sessions" };
+		private static readonly string[] textTypes = { "uniqueidentifier", "nvarchar", "varchar", "nchar", "char", "sysname", "ntext", "text" };
+
+		private readonly SqlStandInConnection con;
+		public readonly List<DataTable> Tables = new List<DataTable>();
+		public int Affected;
+
+		public Batch(SqlStandInConnection con)
+		{
+			this.con = con;
+		} // ctor
+
+		#region -- Statements --
+
+		public void Run(string tsql, IDictionary<string, object> args)
+		{
+			var tokens = tokenizer.Matches(tsql ?? "").Cast<Match>().Select(m => m.Value).ToList();
+			int start = 0;
+			for (int i = 0; i <= tokens.Count; i++)
+				if (i == tokens.Count || tokens[i] == ";")
+				{
+					var stmt = tokens.GetRange(start, i - start);
+					if (stmt.Any(Significant))
+						Statement(stmt, args);
+					start = i + 1;
+				}
+		} // proc Run
+
+		/// <summary>Runs T-SQL and returns its first result set without keeping it (for procedures).</summary>
+		public DataTable Query(string tsql, IDictionary<string, object> args)
+		{
+			int n = Tables.Count;
+			Run(tsql, args);
+			DataTable t = Tables.Count > n ? Tables[n] : null;
+			Tables.RemoveRange(n, Tables.Count - n);
+			return t;
+		} // func Query
+
+		private void Statement(List<string> t, IDictionary<string, object> args)
+		{
+			var sig = t.Where(Significant).ToList();
+			switch (sig[0].ToLowerInvariant())
+			{
+				case "use":
+					con.ChangeDatabase(Name(sig[1]));
+					break;
+				case "exec":
+				case "execute":
+					ExecText(sig, args);
+					break;
+				case "reconfigure":
+					Run("update sys.configurations set value_in_use = value", args);
+					break;
+				case "create" when sig.Count == 3 && sig[1].ToLowerInvariant() == "database":
+					con.CreateDatabase(Name(sig[2]));
+					break;
+				case "select":
+				case "insert":
+				case "update":
+				case "delete":
+				case "with":
+				case "create":
+				case "drop":
+					Sqlite(Translate(t, sig[0].ToLowerInvariant() == "create"), args, String.Concat(t).Trim());
+					break;
+				default:
+					throw SqlServer.Error(102, "Incorrect syntax near '{0}'. The SQL Server stand-in does not know the statement: {1}", sig[0], String.Concat(t).Trim());
+			}
+		} // proc Statement
+
+		private void Sqlite(string sql, IDictionary<string, object> args, string tsql)
+		{
+			try
+			{
+				using (DbCommand cmd = con.Sql.CreateCommand())
+				{
+					cmd.CommandText = sql;
+					foreach (var a in args)
+						if (Regex.IsMatch(sql, Regex.Escape(a.Key) + @"\b", RegexOptions.IgnoreCase))
+						{
+							DbParameter p = cmd.CreateParameter();
+							p.ParameterName = a.Key;
+							p.Value = a.Value ?? DBNull.Value;
+							cmd.Parameters.Add(p);
+						}
+					using (DbDataReader r = cmd.ExecuteReader())
+					{
+						if (r.FieldCount > 0)
+							Tables.Add(Load(r));
+						r.Close();
+						if (r.RecordsAffected > 0)
+							Affected += r.RecordsAffected;
+					}
+				}
+			}
+			catch (DbException e) when (!(e is System.Data.SqlClient.SqlException))
+			{
+				string msg = e.Message.Split('\n').Last().Trim();
+				int number = msg.StartsWith("no such table") ? 208 : msg.StartsWith("no such column") ? 207 : msg.Contains("syntax error") ? 102 : msg.Contains("UNIQUE constraint") ? 2627 : 50000;
+				throw SqlServer.Error(number, "{0} (in: {1})", msg, tsql);
+			}
+		} // proc Sqlite
+
+		private static DataTable Load(DbDataReader r)
+		{
+			var rows = new List<object[]>();
+			while (r.Read())
+			{
+				var v = new object[r.FieldCount];
+				r.GetValues(v);
+				rows.Add(v);
+			}
+			var table = new DataTable();
+			for (int i = 0; i < r.FieldCount; i++)
+			{
+				Type type = String.IsNullOrEmpty(r.GetDataTypeName(i)) ? null : r.GetFieldType(i);
+				if (type == null)
+				{
+					var values = rows.Select(v => v[i]).Where(v => !(v is DBNull)).ToList();
+					if (values.Count > 0 && values.All(v => v is long && (long)v >= Int32.MinValue && (long)v <= Int32.MaxValue))
+						type = typeof(int); // integer expressions (count(*), literals) are int on SQL Server
+					else
+						type = values.Count > 0 && values.All(v => v.GetType() == values[0].GetType()) ? values[0].GetType() : typeof(object);
+				}
+				string name = r.GetName(i);
+				if (String.IsNullOrEmpty(name) || table.Columns.Contains(name))
+					name = "Column" + (i + 1);
+				table.Columns.Add(name, type);
+			}
+			foreach (object[] v in rows)
+				table.Rows.Add(v.Select((x, i) => x is long && table.Columns[i].DataType == typeof(int) ? (object)Convert.ToInt32(x) : x).ToArray());
+			return table;
+		} // func Load
+
+		#endregion
+
+		#region -- Procedures --
+
+		/// <summary>exec name arg, @p, @name = value, ...</summary>
+		private void ExecText(List<string> sig, IDictionary<string, object> args)
+		{
+			int i = 1;
+			var name = new StringBuilder(Name(sig[i]));
+			while (i + 1 < sig.Count && sig[i + 1] == ".")
+			{
+				name.Append('.');
+				i++;
+				if (i + 1 < sig.Count && sig[i + 1] != ".")
+					name.Append(Name(sig[++i]));
+			}
+			var positional = new List<object>();
+			var named = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+			for (i++; i < sig.Count; i++)
+			{
+				if (sig[i] == ",")
+					continue;
+				if (sig[i].StartsWith("@") && i + 1 < sig.Count && sig[i + 1] == "=")
+				{
+					named[sig[i]] = Value(sig[i + 2], args);
+					i += 2;
+				}
+				else
+					positional.Add(Value(sig[i], args));
+			}
+			Exec(name.ToString(), positional, named);
+		} // proc ExecText
+
+		private static object Value(string token, IDictionary<string, object> args)
+		{
+			object v;
+			if (token.StartsWith("@"))
+				return args.TryGetValue(token, out v) ? v : DBNull.Value;
+			if (token.StartsWith("'") || token.StartsWith("N'") || token.StartsWith("n'"))
+				return token.Substring(token.IndexOf('\'') + 1, token.Length - token.IndexOf('\'') - 2).Replace("''", "'");
+			if (Char.IsDigit(token[0]))
+				return token.Contains(".") ? (object)Double.Parse(token, System.Globalization.CultureInfo.InvariantCulture) : Int64.Parse(token);
+			return String.Compare(token, "null", true) == 0 ? DBNull.Value : (object)Name(token);
+		} // func Value
+
+		/// <summary>Runs a procedure; positional arguments fill its parameters in order, named ones
+		/// (and output values) live in args. Returns the procedure's return value.</summary>
+		public object Exec(string procName, List<object> positional, IDictionary<string, object> args)
+		{
+			string[] parts = procName.Split('.');
+			string name = parts[parts.Length - 1];
+			string db = parts.Length >= 3 && parts[0].Length > 0 ? parts[0] : con.Database;
+			con.Schema(db); // an unknown database fails with 911
+			Procedure proc = Procedure.Find(db, name);
+			if (proc == null)
+				throw SqlServer.Error(2812, "Could not find stored procedure '{0}'.", procName);
+			for (int i = 0; i < proc.Parameters.Length; i++)
+				if (i < positional.Count)
+					args[proc.Parameters[i]] = positional[i];
+				else if (!args.ContainsKey(proc.Parameters[i]))
+					args[proc.Parameters[i]] = DBNull.Value;
+			return proc.Body(this, args) ?? 0;
+		} // func Exec
+
+		public static object ToDbType(object v, DbType type)
+		{
+			if (v == null || v is DBNull)
+				return DBNull.Value;
+			switch (type)
+			{
+				case DbType.Boolean: return v is string ? Boolean.Parse((string)v) : Convert.ToBoolean(v);
+				case DbType.Int32: return Convert.ToInt32(v);
+				case DbType.Int64: return Convert.ToInt64(v);
+				case DbType.String: return Convert.ToString(v);
+				case DbType.Guid: return v is Guid ? v : new Guid(v.ToString());
+				default: return v;
+			}
+		} // func ToDbType
+
+		#endregion
+
+		#region -- Translation --
+
+		private static bool Significant(string t) { return !Char.IsWhiteSpace(t[0]) && !t.StartsWith("--") && !t.StartsWith("/*"); }
+		private static bool IsIdent(string t) { return Char.IsLetter(t[0]) || t[0] == '_' || t[0] == '#' || t[0] == '[' || t[0] == '"'; }
+		private static string Quote(string name) { return "\"" + name.Replace("\"", "\"\"") + "\""; }
+
+		private static string Name(string t)
+		{
+			if (t.StartsWith("["))
+				return t.Substring(1, t.Length - 2).Replace("]]", "]");
+			if (t.StartsWith("\""))
+				return t.Substring(1, t.Length - 2).Replace("\"\"", "\"");
+			return t;
+		} // func Name
+
+		private static int Next(List<string> t, int i)
+		{
+			for (i++; i < t.Count; i++)
+				if (Significant(t[i]))
+					return i;
+			return -1;
+		} // func Next
+
+		private string Master { get { return con.Schema("master"); } }
+
+		/// <summary>Name of the object in SQLite: sys.x are the tables sys_x (server views in master).</summary>
+		private string Object(string db, string schema, string obj)
+		{
+			bool sys = String.Compare(schema, "sys", true) == 0;
+			if (sys && serverViews.Contains(obj.ToLowerInvariant()))
+				return Master + ".sys_" + obj;
+			return (db == null ? "" : con.Schema(db) + ".") + (sys ? "sys_" + obj : Quote(obj));
+		} // func Object
+
+		private string Translate(List<string> t, bool ddl)
+		{
+			var sb = new StringBuilder();
+			string limit = null;
+			for (int i = 0; i < t.Count; i++)
+			{
+				string s = t[i];
+				string l = s.ToLowerInvariant();
+				if (!Significant(s))
+					sb.Append(Char.IsWhiteSpace(s[0]) ? s : " ");
+				else if (s[0] == '\'' || (l.StartsWith("n'")))
+					sb.Append(s.Substring(s.IndexOf('\'')));
+				else if (l == "@@spid")
+					sb.Append(con.Spid);
+				else if (l == "@@servicename")
+					sb.Append("(select value from " + Master + ".srv_properties where name = 'ServiceName')");
+				else if (l == "@@version")
+					sb.Append("('Microsoft SQL Server (SQLite stand-in) ' || (select value from " + Master + ".srv_properties where name = 'ProductVersion'))");
+				else if (l == "top" && Next(t, i) > 0 && Char.IsDigit(t[Next(t, i)][0]))
+					limit = t[i = Next(t, i)];
+				else if (l == "serverproperty" || l == "databasepropertyex")
+				{
+					// name ( args ): the arguments up to the closing parenthesis, split at top-level commas
+					var argv = new List<List<string>> { new List<string>() };
+					int depth = 0, j = Next(t, i);
+					for (j++; j < t.Count && (depth > 0 || t[j] != ")"); j++)
+					{
+						depth += t[j] == "(" ? 1 : t[j] == ")" ? -1 : 0;
+						if (depth == 0 && t[j] == ",")
+							argv.Add(new List<string>());
+						else
+							argv.Last().Add(t[j]);
+					}
+					i = j;
+					if (l == "serverproperty")
+						sb.Append("(select value from " + Master + ".srv_properties where name = " + Translate(argv[0], false) + ")");
+					else if (argv.Count == 2 && String.Concat(argv[1]).Trim().ToUpperInvariant() == "'STATUS'")
+						sb.Append("(select state_desc from " + Master + ".srv_databases where dbname = (" + Translate(argv[0], false) + "))");
+					else
+						throw SqlServer.Error(102, "The SQL Server stand-in knows only DATABASEPROPERTYEX(name, 'STATUS'): {0}", String.Concat(t).Trim());
+				}
+				else if (l == "isnull")
+					sb.Append("ifnull");
+				else if (ddl && textTypes.Contains(l))
+				{
+					// text columns compare without case, as under SQL Server's default collation
+					int p = Next(t, i), q = p > 0 && t[p] == "(" ? t.IndexOf(")", p) : i;
+					sb.Append(String.Concat(t.GetRange(i, q - i + 1))).Append(" collate nocase");
+					i = q;
+				}
+				else if (IsIdent(s))
+				{
+					// multi-part name: db.schema.object, db..object, schema.object, alias.column
+					var parts = new List<string> { Name(s) };
+					int j = i;
+					while (true)
+					{
+						int d = Next(t, j);
+						if (d < 0 || t[d] != ".")
+							break;
+						int n = Next(t, d);
+						if (n >= 0 && t[n] == ".")
+						{
+							parts.Add("");
+							j = d;
+						}
+						else if (n >= 0 && IsIdent(t[n]))
+						{
+							parts.Add(Name(t[n]));
+							j = n;
+						}
+						else
+							break;
+					}
+					string schema = parts.Count >= 2 ? parts[parts.Count - 2].ToLowerInvariant() : null;
+					if (parts.Count == 3)
+						sb.Append(Object(parts[0].Length == 0 ? null : parts[0], parts[1], parts[2]));
+					else if (parts.Count == 2 && (schema == "sys" || schema == "dbo"))
+						sb.Append(Object(null, parts[0], parts[1]));
+					else if (parts.Count == 1 && l == "sysdatabases")
+						sb.Append(Master + ".sysdatabases");
+					else
+						sb.Append(String.Join(".", parts.Select((p, k) => t[i][0] == '[' || t[i][0] == '"' || k > 0 ? Quote(p) : p)));
+					i = j;
+				}
+				else
+					sb.Append(s);
+			}
+			if (limit != null)
+				sb.Append(" limit ").Append(limit);
+			return Regex.Replace(sb.ToString(), @"\(\s*max\s*\)", "", RegexOptions.IgnoreCase);
+		} // func Translate
+
+		#endregion
+	} // class Batch
+
+	#endregion
+}
