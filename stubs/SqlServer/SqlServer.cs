@@ -92,7 +92,7 @@ namespace SqlServerStandIn
 					"create table srv_logins (name nvarchar(128) collate nocase primary key, type char(1), password_hash nvarchar(64));" +
 					"create table sys_dm_exec_sessions (session_id integer primary key autoincrement, program_name nvarchar(128), login_name nvarchar(128), host_process_id int);" +
 					"insert into sqlite_sequence (name, seq) values ('sys_dm_exec_sessions', 50);" +
-					"create table srv_properties (name nvarchar(128) collate nocase primary key, value sql_variant)");
+					"create table srv_properties (name nvarchar(128) collate nocase primary key, value nvarchar(4000))");
 				Scalar(c, "insert into srv_logins values ('sa', 'S', @p0)", Hash(saPassword));
 				if (windowsLogin != null)
 					Scalar(c, "insert into srv_logins values (@p0, 'U', null)", windowsLogin);
@@ -119,7 +119,7 @@ namespace SqlServerStandIn
 				if (String.Compare(name, "master", true) != 0)
 					File.Delete(file);
 				using (DbConnection c = OpenFile(file))
-					Scalar(c, "create table sys_extended_properties (class int, major_id int, minor_id int, name nvarchar(128) collate nocase, value sql_variant)");
+					Scalar(c, "create table sys_extended_properties (class int, major_id int, minor_id int, name nvarchar(128) collate nocase, value nvarchar(4000))");
 				Scalar(master, "insert into srv_databases (dbname, database_id, filename) values (@p0, (select ifnull(max(database_id), 0) + 1 from srv_databases), @p1)", name, file);
 			}
 		} // proc CreateDatabase
