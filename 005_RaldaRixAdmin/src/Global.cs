@@ -149,7 +149,7 @@ namespace RaldaRix.Admin
 					return Global.Log;
 				else
 				{
-					Wizard w = Wizard.CurrentWizard;
+					IServiceProvider w = Wizard.CurrentWizard;
 					if (w != null)
 						return w.GetService(serviceType);
 					else

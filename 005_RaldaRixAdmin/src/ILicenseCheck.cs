@@ -16,7 +16,12 @@ namespace RaldaRix.Admin
         /// <summary>Produkt darf nicht betrieben werden auf Grund einer Abfrage per Webservice</summary>
         Rejected,
         /// <summary>Es wurde versucht eine veraltete Lizenz eingegeben</summary>
-        VersionCheckFailed
+        VersionCheckFailed,
+        Licensed = Approved,
+        LockedNeedsUpdate = Denied,
+        PreBetaVersion = Rejected,
+        BetaVersion = VersionCheckFailed,
+        StandardVersion = Unknown
     } // enum LicenseState
 
     public enum LicenseCheckMode
@@ -24,6 +29,7 @@ namespace RaldaRix.Admin
         Check,
         Install,
         Update,
+        Silent
     } // enum LicenseCheckMode
 
     /// <summary>

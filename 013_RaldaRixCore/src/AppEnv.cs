@@ -129,7 +129,9 @@ namespace RaldaRix.Core
 			if (sName == null)
 				throw new InvalidOperationException("AppEnv.Init wurde nicht aufgerufen.");
 
-			DirectoryInfo di = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(folder, Environment.SpecialFolderOption.DoNotVerify), csCompanyName, sName, sVer));
+			// %ProgramData% ist unter Windows CommonApplicationData; Mono kennt dafür nur /usr/share
+			string sRoot = folder == Environment.SpecialFolder.CommonApplicationData ? Environment.GetEnvironmentVariable("ProgramData") : null;
+			DirectoryInfo di = new DirectoryInfo(Path.Combine(String.IsNullOrEmpty(sRoot) ? Environment.GetFolderPath(folder, Environment.SpecialFolderOption.DoNotVerify) : sRoot, csCompanyName, sName, sVer));
 			if (!di.Exists)
 				di.Create();
 			return di;

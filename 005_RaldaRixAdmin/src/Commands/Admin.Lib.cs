@@ -28,6 +28,10 @@ namespace RaldaRix.Admin.Commands
   [Command("arcupd")]
   public class ArcUpdateCommand : ArcCommand
   {
+    public ArcUpdateCommand()
+    {
+    }
+
     public ArcUpdateCommand(string dataSource)
     {
       this.DataSource = dataSource;
@@ -41,6 +45,7 @@ namespace RaldaRix.Admin.Commands
       );
     }
 
+    [CommandParameter(1, Optional = false), Description("Datenbankinstanz, aus deren Quellen aktualisiert wird.")]
     public string DataSource { get; set; }
   } // class ArcUpdateCommand
 

@@ -15,15 +15,17 @@ namespace RaldaRix.Admin.Commands
 	[CommandAttribute("arcexp")]
 	public class ArcExportCommand : ArcCommand
 	{
-		/// <summary>
-		/// Takes no parameterless constructor, so CreateCommand cannot build this type from text.
-		/// </summary>
+		public ArcExportCommand()
+		{
+		}
+
 		public ArcExportCommand(String dataSource)
 			: base()
 		{
 			this.DataSource = dataSource;
 		}
 
+		[CommandParameter(3), Description("Datenbankinstanz, aus deren Quellen aktualisiert wird.")]
 		public String DataSource { get; set; }
 
 		[CommandParameter(1, Optional = false), Description("Mix-Datei, in die die Pakete exportiert werden sollen.")]

@@ -10,7 +10,6 @@ using System.Text.RegularExpressions;
 using Microsoft.Win32;
 
 using RaldaRix.Admin.UI;
-using RaldaRix.Admin.Net;
 using RaldaRix.Admin.Instance;
 
 using RaldaRix.Core;
@@ -18,8 +17,6 @@ using RaldaRix.Core.Stuff;
 using RaldaRix.Core.Data;
 using RaldaRix.Core.Net;
 using RaldaRix.Packages;
-using RaldaRix.Packages.Net.Http;
-using RaldaRix.Admin.Controls;
 
 namespace RaldaRix.Admin.Commands
 {

@@ -5,7 +5,8 @@ namespace RaldaRix.Admin.Commands
   public enum AdminClientCommand
   {
     Add,
-    Update
+    Update,
+    Sync
   } // enum AdminClientCommand
 
   /// <summary>
@@ -17,6 +18,7 @@ namespace RaldaRix.Admin.Commands
   {
     Start = 1,
     Stop = 2,
-    Restart = Start | Stop
+    Restart = Start | Stop,
+    StopAll = 4 | Stop
   } // enum ServiceOperation
 } // namespace RaldaRix.Admin.Commands

@@ -19,7 +19,13 @@ namespace RaldaRix.Admin.Instance
             Recovering,
             RecoveryPending,
             Suspect,
-            Emergency
+            Emergency,
+            EmergencyMode = Emergency,
+            Absend,
+            OfflineSecondaryFiles,
+            Invalid,
+            LogSuspect,
+            ReadOnly
         }
 
         public String Name { get; set; }

@@ -6,7 +6,11 @@ namespace RaldaRix.Admin.Instance
   {
     StdPassword,
     Integrated,
-    UserPassword
+    UserPassword,
+    Sql = UserPassword,
+    SecuredSql = UserPassword,
+    WindowsUser = Integrated,
+    InstallAccount = StdPassword
   } // enum LoginType
 
   public enum ModulAction
@@ -14,7 +18,11 @@ namespace RaldaRix.Admin.Instance
     None,
     Install,
     Update,
-    Remove
+    Remove,
+    Deinstall = Remove,
+    Create = Install,
+    Keep,
+    KeepUpdate
   } // enum ModulAction
 
   /// <summary>
@@ -30,6 +38,24 @@ namespace RaldaRix.Admin.Instance
     Network = 8,
     All = Connection | Service | Configuration | Network,
     NewInstance = 16,
-    OwnConnection = 32
+    OwnConnection = 32,
+    // Namen der Aufrufer für die Teile, die sie lesen
+    State = All,
+    Prepared = All,
+    Engine = Connection | Service,
+    Registry = Service | Network,
+    Setup = Service | Network,
+    LocalEndpointConfg = Network,
+    Schema = Connection,
+    Content = Connection,
+    Core = Connection,
+    Connect = Connection,
+    MasterDatabase = Connection,
+    Form = Connection,
+    ModulInstalled = Connection,
+    Primaries = Connection,
+    Secondaries = Connection,
+    Standbys = Connection,
+    Write = OwnConnection
   } // enum ServerReadState
 } // namespace RaldaRix.Admin.Instance

@@ -17,7 +17,6 @@ using RaldaRix.Core;
 using RaldaRix.Core.Data;
 using RaldaRix.Core.Stuff;
 using RaldaRix.Packages;
-using RaldaRix.Packages.Data;
 using PU = Onlinedienste.Update.v1.Client;
 
 namespace RaldaRix.Admin.Instance

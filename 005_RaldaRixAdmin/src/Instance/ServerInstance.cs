@@ -49,7 +49,7 @@ namespace RaldaRix.Admin.Instance
 
 		#region -- Ctror/Dtor ---------------------------------------------------------
 
-		public ServerInstance(IServiceProvider sp, string sDataSource, string sRegKey, ServerReadState iFlags)
+		public ServerInstance(IServiceProvider sp, string sDataSource, string sRegKey, ServerReadState iFlags = ServerReadState.Connection)
 		{
 			this.sp = sp;
 			this.sDataSource = sDataSource;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.ServiceProcess;
 using System.Windows.Forms;
-using PU87.Windows;
 using RaldaRix.Admin.Commands.Module;
 using RaldaRix.Admin.Interfaces;
 using RaldaRix.Admin.UI;

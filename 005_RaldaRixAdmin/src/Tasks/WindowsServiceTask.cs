@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using PU87.Windows;
 using System.ServiceProcess;
 using RaldaRix.Admin.UI;
 using RaldaRix.Admin.Instance;

@@ -26,7 +26,7 @@ namespace RaldaRix.Admin.UI
 		/// <summary>
 		/// lEnsure is passed on to the instance lookup along with the read flags.
 		/// </summary>
-		ServerInstance GetInstance(IServiceProvider sp, string sDataSource, ServerReadState iFlags, bool lEnsure);
+		ServerInstance GetInstance(IServiceProvider sp, string sDataSource, ServerReadState iFlags, bool lEnsure = true);
 		T FindTask<T>() where T : Task;
 
 		WizardMode Mode { get; }
@@ -54,7 +54,8 @@ namespace RaldaRix.Admin.UI
 		Cancel = 1,
 		Prev = 2,
 		Next = 3,
-		Finish = 4
+		Finish = 4,
+		Back = Prev
 	} // enum WizardButton
 
 	/// <summary>
@@ -66,6 +67,18 @@ namespace RaldaRix.Admin.UI
 		All = 0,
 		NoPanels = 1,
 		NoFinish = 2,
-		Quiet = NoPanels | NoFinish
+		Quiet = NoPanels | NoFinish,
+		/// <summary>Fehler werden nicht angezeigt, nur ins Log geschrieben.</summary>
+		NoError = 4,
+		/// <summary>Aufgaben, die selbst Eingaben erfragen, nehmen ihre Vorgaben.</summary>
+		Automatic = 8,
+		Default = All,
+		Simple = NoFinish,
+		HideFinish = NoFinish,
+		WithFinish = All,
+		Modal = NoPanels | NoFinish,
+		Error = Quiet,
+		QuietMode = Quiet | Automatic,
+		Silent = Quiet | NoError | Automatic
 	} // enum WizardMode
 } // namespace RaldaRix.Admin.UI
