@@ -28,10 +28,10 @@ namespace Tests
 			Assert.True(ArgParser.ExistsValue("nobackup"));
 			Assert.Equal(new[] { "/a", "/b" }, ArgParser.GetValues("search").Single().Params);
 
-			// ein neuer Aufruf ersetzt die Werte
-			ArgParser.Parse(new[] { "-q" });
+			// ein neuer Aufruf ersetzt die Werte; "-qe" wie PrepareRestart sie schreibt
+			ArgParser.Parse(new[] { "-qe" });
 			Assert.Empty(ArgParser.GetValues("command"));
-			Assert.True(ArgParser.ExistsValue("quiet"));
+			Assert.True(ArgParser.ExistsValue("quiet") && ArgParser.ExistsValue("expert"));
 		}
 
 		[Fact]

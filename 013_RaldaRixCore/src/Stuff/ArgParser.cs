@@ -146,6 +146,13 @@ namespace RaldaRix.Core.Stuff
 						else
 						{
 							string sName = sArg.Substring(1);
+							// "-eq" sind die kurzen Schalter e und q, wenn kein Parameter so heißt
+							if (sName.Length > 1 && FindDef(sName) == null && sName.All(c => FindDef(c) != null))
+							{
+								foreach (char c in sName.Substring(0, sName.Length - 1))
+									parsed.Add(new ArgumentValue(FindDef(c).Name));
+								sName = sName.Substring(sName.Length - 1);
+							}
 							curDef = sName.Length == 1 ? FindDef(sName[0]) : FindDef(sName);
 							cur = new ArgumentValue(curDef == null ? sName : curDef.Name);
 						}
