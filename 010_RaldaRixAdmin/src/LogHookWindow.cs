@@ -7,7 +7,6 @@ using System.Threading;
 using System.Windows.Forms;
 using RaldaRix.Core;
 using RaldaRix.Core.Ctrls;
-using RaldaRix.Core.Json;
 using RaldaRix.Core.Stuff;
 
 namespace RaldaRix.Admin

@@ -60,6 +60,10 @@ namespace RaldaRix.Admin
         // Lauf Forrest, Lauf
         CommandLoop.Run();
       }
+      catch (UI.WizardCancelException)
+      {
+        // CommandLoop.Exit: the process ends quietly
+      }
       catch (Exception e)
       {
         // After an error the dialog is shown, and AppEnv.Done still runs below.

@@ -19,7 +19,8 @@ namespace RaldaRix.Admin.Helper
         {
             OrthoDent,
             Analyze,
-            Ivoris
+            Ivoris,
+            Zenralia
         };
 
         private static string SourcePath { get; set; }

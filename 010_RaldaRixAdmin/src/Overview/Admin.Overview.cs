@@ -10,11 +10,9 @@ using System.Data.Common;
 using System.Data.SqlClient;
 
 using RaldaRix.Admin;
-using RaldaRix.Admin.Lib;
 using RaldaRix.Admin.Instance;
 using RaldaRix.Admin.Commands.Module;
 using RaldaRix.Core.Data;
-using RaldaRix.GUI.Ribbon;
 
 using System.IO;
 

@@ -97,7 +97,7 @@ namespace RaldaRix.Admin.Overview
 			// bsAsms
 			// 
 			this.bsAsms.AllowNew = false;
-			this.bsAsms.Sort = "Name";
+			// no Sort: the list is an array that ShowInfo sorts itself (Mono's BindingSource throws for a sort it cannot apply)
 			// 
 			// lblAsmProduct
 			// 

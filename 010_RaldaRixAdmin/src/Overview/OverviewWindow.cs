@@ -12,7 +12,6 @@ using RaldaRix.Admin.Commands;
 using RaldaRix.Admin.Commands.Configuration;
 using RaldaRix.Admin.Instance;
 using RaldaRix.Admin.Properties;
-using RaldaRix.Admin.RemoteConfiguration;
 using RaldaRix.Admin.UI;
 using RaldaRix.Core;
 using RaldaRix.Core.Ctrls;

@@ -12,7 +12,6 @@ using RaldaRix.Admin.Commands;
 using RaldaRix.Admin.Commands.Backup;
 using RaldaRix.Admin.Commands.Cron;
 using RaldaRix.Admin.Commands.Instance;
-using RaldaRix.Admin.Commands.Manage;
 using RaldaRix.Admin.Commands.Module;
 using RaldaRix.Admin.Instance;
 using RaldaRix.Admin.Properties;
@@ -60,7 +59,7 @@ namespace RaldaRix.Admin.Overview
 		private void CollectStandardInstance( ProgressBarProxy progressBarProxy )
 		{
 			// The standard instance is found by this fixed name. When no registry key exists for
-			// it, nothing is added.
+			// it, it is added as a new instance, which the overview shows as not installed.
 			const string standardName = "CKTWHEALTH";
 
 			string standardKey = ServerInstance.LocalInstanceRegKey( standardName );
@@ -69,6 +68,8 @@ namespace RaldaRix.Admin.Overview
 			// can be for example null, but a standard instance is needed
 			if(standardKey != null)
 				AddInstance( new ServerInstance( ServiceProvider, null, standardKey, ServerReadState.All ), true );
+			else
+				AddInstance( new ServerInstance( ServiceProvider, Environment.MachineName + "\\" + standardName, null, ServerReadState.NewInstance ), true );
 		} // proc CollectLocalInstances
 
 		private void CollectAppDataInstances( ProgressBarProxy progressBarProxy, bool local )
@@ -138,7 +139,7 @@ namespace RaldaRix.Admin.Overview
 				// A local instance without a service counts as not installed and offers the
 				// install action. A remote instance without a connection falls to the last case.
 				return new CommandView( null, Resources.InstanceNotInstalled,
-					CommandView.CreateAction( Resources.Install, "install", new string[] { oInst.DataSource } ),
+					CommandView.CreateAction( Resources.Install, "install", new string[] { oInst.Name } ),
 					CommandView.InstallationGroup,
 					Color.Maroon, Resources.imgInstanceSmall );
 			}
@@ -274,7 +275,7 @@ namespace RaldaRix.Admin.Overview
 					sDescription = sDescription + " [ " + instance.ServiceName + " ]";
 
 				// Local instances are keyed by instance name, remote ones by data source.
-				oResult.Add( new InstanceState( instance.IsLocal ? instance.Name : instance.DataSource, sDescription, instance.IsLocal, isStandard, instance.DataSource, oCmds.ToArray() ) );
+				oResult.Add( new InstanceState( instance.IsLocal ? instance.Name : instance.DataSource, sDescription, isStandard, instance.IsLocal, instance.DataSource, oCmds.ToArray() ) );
 			}
 		} // proc AddInstance
 

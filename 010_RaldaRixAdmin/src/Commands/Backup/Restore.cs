@@ -34,7 +34,7 @@ namespace RaldaRix.Admin.Commands.Backup
 		public string BackupSource { get; set; }
 
 		private string DataSource { get; set; }
-		private Instance.ServerInstance Instance { get; set; }
+		private Admin.Instance.ServerInstance Instance { get; set; }
 
 		public void Init()
 		{
@@ -104,7 +104,7 @@ namespace RaldaRix.Admin.Commands.Backup
 				{
 					// A local or network path can be written directly with file IO. Otherwise the
 					// bytes are streamed through the database connection.
-					if (Instance.IsLocal || Helper.PathIsNetworkPath(sUploadedFile))
+					if (Instance.IsLocal || CK.Admin.Utils.Helper.PathIsNetworkPath(sUploadedFile))
 					{
 						using (Stream destStream = new FileStream(sUploadedFile, FileMode.Create))
 						{

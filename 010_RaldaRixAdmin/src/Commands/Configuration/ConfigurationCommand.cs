@@ -10,6 +10,11 @@ namespace RaldaRix.Admin.Commands.Configuration
 	[Description("Festlegen von Einstellungen im Administrator. Dieser Befehl verfügt über keine Parameter, er kann demnach nicht im Quiet-Modus ausgeführt werden.")]
 	public class ConfigurationCommand : Command
 	{
+		public ConfigurationCommand()
+			: this(null)
+		{
+		}
+
 		public ConfigurationCommand(string dataSource)
 		{
 			DataSource = dataSource;

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 
 using ZENVEVO.Controls;
 using RaldaRix.Admin.UI;
-using RaldaRix.Admin.UI.Components;
 
 namespace RaldaRix.Admin.Commands.Cron
 {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 
 using RaldaRix.Core;
-using RaldaRix.Core.AppEnv;
 using RaldaRix.Admin.Instance;
 using RaldaRix.Admin.UI;
 

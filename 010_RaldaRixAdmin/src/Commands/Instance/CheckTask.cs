@@ -4,8 +4,6 @@ using System.Linq;
 using System.ServiceProcess;
 
 using RaldaRix.Core;
-using RaldaRix.Core.AppEnv;
-using RaldaRix.Core.AppEnv.Data;
 using RaldaRix.Core.Stuff;
 
 using RaldaRix.Admin.Instance;
@@ -240,7 +238,7 @@ namespace RaldaRix.Admin.Commands.Instance
 				case LoginType.WindowsUser:
 					return String.Empty;
 				case LoginType.InstallAccount:
-					return Strs.DecryptString( Values.GetString( "CreateInstance\\Password" ) );
+					return Strs.DecryptString( AppEnv.Data.Values.GetString( "CreateInstance\\Password" ) );
 
 				default:
 					return String.Empty;

@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using RaldaRix.Admin.UI;
 
 namespace RaldaRix.Admin.Commands.Instance
 {

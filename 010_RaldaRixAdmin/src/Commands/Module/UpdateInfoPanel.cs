@@ -8,7 +8,6 @@ using System.Xml.Linq;
 
 using RaldaRix.Core;
 using RaldaRix.Admin.Instance;
-using RaldaRix.Admin.Net;
 using RaldaRix.Admin.UI;
 
 namespace RaldaRix.Admin.Commands.Module

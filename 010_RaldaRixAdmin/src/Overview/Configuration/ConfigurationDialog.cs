@@ -14,7 +14,6 @@ using RaldaRix.Admin.Properties;
 using RaldaRix.Core;
 using RaldaRix.Core.Data;
 using RaldaRix.Admin.UI;
-using RaldaRix.Pkg;
 using Utils.Webservice;
 using RaldaRix.Core.Stuff;
 using RaldaRix.Admin.Instance;
@@ -80,6 +79,9 @@ namespace RaldaRix.Admin.Overview.Configuration
 				if(!String.IsNullOrEmpty(DataSource))
 				{
 					Instance = new ServerInstance(this, DataSource, null, ServerReadState.Primaries | ServerReadState.Secondaries | ServerReadState.Standbys);
+					// a data source without a connection counts as none (see the ctor)
+					if (!Instance.IsConnected)
+						DisposeIntern(true);
 				}
 			}
 			catch(Exception) { }

@@ -18,6 +18,15 @@ namespace CK.Admin.Utils
 					Procs.CopyStream(src, dst, 81920);
 			}
 		} // proc CopyStreamToFile
+
+		/// <summary>Liegt der Pfad im Netz: ein UNC-Pfad (\\server\freigabe) oder auf einem verbundenen Netzlaufwerk.</summary>
+		public static bool PathIsNetworkPath(string sPath)
+		{
+			if (sPath.StartsWith(@"\\"))
+				return true;
+			string sRoot = Path.GetPathRoot(sPath);
+			return !String.IsNullOrEmpty(sRoot) && new DriveInfo(sRoot).DriveType == DriveType.Network;
+		} // func PathIsNetworkPath
 	} // class Helper
 
 	#endregion
