@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
 using ZENVEVO.Controls;
-using PU.Utils.ExceptionHandling;
 using PU.Utils.Shell;
 using LanvoTro.PUDataBase.Properties;
 using ScintillaNet;
