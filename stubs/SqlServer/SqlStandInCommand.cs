@@ -1,14 +1,18 @@
 // Stand-in for System.Data.SqlClient.SqlCommand: runs the T-SQL that the project sends on the
-// SQLite files of the instance. A batch is split at ';'; `use`, `exec`, `reconfigure` and
-// `create database` are done here, every other statement is translated to SQLite (three-part
-// names, brackets, top n, the sys views, SERVERPROPERTY, DATABASEPROPERTYEX, @@SPID,
-// @@SERVICENAME, @@VERSION). Results are read whole, with SQL Server's types (an integer
-// expression is an int).
+// SQLite files of the instance. A batch is split at ';' and before a statement keyword (outside
+// parentheses and BEGIN ... END); `use`, `exec`,
+// `reconfigure`, `create database` and `if <condition> begin ... end` are done here, every other
+// statement is translated to SQLite (three-part names, brackets, top n, the sys views,
+// INFORMATION_SCHEMA.TABLES, SERVERPROPERTY, DATABASEPROPERTYEX, @@SPID, @@SERVICENAME, @@VERSION).
+// Results are read whole, with SQL Server's types (an integer expression is an int); the reader
+// tells the rows changed. Cancel interrupts the running statement.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -30,7 +34,16 @@ namespace SqlServerStandIn
 		protected override DbTransaction DbTransaction { get; set; }
 		protected override DbParameter CreateDbParameter() { return new SqlStandInParameter(); }
 
-		public override void Cancel() { throw new NotSupportedException("Der SQL-Server-Ersatz führt Befehle nur synchron aus."); }
+		private Batch running;
+
+		/// <summary>Stops the running batch: its current statement is interrupted, no further one starts.</summary>
+		public override void Cancel()
+		{
+			Batch b = running;
+			if (b != null)
+				b.Cancel();
+		} // proc Cancel
+
 		public override void Prepare() { throw new NotSupportedException("Der SQL-Server-Ersatz übersetzt jeden Befehl beim Ausführen."); }
 
 		private Batch Run()
@@ -57,7 +70,17 @@ namespace SqlServerStandIn
 				}
 			}
 			else
-				b.Run(CommandText, args);
+			{
+				running = b;
+				try
+				{
+					b.Run(CommandText, args);
+				}
+				finally
+				{
+					running = null;
+				}
+			}
 			return b;
 		} // func Run
 
@@ -71,10 +94,64 @@ namespace SqlServerStandIn
 
 		protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
 		{
-			List<DataTable> tables = Run().Tables;
-			return new DataTableReader(tables.Count == 0 ? new DataTable[] { new DataTable() } : tables.ToArray());
+			Batch b = Run();
+			return new SqlStandInDataReader(b.Tables.Count == 0 ? new DataTable[] { new DataTable() } : b.Tables.ToArray(), b.Affected);
 		} // func ExecuteDbDataReader
 	} // class SqlStandInCommand
+
+	#endregion
+
+	#region -- class SqlStandInDataReader ---------------------------------------------
+
+	/// <summary>The result sets of a batch (read whole) and the number of rows it changed.</summary>
+	public sealed class SqlStandInDataReader : DbDataReader
+	{
+		private readonly DataTable[] tables;
+		private readonly DataTableReader r;
+		private readonly int affected;
+		private int current = 0;
+
+		internal SqlStandInDataReader(DataTable[] tables, int affected)
+		{
+			this.tables = tables;
+			r = new DataTableReader(tables);
+			this.affected = affected;
+		} // ctor
+
+		public override int RecordsAffected { get { return affected; } }
+		public override int Depth { get { return r.Depth; } }
+		public override int FieldCount { get { return r.FieldCount; } }
+		public override bool HasRows { get { return r.HasRows; } }
+		public override bool IsClosed { get { return r.IsClosed; } }
+		public override object this[int ordinal] { get { return r[ordinal]; } }
+		public override object this[string name] { get { return r[name]; } }
+		public override void Close() { r.Close(); }
+		public override bool NextResult() { return r.NextResult() && ++current > 0; }
+		public override bool Read() { return r.Read(); }
+		public override DataTable GetSchemaTable() { return r.GetSchemaTable(); }
+		public override IEnumerator GetEnumerator() { return new DbEnumerator(this); }
+		public override string GetName(int ordinal) { return tables[current].Columns[ordinal].Caption; }
+		public override int GetOrdinal(string name) { return r.GetOrdinal(name); }
+		public override string GetDataTypeName(int ordinal) { return r.GetDataTypeName(ordinal); }
+		public override Type GetFieldType(int ordinal) { return r.GetFieldType(ordinal); }
+		public override object GetValue(int ordinal) { return r.GetValue(ordinal); }
+		public override int GetValues(object[] values) { return r.GetValues(values); }
+		public override bool IsDBNull(int ordinal) { return r.IsDBNull(ordinal); }
+		public override bool GetBoolean(int ordinal) { return r.GetBoolean(ordinal); }
+		public override byte GetByte(int ordinal) { return r.GetByte(ordinal); }
+		public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length) { return r.GetBytes(ordinal, dataOffset, buffer, bufferOffset, length); }
+		public override char GetChar(int ordinal) { return r.GetChar(ordinal); }
+		public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length) { return r.GetChars(ordinal, dataOffset, buffer, bufferOffset, length); }
+		public override DateTime GetDateTime(int ordinal) { return r.GetDateTime(ordinal); }
+		public override decimal GetDecimal(int ordinal) { return r.GetDecimal(ordinal); }
+		public override double GetDouble(int ordinal) { return r.GetDouble(ordinal); }
+		public override float GetFloat(int ordinal) { return r.GetFloat(ordinal); }
+		public override Guid GetGuid(int ordinal) { return r.GetGuid(ordinal); }
+		public override short GetInt16(int ordinal) { return r.GetInt16(ordinal); }
+		public override int GetInt32(int ordinal) { return r.GetInt32(ordinal); }
+		public override long GetInt64(int ordinal) { return r.GetInt64(ordinal); }
+		public override string GetString(int ordinal) { return r.GetString(ordinal); }
+	} // class SqlStandInDataReader
 
 	#endregion
 
@@ -85,11 +162,15 @@ namespace SqlServerStandIn
 	{
 		private static readonly Regex tokenizer = new Regex(@"\s+|--[^\n]*|/\*[\s\S]*?\*/|[Nn]?'(?:[^']|'')*'|\[(?:[^\]]|\]\])*\]|""(?:[^""]|"""")*""|@@?\w+|[\p{L}_#][\w$#@]*|\d+(?:\.\d+)?|<>|!=|<=|>=|\S");
 		private static readonly string[] serverViews = { "databases", "configurations", "dm_exec_sessions" };
+		private static readonly string[] statementStarts = { "select", "insert", "update", "delete", "create", "drop", "use", "exec", "execute", "if" };
+		private static readonly string[] continuations = { "union", "all", "except", "intersect", "as" };
 		private static readonly string[] textTypes = { "uniqueidentifier", "nvarchar", "varchar", "nchar", "char", "sysname", "ntext", "text" };
 
 		private readonly SqlStandInConnection con;
 		public readonly List<DataTable> Tables = new List<DataTable>();
 		public int Affected;
+		private DbCommand current;
+		private bool cancelled;
 
 		public Batch(SqlStandInConnection con)
 		{
@@ -101,16 +182,48 @@ namespace SqlServerStandIn
 		public void Run(string tsql, IDictionary<string, object> args)
 		{
 			var tokens = tokenizer.Matches(tsql ?? "").Cast<Match>().Select(m => m.Value).ToList();
-			int start = 0;
+			int start = 0, depth = 0;
+			string first = null, prev = null;
 			for (int i = 0; i <= tokens.Count; i++)
-				if (i == tokens.Count || tokens[i] == ";")
+			{
+				string l = i == tokens.Count ? null : tokens[i].ToLowerInvariant();
+				// as on SQL Server, a statement keyword also begins the next statement (insert ... select, ... union select, create view ... as select go on)
+				bool next = depth == 0 && first != null && statementStarts.Contains(l) && !continuations.Contains(prev) && !(l == "select" && (first == "insert" || first == "with"));
+				if (l == null || (l == ";" && depth == 0) || next)
 				{
 					var stmt = tokens.GetRange(start, i - start);
 					if (stmt.Any(Significant))
 						Statement(stmt, args);
-					start = i + 1;
+					start = next ? i : i + 1;
+					first = null;
 				}
+				if (l != null && l != ";" && Significant(l))
+				{
+					depth += l == "begin" || l == "case" || l == "(" ? 1 : l == "end" || l == ")" ? -1 : 0;
+					first = first ?? l;
+					prev = l;
+				}
+			}
 		} // proc Run
+
+		public void Cancel()
+		{
+			lock (this)
+			{
+				cancelled = true;
+				if (current != null) // sqlite3_interrupt of its connection
+				{
+					object sqlite = current.Connection.GetType().GetField("_sql", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(current.Connection);
+					sqlite.GetType().GetMethod("Cancel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(sqlite, null);
+				}
+			}
+		} // proc Cancel
+
+		private void CheckCancelled()
+		{
+			if (cancelled)
+				throw SqlServer.Error(0, "Operation cancelled by user.");
+		} // proc CheckCancelled
 
 		/// <summary>Runs T-SQL and returns its first result set without keeping it (for procedures).</summary>
 		public DataTable Query(string tsql, IDictionary<string, object> args)
@@ -127,6 +240,13 @@ namespace SqlServerStandIn
 			var sig = t.Where(Significant).ToList();
 			switch (sig[0].ToLowerInvariant())
 			{
+				case "if": // if <condition> begin <statements> end
+					int b = t.FindIndex(x => x.ToLowerInvariant() == "begin"), e = t.FindLastIndex(x => x.ToLowerInvariant() == "end");
+					if (b < 0 || e < b)
+						throw SqlServer.Error(102, "The SQL Server stand-in knows only IF <condition> BEGIN ... END: {0}", String.Concat(t).Trim());
+					if (Convert.ToInt32(Query("select case when " + String.Concat(t.GetRange(1, b - 1)) + " then 1 else 0 end", args).Rows[0][0]) == 1)
+						Run(String.Concat(t.GetRange(b + 1, e - b - 1)), args);
+					break;
 				case "use":
 					con.ChangeDatabase(Name(sig[1]));
 					break;
@@ -169,18 +289,32 @@ namespace SqlServerStandIn
 							p.Value = a.Value ?? DBNull.Value;
 							cmd.Parameters.Add(p);
 						}
-					using (DbDataReader r = cmd.ExecuteReader())
+					lock (this)
 					{
-						if (r.FieldCount > 0)
-							Tables.Add(Load(r));
-						r.Close();
-						if (r.RecordsAffected > 0)
-							Affected += r.RecordsAffected;
+						CheckCancelled();
+						current = cmd;
+					}
+					try
+					{
+						using (DbDataReader r = cmd.ExecuteReader())
+						{
+							if (r.FieldCount > 0)
+								Tables.Add(Load(r));
+							r.Close();
+							if (r.RecordsAffected > 0)
+								Affected += r.RecordsAffected;
+						}
+					}
+					finally
+					{
+						lock (this)
+							current = null;
 					}
 				}
 			}
 			catch (DbException e) when (!(e is System.Data.SqlClient.SqlException))
 			{
+				CheckCancelled();
 				string msg = e.Message.Split('\n').Last().Trim();
 				int number = msg.StartsWith("no such table") ? 208 : msg.StartsWith("no such column") ? 207 : msg.Contains("syntax error") ? 102 : msg.Contains("UNIQUE constraint") ? 2627 : 50000;
 				throw SqlServer.Error(number, "{0} (in: {1})", msg, tsql);
@@ -211,7 +345,7 @@ namespace SqlServerStandIn
 				string name = r.GetName(i);
 				if (String.IsNullOrEmpty(name) || table.Columns.Contains(name))
 					name = "Column" + (i + 1);
-				table.Columns.Add(name, type);
+				table.Columns.Add(name, type).Caption = r.GetName(i); // the reader tells this name, as SQL Server (also twice)
 			}
 			foreach (object[] v in rows)
 				table.Rows.Add(v.Select((x, i) => x is long && table.Columns[i].DataType == typeof(int) ? (object)Convert.ToInt32(x) : x).ToArray());
@@ -330,6 +464,9 @@ namespace SqlServerStandIn
 			bool sys = String.Compare(schema, "sys", true) == 0;
 			if (sys && serverViews.Contains(obj.ToLowerInvariant()))
 				return Master + ".sys_" + obj;
+			if (String.Compare(schema, "information_schema", true) == 0 && String.Compare(obj, "tables", true) == 0)
+				return String.Format(@"(select '{0}' as TABLE_CATALOG, 'dbo' as TABLE_SCHEMA, name as TABLE_NAME, case type when 'view' then 'VIEW' else 'BASE TABLE' end as TABLE_TYPE from {1}.sqlite_master where type in ('table', 'view') and name not like 'sys\_%' escape '\' and name not like 'sqlite\_%' escape '\')",
+					(db ?? con.Database).Replace("'", "''"), db == null ? "main" : con.Schema(db));
 			return (db == null ? "" : con.Schema(db) + ".") + (sys ? "sys_" + obj : Quote(obj));
 		} // func Object
 
@@ -410,7 +547,7 @@ namespace SqlServerStandIn
 					string schema = parts.Count >= 2 ? parts[parts.Count - 2].ToLowerInvariant() : null;
 					if (parts.Count == 3)
 						sb.Append(Object(parts[0].Length == 0 ? null : parts[0], parts[1], parts[2]));
-					else if (parts.Count == 2 && (schema == "sys" || schema == "dbo"))
+					else if (parts.Count == 2 && (schema == "sys" || schema == "dbo" || schema == "information_schema"))
 						sb.Append(Object(null, parts[0], parts[1]));
 					else if (parts.Count == 1 && l == "sysdatabases")
 						sb.Append(Master + ".sysdatabases");

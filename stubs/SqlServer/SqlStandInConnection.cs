@@ -159,6 +159,21 @@ namespace SqlServerStandIn
 			SqlServer.CreateDatabase(folder, name);
 		} // proc CreateDatabase
 
+		/// <summary>Schema collection "Databases" as SqlClient gives it (database_name, dbid, create_date).</summary>
+		public override DataTable GetSchema(string collectionName)
+		{
+			if (String.Compare(collectionName, "Databases", true) != 0)
+				return base.GetSchema(collectionName);
+			var t = new DataTable("Databases");
+			using (DbCommand cmd = sql.CreateCommand())
+			{
+				cmd.CommandText = "select dbname as database_name, database_id as dbid, create_date from " + Schema("master") + ".srv_databases order by dbname";
+				using (DbDataReader r = cmd.ExecuteReader())
+					t.Load(r);
+			}
+			return t;
+		} // func GetSchema
+
 		protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
 		{
 			return sql.BeginTransaction(isolationLevel);
