@@ -1,6 +1,6 @@
 // Stand-in for the editor control of ScintillaNET 2.x (namespace ScintillaNet), which no registry serves, with
 // the members that 007_LanvoTro (PUDataBase) calls. The text is edited in a Windows Forms RichTextBox instead of
-// the native SciLexer.dll: margin 0 shows the line numbers; ConfigurationManager.Language is kept, but the
+// the native SciLexer.dll: the margins (left of the text) show the line numbers; ConfigurationManager.Language is kept, but the
 // replacement colours no syntax. The helper objects derive from 007's TopLevelHelper as in the wrapper.
 using System;
 using System.Collections.Generic;
@@ -14,6 +14,7 @@ namespace ScintillaNet
 	public class Scintilla : Control
 	{
 		private readonly RichTextBox box = new RichTextBox();
+		private readonly Panel marginPanel = new Panel { Dock = DockStyle.Left, Width = 0 };
 		private readonly MarginCollection margins;
 		private readonly Selection selection;
 		private readonly UndoRedo undoRedo;
@@ -27,11 +28,12 @@ namespace ScintillaNet
 			box.WordWrap = false;
 			box.DetectUrls = false;
 			box.HideSelection = false;
-			box.VScroll += (sender, e) => Invalidate();
-			box.TextChanged += (sender, e) => { Invalidate(); OnTextChanged(e); };
+			box.VScroll += (sender, e) => marginPanel.Invalidate();
+			box.TextChanged += (sender, e) => { marginPanel.Invalidate(); OnTextChanged(e); };
+			marginPanel.Paint += PaintLineNumbers;
+			Controls.Add(marginPanel);
 			Controls.Add(box);
-			BackColor = SystemColors.Control;
-			SetStyle(ControlStyles.ResizeRedraw | ControlStyles.OptimizedDoubleBuffer, true);
+			box.BringToFront();
 
 			margins = new MarginCollection(this);
 			selection = new Selection(this);
@@ -40,13 +42,9 @@ namespace ScintillaNet
 			configurationManager = new ConfigurationManager(this);
 		} // ctor
 
-		/// <summary>Paints the line numbers into margin 0 (the left padding).</summary>
-		protected override void OnPaint(PaintEventArgs e)
+		/// <summary>Paints the line numbers into the margins left of the text.</summary>
+		private void PaintLineNumbers(object sender, PaintEventArgs e)
 		{
-			base.OnPaint(e);
-			if (Padding.Left == 0)
-				return;
-
 			int iLine = box.GetLineFromCharIndex(box.GetCharIndexFromPosition(Point.Empty));
 			int iLines = box.Lines.Length;
 			using (StringFormat fmt = new StringFormat { Alignment = StringAlignment.Far })
@@ -56,10 +54,10 @@ namespace ScintillaNet
 					int y = box.GetPositionFromCharIndex(box.GetFirstCharIndexFromLine(iLine)).Y;
 					if (y > box.Height)
 						break;
-					e.Graphics.DrawString((iLine + 1).ToString(), box.Font, SystemBrushes.GrayText, new RectangleF(0, y, Padding.Left - 4, box.Font.Height + 2), fmt);
+					e.Graphics.DrawString((iLine + 1).ToString(), box.Font, SystemBrushes.GrayText, new RectangleF(0, y, marginPanel.Width - 4, box.Font.Height + 2), fmt);
 				}
 			}
-		} // proc OnPaint
+		} // proc PaintLineNumbers
 
 		public new bool Focus() { return box.Focus(); }
 		public new void Select() { box.Select(); }
@@ -74,6 +72,7 @@ namespace ScintillaNet
 		public ConfigurationManager ConfigurationManager { get { return configurationManager; } }
 
 		internal RichTextBox TextBox { get { return box; } }
+		internal Panel MarginPanel { get { return marginPanel; } }
 	} // class Scintilla
 
 	#endregion
@@ -122,7 +121,7 @@ namespace ScintillaNet
 			set
 			{
 				iWidth = value;
-				owner.Scintilla.Padding = new Padding(owner.TotalWidth, 0, 0, 0);
+				owner.Scintilla.MarginPanel.Width = owner.TotalWidth;
 			}
 		} // prop Width
 	} // class Margin

@@ -43,6 +43,13 @@ namespace LanvoTro.PUDataBase
 			CancelButton = cmdCancel;
 		} // ctor
 
+		/// <summary>Der Fokus steht im ersten leeren Feld.</summary>
+		protected override void OnLoad(EventArgs e)
+		{
+			base.OnLoad(e);
+			ActiveControl = txtDataSource.TextLength == 0 ? txtDataSource : txtUserName.TextLength == 0 ? txtUserName : txtPassword;
+		} // proc OnLoad
+
 		private void AddField(int iRow, string sLabel, TextBox txt)
 		{
 			Controls.Add(new Label { Text = sLabel, Location = new Point(12, 15 + iRow * 30), AutoSize = true });
