@@ -69,14 +69,14 @@ namespace System.ServiceProcess
 			return s;
 		} // func Read
 
+		/// <summary>Is the process there and not a zombie (one that has ended but that its parent has not yet reaped)?</summary>
 		private static bool IsAlive(int processId)
 		{
 			try
 			{
-				using (var p = Process.GetProcessById(processId))
-					return !p.HasExited;
+				return !File.ReadAllText("/proc/" + processId + "/stat").Contains(") Z ");
 			}
-			catch (ArgumentException)
+			catch (IOException)
 			{
 				return false;
 			}
