@@ -85,19 +85,20 @@ namespace Limilabs.Client.SMTP
 
 	public class SendMessageResult
 	{
-		internal SendMessageResult(SendMessageStatus status, string rejected)
+		private readonly string text;
+
+		internal SendMessageResult(SendMessageStatus status, string text)
 		{
 			Status = status;
-			Rejected = rejected;
+			this.text = text;
 		} // ctor
 
 		public override string ToString()
 		{
-			return Status == SendMessageStatus.Success ? "Success" : "Failure: " + Rejected;
+			return text;
 		} // func ToString
 
 		public SendMessageStatus Status { get; }
-		public string Rejected { get; }
 	} // class SendMessageResult
 
 	public class Smtp : IDisposable
@@ -135,11 +136,11 @@ namespace Limilabs.Client.SMTP
 				try
 				{
 					client.Send(m);
-					return new SendMessageResult(SendMessageStatus.Success, null);
+					return new SendMessageResult(SendMessageStatus.Success, "Success");
 				}
 				catch (SmtpFailedRecipientException e)
 				{
-					return new SendMessageResult(SendMessageStatus.Failure, e.FailedRecipient + ": " + e.Message);
+					return new SendMessageResult(SendMessageStatus.Failure, "Failure: " + e.FailedRecipient + ": " + e.Message);
 				}
 			}
 		} // func SendMessage

@@ -33,13 +33,15 @@ namespace System.ServiceProcess
 			var pid = Process.GetCurrentProcess().Id;
 			foreach (var service in services)
 			{
-				ServiceState s = null;
-				for (var i = 0; i < 120 && (s == null || s.Status != ServiceState.StartPending || s.ProcessId != pid); i++, Thread.Sleep(250))
-					s = ServiceStore.Read(service.ServiceName);
-				if (s == null || s.Status != ServiceState.StartPending || s.ProcessId != pid)
+				ServiceState s;
+				for (var i = 0; (s = ServiceStore.Read(service.ServiceName)) == null || s.Status != ServiceState.StartPending || s.ProcessId != pid; i++)
 				{
-					Console.Error.WriteLine("Cannot start service {0} from the command line or a debugger. A Windows Service must first be installed and then started with ServiceController or sc.exe.", service.ServiceName);
-					return;
+					if (i == 120)
+					{
+						Console.Error.WriteLine("Cannot start service {0} from the command line or a debugger. A Windows Service must first be installed and then started with ServiceController or sc.exe.", service.ServiceName);
+						return;
+					}
+					Thread.Sleep(250);
 				}
 				service.OnStart(new string[0]);
 				s.Status = ServiceState.Running;

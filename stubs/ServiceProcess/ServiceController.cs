@@ -1,9 +1,9 @@
 // Stand-in for ServiceController, ServiceControllerStatus and TimeoutException of System.ServiceProcess (an assembly of
 // the framework's name and identity: Mono's own ServiceController throws NotImplementedException), with the members that
 // 005, 008 and 010 call. The services are those of ServiceStore (registry keys, state files). Start runs the program of
-// the service's ImagePath as a process, whose ServiceBase.Run reports it running; a service whose ImagePath names no
-// program here (such as an instance of the SQL Server stand-in) runs without a process. Stop asks the process to stop
-// (ServiceBase.Run sees it); a service whose process has ended counts as stopped.
+// the service's ImagePath as a process without standard streams, whose ServiceBase.Run reports it running; a service
+// whose ImagePath names no program here (such as an instance of the SQL Server stand-in) runs without a process. Stop
+// asks the process to stop (ServiceBase.Run sees it); a service whose process has ended counts as stopped.
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -125,7 +125,10 @@ namespace System.ServiceProcess
 				s.Status = ServiceState.StartPending;
 				s.ProcessId = 0;
 				ServiceStore.Write(s);
-				using (var p = Process.Start(new ProcessStartInfo(program, image.Substring(Math.Min(end + 1, image.Length)).Trim()) { UseShellExecute = false }))
+				// through the shell, which gives the process no standard streams (as a service has none) and execs it under
+				// the same id; a program of .NET under mono
+				var command = (program.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) ? "mono \"" : "\"") + program + "\" " + image.Substring(Math.Min(end + 1, image.Length));
+				using (var p = Process.Start(new ProcessStartInfo("/bin/sh", "-c \"exec \\\"$0\\\" \\\"$@\\\" </dev/null >/dev/null 2>&1\" " + command) { UseShellExecute = false }))
 					s.ProcessId = p.Id;
 			}
 			else
