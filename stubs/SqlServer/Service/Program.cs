@@ -33,10 +33,15 @@ class SqlServerService : ServiceBase
 	{
 		ErrorLog("SQL Server is terminating in response to a 'stop' request from Service Control Manager.");
 	} // proc OnStop
+} // class SqlServerService
 
+// Main stands in a class of its own: Mono loads the base class of the entry point's class before it knows the program's
+// folder, so a ServiceBase there would come from its own System.ServiceProcess instead of the stand-in beside it.
+static class Program
+{
 	static void Main(string[] args)
 	{
 		string name = Array.Find(args, a => a.StartsWith("-s"));
 		ServiceBase.Run(new SqlServerService(name == null ? "MSSQLSERVER" : name.Substring(2).ToUpperInvariant()));
 	} // proc Main
-} // class SqlServerService
+} // class Program
