@@ -97,6 +97,7 @@ namespace RaldaRix.Admin
 			//
 			// logView
 			//
+			logView.ContextMenuStrip = menuRtf;
 			logView.DetectUrls = false;
 			logView.Dock = DockStyle.Fill;
 			logView.Location = new Point(0, 0);

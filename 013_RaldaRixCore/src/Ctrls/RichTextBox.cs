@@ -123,7 +123,9 @@ namespace RaldaRix.Core.Ctrls
 
 			evIdle = delegate(object sender, EventArgs e)
 			{
-				DispatchEvents();
+				// Mono raises Application.Idle on every thread with a message loop, Windows only on the subscriber's
+				if (!InvokeRequired)
+					DispatchEvents();
 			};
 		} // ctor
 
