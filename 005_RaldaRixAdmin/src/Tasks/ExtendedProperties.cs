@@ -25,6 +25,17 @@ namespace RaldaRix.Admin.Tasks
 		public string Value { get; set; }
 
 		public bool Delete { get; set; }
+
+		/// <summary>Only "true" in any letter case reads as true; written as "true" or "false" (the settings dialog's mail switches).</summary>
+		public bool ValueAsBool
+		{
+			get
+			{
+				bool result;
+				return Boolean.TryParse(Value, out result) && result;
+			}
+			set { Value = value ? "true" : "false"; }
+		} // prop ValueAsBool
 	} // class ExtendedProperty
 
 	#endregion

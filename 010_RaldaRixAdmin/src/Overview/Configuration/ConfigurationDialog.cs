@@ -17,6 +17,7 @@ using RaldaRix.Admin.UI;
 using Utils.Webservice;
 using RaldaRix.Core.Stuff;
 using RaldaRix.Admin.Instance;
+using RaldaRix.Admin.Tasks;
 
 namespace RaldaRix.Admin.Overview.Configuration
 {

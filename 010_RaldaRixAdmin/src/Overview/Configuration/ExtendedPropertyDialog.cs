@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using RaldaRix.Core.Ctrls;
+using RaldaRix.Admin.Tasks;
 using ZENVEVO.Controls;
 
 namespace RaldaRix.Admin.Overview.Configuration
