@@ -102,5 +102,34 @@ namespace Tests
 				Assert.Contains("dbcc checkdb", Fails(() => con.ExecuteNonQueryCommand("dbcc checkdb")).Message);
 			}
 		}
+
+		/// <summary>sc.exe's answer (the service program that start runs would keep a redirected output open: not read then).</summary>
+		private string Sc(string command)
+		{
+			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "sc.exe") + "\" " + command + " MSSQL$CKTWHEALTH") { UseShellExecute = false, RedirectStandardOutput = command != "start" };
+			psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "reg");
+			using (var p = Process.Start(psi))
+			{
+				string answer = command != "start" ? p.StandardOutput.ReadToEnd() : "";
+				p.WaitForExit();
+				return answer;
+			}
+		}
+
+		/// <summary>The instance's service program (sqlservr.exe) runs on the service stand-in beside it: started, another
+		/// process sees it running; stopped, it ends.</summary>
+		[Fact]
+		public void InstanceServiceStartsAndStops()
+		{
+			Sc("start");
+			string state = null;
+			for (int i = 0; i < 80 && !(state = Sc("query")).Contains("RUNNING"); i++)
+				System.Threading.Thread.Sleep(250);
+			Assert.Contains("RUNNING", state);
+			Assert.Contains("STOP_PENDING", Sc("stop"));
+			for (int i = 0; i < 80 && !(state = Sc("query")).Contains("STOPPED"); i++)
+				System.Threading.Thread.Sleep(250);
+			Assert.Contains("STOPPED", state);
+		}
 	}
 }
