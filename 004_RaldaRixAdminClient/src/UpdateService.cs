@@ -44,7 +44,7 @@ namespace RaldaRix.Admin.Client
 		public UpdateService(ILogger logFile)
 		{
 			LogFile = logFile;
-			State = ClientControlState.None;
+			State = ClientControlState.Idle;
 			Notifiers = new List<IUpdateServiceNotify>();
 
 			RemotingService = null;
@@ -603,7 +603,7 @@ namespace RaldaRix.Admin.Client
 			if (oClientVersion >= Version)
 				return State;
 			else
-				return ClientControlState.UpdateRequired;
+				return ClientControlState.Restart;
 		} // prpc Ping
 
 		#region -- Notify -------------------------------------------------------------
@@ -774,15 +774,15 @@ namespace RaldaRix.Admin.Client
 
 			switch (p.Typ)
 			{
-				case ConnectType.Windows:
+				case ConnectType.Integrated:
 					connection += "Integrated Security=true";
 					break;
-				case ConnectType.SqlServer:
+				case ConnectType.StdPassword:
 					connection += "Integrated Security=false;" +
 						"User ID=sa;" +
 						$"Password={Strs.DecryptString(AppEnv.Data.Values.GetString("Constants\\Password"))}";
 					break;
-				case ConnectType.SqlServerPassword:
+				case ConnectType.Password:
 					connection += "Integrated Security=false;" +
 						"User ID=sa;" +
 						$"Password={p.Password}";
@@ -968,7 +968,7 @@ namespace RaldaRix.Admin.Client
 						DateTime? past = GetPastDays(7);
 						if (lastBackup < past)
 						{
-							ShortCutInfo error = new ShortCutInfo(ShortCutType.StatusError,
+							ShortCutInfo error = new ShortCutInfo(ShortCutType.ServiceException,
 								"Error",
 								string.Format(Properties.Resources.noBackupSince, lastBackup.Value.ToLongDateString()),
 								Properties.Resources.checkBackup,
@@ -980,7 +980,7 @@ namespace RaldaRix.Admin.Client
 							past = GetPastDays(4);
 							if (lastBackup < past)
 							{
-								ShortCutInfo warning = new ShortCutInfo(ShortCutType.StatusWarning,
+								ShortCutInfo warning = new ShortCutInfo(ShortCutType.ServiceWarning,
 									"Warning",
 									string.Format(Properties.Resources.noBackupSince, lastBackup.Value.ToLongDateString()),
 									Properties.Resources.checkBackup,
@@ -991,7 +991,7 @@ namespace RaldaRix.Admin.Client
 					}
 					else
 					{
-						ShortCutInfo error = new ShortCutInfo(ShortCutType.StatusError,
+						ShortCutInfo error = new ShortCutInfo(ShortCutType.ServiceException,
 							"Error",
 							Properties.Resources.noBackup,
 							Properties.Resources.checkBackup,
@@ -1015,7 +1015,7 @@ namespace RaldaRix.Admin.Client
 						{
 							if (WebserviceHelper.AvailableUpdates[instance.Name].Values.Any((v) => v != null))
 							{
-								ShortCutInfo info = new ShortCutInfo(ShortCutType.StatusUpdate,
+								ShortCutInfo info = new ShortCutInfo(ShortCutType.ServiceUpdate,
 									"Update",
 									Properties.Resources.newUpdatesAvailable,
 									Properties.Resources.checkUpdates,
@@ -1032,7 +1032,7 @@ namespace RaldaRix.Admin.Client
 				LogFile.LogMsg(LogMsgType.Warning, e.ToString());
 			}
 
-			ShortCutInfo oSC = new ShortCutInfo(ShortCutType.Tool, "Onlinesupport", "Onlinesupport", "Mit diesem Programm erhalten Sie Online-Unterstützung", "Werkzeuge");
+			ShortCutInfo oSC = new ShortCutInfo(ShortCutType.ServiceProgram, "Onlinesupport", "Onlinesupport", "Mit diesem Programm erhalten Sie Online-Unterstützung", "Werkzeuge");
 			oSC.Command = "TeamViewerQS.exe";
 			oSC.Icon = null;
 			shortCuts.Add(oSC);
@@ -1041,7 +1041,7 @@ namespace RaldaRix.Admin.Client
 			{
 				if (!Utils.Prerequisit.PrerequisitHelper.IsFramework40Installed())
 				{
-					ShortCutInfo warning = new ShortCutInfo(ShortCutType.StatusWarning,
+					ShortCutInfo warning = new ShortCutInfo(ShortCutType.ServiceWarning,
 						"Warning",
 						Properties.Resources.noFrameworkInstalled,
 						Properties.Resources.noFrameworkInstalledDescription,
@@ -1062,7 +1062,7 @@ namespace RaldaRix.Admin.Client
 			if (string.IsNullOrEmpty(color))
 				return;
 
-			ShortCutInfo ss = new ShortCutInfo(ShortCutType.Link,
+			ShortCutInfo ss = new ShortCutInfo(ShortCutType.None,
 				"InstanceColor", null, null, null);
 			ss.Param = color;
 			ss.Visible = false;
@@ -1229,7 +1229,7 @@ namespace RaldaRix.Admin.Client
 				// Updateliste aufbauen für zum löschen
 				List<UpdateEntry> lst = new List<UpdateEntry>();
 				foreach (NeoXmlNode x in xml.Find("module"))
-					lst.Add(new UpdateEntry(UpdateType.Removed, x, new Version(), diBaseInstance));
+					lst.Add(new UpdateEntry(UpdateType.Remove, x, new Version(), diBaseInstance));
 
 				UpdateModules(lst, xml, null, ii);
 
@@ -1328,7 +1328,7 @@ namespace RaldaRix.Admin.Client
 					xmlFound.SetAttributeAsString("name", (string)dr["Name"]);
 
 					LogFile.LogMsg(LogMsgType.Information, "[{0}] Install new Modul {1} ({2}, {3})", sInstance, (string)dr["Name"], guidID, version);
-					oUpts.Add(new UpdateEntry(UpdateType.Installed, xmlFound, version, diBaseInstance));
+					oUpts.Add(new UpdateEntry(UpdateType.Install, xmlFound, version, diBaseInstance));
 				}
 				else
 				{
@@ -1338,7 +1338,7 @@ namespace RaldaRix.Admin.Client
 						xmlFound.SetAttributeAsString("name", (string)dr["Name"]);
 
 						LogFile.LogMsg(LogMsgType.Information, "[{0}] Update Modul {1} ({2}, {3})", sInstance, (string)dr["Name"], guidID, version);
-						oUpts.Add(new UpdateEntry(UpdateType.Updated, xmlFound, version, diBaseInstance));
+						oUpts.Add(new UpdateEntry(UpdateType.Update, xmlFound, version, diBaseInstance));
 					}
 				}
 				lstFound.Add(guidID);
@@ -1358,7 +1358,7 @@ namespace RaldaRix.Admin.Client
 					xmlFound.SetAttributeAsType<Guid>("id", guidDistId);
 
 					LogFile.LogMsg(LogMsgType.Information, "[{0}] Install new Modul {1} ({2}, {3})", sInstance, "Verteilung Arbeitsstationen", guidDistId, version);
-					oUpts.Add(new UpdateEntry(UpdateType.Installed, xmlFound, version, diBaseInstance));
+					oUpts.Add(new UpdateEntry(UpdateType.Install, xmlFound, version, diBaseInstance));
 				}
 				else
 				{
@@ -1366,7 +1366,7 @@ namespace RaldaRix.Admin.Client
 					if (ReadCurrentVersion(xmlFound) != version)
 					{
 						LogFile.LogMsg(LogMsgType.Information, "[{0}] Update Modul {1} ({2}, {3})", sInstance, "Verteilung Arbeitsstationen", guidDistId, version);
-						oUpts.Add(new UpdateEntry(UpdateType.Updated, xmlFound, version, diBaseInstance));
+						oUpts.Add(new UpdateEntry(UpdateType.Update, xmlFound, version, diBaseInstance));
 					}
 				}
 				lstFound.Add(guidDistId);
@@ -1380,7 +1380,7 @@ namespace RaldaRix.Admin.Client
 				if (lstFound.IndexOf(guidId) == -1)
 				{
 					LogFile.LogMsg(LogMsgType.Information, "[{0}] Remove Modul {1} ({2})", sInstance, xmlModule.GetAttributeAsString("name", ""), guidId);
-					oUpts.Add(new UpdateEntry(UpdateType.Removed, xmlModule, new Version(), diBaseInstance));
+					oUpts.Add(new UpdateEntry(UpdateType.Remove, xmlModule, new Version(), diBaseInstance));
 				}
 			}
 		} // proc SearchForUpdateEntries
@@ -1456,7 +1456,7 @@ namespace RaldaRix.Admin.Client
 				LogFile.LogMsg(LogMsgType.Information, "[{0}] Update Config", oInst.Name);
 				foreach (UpdateEntry upt in oUpdates)
 				{
-					if (upt.Type == UpdateType.Removed)
+					if (upt.Type == UpdateType.Remove)
 						upt.Xml.Delete();
 					else
 					{

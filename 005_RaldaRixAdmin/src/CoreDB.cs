@@ -397,6 +397,14 @@ namespace RaldaRix.Admin
 			}
 		}
 
+		/// <summary>Ende der letzten fehlerfreien vollständigen Sicherung (Core.dbo.Backups), null ohne eine.</summary>
+		public static DateTime? GetLastBackupSuccess(this DBCon oCon)
+		{
+			using (DbCommand cmd = oCon.CreateCommand("select top 1 Finish from Core.dbo.Backups where Type = 'B' and Finish is not null and Error is null order by Start desc"))
+			using (DbDataReader dbr = cmd.ExecuteReader(CommandBehavior.SingleRow))
+				return dbr.Read() ? dbr.GetDateTime(0) : (DateTime?)null;
+		} // func GetLastBackupSuccess
+
 		public static Stream FileLoad(this DBCon oCon, string sFileName)
 		{
 			return new FileLoadStream(oCon, sFileName);

@@ -38,7 +38,7 @@ namespace RaldaRix.Admin.Client
 			ClientStatusText = String.Empty;
 			ServiceStatusText = String.Empty;
 			NotifierToken = -1;
-			ServiceState = ClientControlState.Uninitialized;
+			ServiceState = ClientControlState.Idle;
 			CurrentInstance = null;
 			BlockedFileDialog = null;
 			ShortcutFormat = new StringFormat(StringFormatFlags.LineLimit);
@@ -91,7 +91,7 @@ namespace RaldaRix.Admin.Client
 
 		public Point Dimension
 		{
-			get { return (Point)AppEnv.Data.Values[@"Client\Dimension"]; }
+			get { return (Point)(AppEnv.Data.Values[@"Client\Dimension"] ?? new Point(Width, Height)); } // erster Start: Größe des Designers
 			set { AppEnv.Data.Values[@"Client\Dimension"] = value; }
 		}
 
@@ -330,7 +330,7 @@ namespace RaldaRix.Admin.Client
 		{
 			get
 			{
-				if (ServiceState == ClientControlState.Uninitialized)
+				if (ServiceState == ClientControlState.Idle)
 					return InternState;
 				else
 					return ClientState.Busy;
@@ -498,7 +498,7 @@ namespace RaldaRix.Admin.Client
 					try
 					{
 						ClientControlState iState = UpdateService.Ping(ProgramVersion);
-						if (iState == ClientControlState.NeedRestart)
+						if (iState == ClientControlState.Restart)
 							RestartApplication();
 						else
 							OnStatusChanged(iState);
@@ -890,7 +890,7 @@ namespace RaldaRix.Admin.Client
 		{
 			ShortCutInfo[] sret = null;
 			Exception eTmp = null;
-			CallServiceProcedure(() => sret = UpdateService.GetShortCuts(sInstanceName, ref eTmp), Properties.Resources.rsQueryGetShortCuts);
+			CallServiceProcedure(() => sret = UpdateService.GetShortCuts(sInstanceName, out eTmp), Properties.Resources.rsQueryGetShortCuts);
 			eLast = eTmp;
 			return sret;
 		} // func GetShortCuts
@@ -1018,7 +1018,7 @@ namespace RaldaRix.Admin.Client
 		{
 			if (IsExpertMode)
 			{
-				var newItem = new ShortCutInfo(ShortCutType.Run, "PUDataBase", "PUDataBase",
+				var newItem = new ShortCutInfo(ShortCutType.Program, "PUDataBase", "PUDataBase",
 				"Startet den Direktzugriff auf die Datenbank", "Experte");
 
 				newItem.Command = String.Format("\"{0} \" /instance:\"{1}\"  /username:\"sa\"",
@@ -1032,7 +1032,7 @@ namespace RaldaRix.Admin.Client
 		private void AddUpdate(ShortCutInfo[] aShortCuts)
 		{
 			var updates = from ShortCutInfo s in aShortCuts
-						  where s.Type == ShortCutType.Download
+						  where s.Type == ShortCutType.ServiceUpdate
 						  select s;
 			if (updates.Any())
 			{
@@ -1177,15 +1177,15 @@ namespace RaldaRix.Admin.Client
 			// Spezielle Aktionen
 			switch (shortcutInfo.Type)
 			{
-				case ShortCutType.Information:
+				case ShortCutType.ServiceInformation:
 					item.ForeColor = Color.Black; item.ImageIndex = InformationIndex; break;
-				case ShortCutType.Warning:
+				case ShortCutType.ServiceWarning:
 					item.ForeColor = Color.OrangeRed; item.ImageIndex = WarningIndex; break;
-				case ShortCutType.Error:
+				case ShortCutType.ServiceException:
 					item.ForeColor = Color.Red; item.ImageIndex = ErrorIndex; break;
-				case ShortCutType.Download:
+				case ShortCutType.ServiceUpdate:
 					item.ForeColor = Color.Black; item.ImageIndex = DownloadIndex; break;
-				case ShortCutType.Start:
+				case ShortCutType.ServiceProgram:
 					item.ForeColor = Color.Black; item.ImageIndex = LoadIcon(Application.StartupPath, shortcutInfo, false); break;
 				default:
 					// Normale shortcut
@@ -1248,7 +1248,7 @@ namespace RaldaRix.Admin.Client
 			string sReturn;
 			using (var pwd = new ConnectClientWindow())
 			{
-				pwd.LoginType = ConnectType.AutomaticDomain;
+				pwd.LoginType = ConnectType.Integrated;
 				while (true)
 				{
 					if (!String.IsNullOrEmpty(sDataSource))
@@ -1258,16 +1258,17 @@ namespace RaldaRix.Admin.Client
 							sReturn = AddInstance(new ConnectData(pwd.LoginType, sDataSource, pwd.Password));
 							break;
 						}
-						catch (System.Data.SqlClient.SqlException oSqlEx)
+						catch (Exception oEx) when (oEx.GetBaseException() is System.Data.SqlClient.SqlException) // der Dienst meldet den Anmeldefehler als innere Exception
 						{
+							var oSqlEx = (System.Data.SqlClient.SqlException)oEx.GetBaseException();
 							if (oSqlEx.Number == 18456 || oSqlEx.Number == 18452) //Anmeldefehler behandeln
 							{
-								if (pwd.LoginType == ConnectType.SQLServer)
-									pwd.LoginType = ConnectType.AutomaticDomain;
-								else if (pwd.LoginType == ConnectType.AutomaticDomain)
-									pwd.LoginType = ConnectType.ManuellDomain;
+								if (pwd.LoginType == ConnectType.StdPassword)
+									pwd.LoginType = ConnectType.Integrated;
+								else if (pwd.LoginType == ConnectType.Integrated)
+									pwd.LoginType = ConnectType.Password;
 								else
-									pwd.LoginType = ConnectType.SQLServer;
+									pwd.LoginType = ConnectType.StdPassword;
 							}
 							else StdExceptionHandler(oSqlEx, Properties.Resources.rseInstanceAddFailure);
 						}
@@ -1373,7 +1374,7 @@ namespace RaldaRix.Admin.Client
 				}
 				else
 				{
-					sProcess = sCommandLine.Substring(1, i - 2);
+					sProcess = sCommandLine.Substring(1, i - 1);
 					sArguments = sCommandLine.Substring(i + 1);
 				}
 			}
@@ -1589,14 +1590,14 @@ namespace RaldaRix.Admin.Client
 				Mutex mtx;
 				switch (shortCut.Type)
 				{
-					case ShortCutType.Download:
+					case ShortCutType.ServiceUpdate:
 						var fileName = GetLanvoTroFileName();
 						if (!string.IsNullOrEmpty(fileName))
 							Process.Start(fileName).Dispose();
 						break;
 
 					// Starte die zugehörige Applikation
-					case ShortCutType.Start:
+					case ShortCutType.ServiceProgram:
 						string file;
 
 						file = Path.Combine(Application.StartupPath, shortCut.Command);
@@ -1889,7 +1890,7 @@ namespace RaldaRix.Admin.Client
 				return (FileBlockedReturn)Invoke(new Func<int, FileBlockedReturn>(OnFileBlockedState), iWait);
 
 			if (BlockedFileDialog == null) // Wenn in OnFileBlockedEnd() aufgerufen, wird BlockedFileDialog auf NULL gesetzt und der Vorgang bricht mit Ignore ab.
-				return FileBlockedReturn.Ignore;
+				return FileBlockedReturn.None;
 
 			BlockedFileDialog.SetWaitTime(iWait);
 			return BlockedFileDialog.ReturnValue;
@@ -1908,6 +1909,7 @@ namespace RaldaRix.Admin.Client
 				// Der Dialog kann jederzeit geschlossen werden, da hier nur der Aktualisierungsvorgang beendet wird
 				BlockedFileDialog.Dispose();
 				BlockedFileDialog.Close();
+				BlockedFileDialog = null;
 			}
 		}
 
@@ -2194,7 +2196,7 @@ namespace RaldaRix.Admin.Client
 				ShortCutInfo info = shortcutListView.FocusedItem.Tag as ShortCutInfo;
 				if (info != null)
 				{
-					if (info.Type != ShortCutType.Run)
+					if (info.Type != ShortCutType.Program)
 						return;
 
 					shortcutsContextMenu.Show(Control.MousePosition);

@@ -12,6 +12,10 @@ namespace RaldaRix.Admin.Client.Stuff
         /// <summary>Auf Befehl wartend, oder bereit</summary>
         Idle,
         /// <summary>Client konnte keine Verbindung aufbauen</summary>
-        NoServiceConnectionAvailable
+        NoServiceConnectionAvailable,
+        /// <summary>Noch nicht bestimmt (vor der ersten Abfrage)</summary>
+        Unknown,
+        /// <summary>Die Verbindung wird vorbereitet</summary>
+        Uninitialized
     } // enum ClientState
 }

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Threading;
 using RaldaRix.Admin;
 using RaldaRix.Core;
 using RaldaRix.Core.Data;
@@ -124,6 +126,33 @@ namespace Utils.Webservice
 				return dt;
 			}
 		} // func ModulList
+
+		/// <summary>Hat Module.dbo.Version die Spalte UpdateReported (gemeldete Updates)?</summary>
+		public static bool HasUpdateReportedColumn(DBCon con)
+		{
+			using (DbCommand cmd = con.CreateCommand("select top 0 * from Module.dbo.Version"))
+			using (DbDataReader r = cmd.ExecuteReader())
+			{
+				for (int i = 0; i < r.FieldCount; i++)
+					if (String.Compare(r.GetName(i), "UpdateReported", true) == 0)
+						return true;
+				return false;
+			}
+		} // func HasUpdateReportedColumn
+
+		// -- regelmäßige Updatesuche des Client-Dienstes --
+		/// <summary>Verzögerung der ersten Suche nach dem Start (Einstellung Update\InitialDelay in Sekunden, sonst 5 Minuten).</summary>
+		public static TimeSpan InitialDelay { get { int i = AppEnv.Data.Values.GetInt32("Update\\InitialDelay"); return TimeSpan.FromSeconds(i > 0 ? i : 300); } }
+		/// <summary>Abstand der Suchen.</summary>
+		public static readonly TimeSpan LongIntervalTime = TimeSpan.FromDays(1);
+		/// <summary>Abstand der Wiederholungen ohne Verbindung zum Webservice.</summary>
+		public static readonly TimeSpan ShortIntervalTime = TimeSpan.FromHours(1);
+		/// <summary>Wiederholungen ohne Verbindung, bevor wieder LongIntervalTime gilt.</summary>
+		public const int MaxDailyRetries = 12;
+		public static int DailyRetries { get; set; }
+		public static Timer WebserviceQueryTimer { get; set; }
+		/// <summary>Gefundene Updates: Instanz → Produkt → neue Version (null ohne Update).</summary>
+		public static readonly Dictionary<string, Dictionary<string, string>> AvailableUpdates = new Dictionary<string, Dictionary<string, string>>();
 
 		public static string WebserviceUser { get { return GetValue("WebserviceUser"); } }
 		public static string WebservicePassword { get { return Strs.DecryptString(GetValue("WebservicePassword")); } }
