@@ -42,6 +42,12 @@ namespace SqlServerStandIn
 			return 0;
 		} // func Change
 
+		private static object GetCurrVersion(Batch b, IDictionary<string, object> a)
+		{
+			a["@db"] = b.Database;
+			return First(b.Query("select ifnull(max(v.ScriptVersion), 0) from Module.dbo.Version v join Module.dbo.Modul m on m.ID = v.ModulID where m.DatabaseName = @db and v.UpdateEnde is not null", a));
+		} // func GetCurrVersion
+
 		private static readonly Dictionary<string, Procedure> procedures = new Dictionary<string, Procedure>(StringComparer.OrdinalIgnoreCase)
 		{
 			["sp_addextendedproperty"] = new Procedure(new[] { "@name", "@value" }, (b, a) =>
@@ -60,6 +66,11 @@ namespace SqlServerStandIn
 				Change(b, a, "update sys.configurations set value = @value where name like '%' || @name || '%'", 15123, "The configuration option '{0}' does not exist, or it may be an advanced option.")),
 
 			["Core.GetConfigStr"] = new Procedure(new[] { "@sID" }, (b, a) => First(b.Query("select Value from Core.dbo.Config where ID = @sID", a))),
+			["Core.ConfigSet"] = new Procedure(new[] { "@sID", "@sValue" }, (b, a) =>
+			{
+				b.Run("delete from Core.dbo.Config where ID = @sID; insert into Core.dbo.Config (ID, Value) values (@sID, @sValue)", a);
+				return 0;
+			}),
 			["Core.RollbackPending"] = new Procedure(new string[0], (b, a) =>
 				Convert.ToInt32(First(b.Query("select count(*) from Core.dbo.Config where ID = 'RollbackPending' and Value = 'true'", a))) > 0),
 			// the modules as a tree: each one followed by its children (ParentID of the roots is the empty guid)
@@ -72,6 +83,16 @@ namespace SqlServerStandIn
 					"where ifnull(@lOnlyActive, 0) = 0 or m.Active = 1 order by tree.Path", a);
 				return 0;
 			}),
+			["Module.ModulInstalled"] = new Procedure(new[] { "@guidID" }, (b, a) =>
+				Convert.ToInt32(First(b.Query("select count(*) from Module.dbo.Modul where ID = @guidID", a))) > 0),
+			["Module.ModulExtraClear"] = new Procedure(new[] { "@guidModulID" }, (b, a) =>
+			{
+				b.Run("delete from Module.dbo.ModulExtra where ModulID = @guidModulID", a);
+				return 0;
+			}),
+			// the script version of the product whose database this is, as its updates recorded it
+			["Module.GetCurrVersion"] = new Procedure(new string[0], GetCurrVersion),
+			["DistributeClients.GetCurrVersion"] = new Procedure(new string[0], GetCurrVersion),
 			["Module.CronDefList"] = new Procedure(new string[0], (b, a) =>
 			{
 				b.Run("select ID, Name, Active from Module.dbo.CronDef order by Name", a);

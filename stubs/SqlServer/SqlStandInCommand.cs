@@ -85,11 +85,14 @@ namespace SqlServerStandIn
 	{
 		private static readonly Regex tokenizer = new Regex(@"\s+|--[^\n]*|/\*[\s\S]*?\*/|[Nn]?'(?:[^']|'')*'|\[(?:[^\]]|\]\])*\]|""(?:[^""]|"""")*""|@@?\w+|[\p{L}_#][\w$#@]*|\d+(?:\.\d+)?|<>|!=|<=|>=|\S");
 		private static readonly string[] serverViews = { "databases", "configurations", "dm_exec_sessions" };
+		private static readonly string[] statementWords = { "select", "insert", "update", "delete", "create", "drop", "exec", "execute", "use" };
 		private static readonly string[] textTypes = { "uniqueidentifier", "nvarchar", "varchar", "nchar", "char", "sysname", "ntext", "text" };
 
 		private readonly SqlStandInConnection con;
 		public readonly List<DataTable> Tables = new List<DataTable>();
 		public int Affected;
+		/// <summary>Database of the procedure that runs.</summary>
+		public string Database;
 
 		public Batch(SqlStandInConnection con)
 		{
@@ -112,6 +115,14 @@ namespace SqlServerStandIn
 				}
 		} // proc Run
 
+		private DataTable Query(List<string> tokens, IDictionary<string, object> args)
+		{
+			Sqlite(Translate(tokens, false), args, String.Concat(tokens).Trim());
+			DataTable t = Tables.Last();
+			Tables.RemoveAt(Tables.Count - 1);
+			return t;
+		} // func Query
+
 		/// <summary>Runs T-SQL and returns its first result set without keeping it (for procedures).</summary>
 		public DataTable Query(string tsql, IDictionary<string, object> args)
 		{
@@ -133,6 +144,15 @@ namespace SqlServerStandIn
 				case "exec":
 				case "execute":
 					ExecText(sig, args);
+					break;
+				case "if":
+					// if <condition> <statement>: the condition ends at the first statement word outside parentheses
+					int depth = 0, k = t.IndexOf(sig[0]) + 1;
+					for (; k < t.Count && (depth > 0 || !statementWords.Contains(t[k].ToLowerInvariant())); k++)
+						depth += t[k] == "(" ? 1 : t[k] == ")" ? -1 : 0;
+					var test = new List<string> { "select case when " }.Concat(t.GetRange(t.IndexOf(sig[0]) + 1, k - t.IndexOf(sig[0]) - 1)).Concat(new[] { " then 1 else 0 end" }).ToList();
+					if (Convert.ToInt32(Query(test, args).Rows[0][0]) == 1 && k < t.Count)
+						Statement(t.GetRange(k, t.Count - k), args);
 					break;
 				case "reconfigure":
 					Run("update sys.configurations set value_in_use = value", args);
@@ -279,6 +299,7 @@ namespace SqlServerStandIn
 					args[proc.Parameters[i]] = positional[i];
 				else if (!args.ContainsKey(proc.Parameters[i]))
 					args[proc.Parameters[i]] = DBNull.Value;
+			Database = db;
 			return proc.Body(this, args) ?? 0;
 		} // func Exec
 
@@ -353,7 +374,7 @@ namespace SqlServerStandIn
 					sb.Append("('Microsoft SQL Server (SQLite stand-in) ' || (select value from " + Master + ".srv_properties where name = 'ProductVersion'))");
 				else if (l == "top" && Next(t, i) > 0 && Char.IsDigit(t[Next(t, i)][0]))
 					limit = t[i = Next(t, i)];
-				else if (l == "serverproperty" || l == "databasepropertyex")
+				else if (l == "serverproperty" || l == "databasepropertyex" || l == "db_id" || l == "object_id")
 				{
 					// name ( args ): the arguments up to the closing parenthesis, split at top-level commas
 					var argv = new List<List<string>> { new List<string>() };
@@ -367,7 +388,15 @@ namespace SqlServerStandIn
 							argv.Last().Add(t[j]);
 					}
 					i = j;
-					if (l == "serverproperty")
+					if (l == "db_id")
+						sb.Append("(select database_id from " + Master + ".srv_databases where dbname = " + Translate(argv[0], false) + ")");
+					else if (l == "object_id")
+					{
+						// 'db.schema.name' or 'schema.name' or 'name': the object's row in the SQLite catalogue of its database
+						string[] parts = String.Concat(argv[0]).Trim().Trim('\'').Split('.').Select(Name).ToArray();
+						sb.Append("(select rowid from " + (parts.Length == 3 ? con.Schema(parts[0]) : "main") + ".sqlite_master where name = '" + parts.Last().Replace("'", "''") + "' collate nocase)");
+					}
+					else if (l == "serverproperty")
 						sb.Append("(select value from " + Master + ".srv_properties where name = " + Translate(argv[0], false) + ")");
 					else if (argv.Count == 2 && String.Concat(argv[1]).Trim().ToUpperInvariant() == "'STATUS'")
 						sb.Append("(select state_desc from " + Master + ".srv_databases where dbname = (" + Translate(argv[0], false) + "))");

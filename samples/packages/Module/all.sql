@@ -1,0 +1,16 @@
+-- Systemdatenbank Module: die installierten Produkte (Module.dbo.ModulList, RegisterModul, ModulInstalled), ihre
+-- Aktualisierungen (UpdateStart, UpdateEnd), Zusatzdateien (ModulExtraPath, ModulExtraClear), Lizenzen und periodischen Aufgaben
+if db_id('Module') is null create database Module
+GO
+use Module
+GO
+if object_id('dbo.Modul') is null create table dbo.Modul (ID uniqueidentifier not null primary key, ParentID uniqueidentifier not null, Name nvarchar(256) not null, Beschreibung nvarchar(1000) null, DatabaseName nvarchar(128) null, Hidden bit not null default 0, Icon varbinary(max) null, Version nvarchar(50) null, ScriptVersion int null, Datum datetime null, Active bit not null default 1)
+GO
+if object_id('dbo.Version') is null create table dbo.Version (Id int not null primary key, ModulID uniqueidentifier not null, Nummer nvarchar(50) not null, ScriptVersion int null, UpdateStart datetime null, UpdateEnde datetime null, UpdateReported bit not null default 0)
+GO
+if object_id('dbo.ModulExtra') is null create table dbo.ModulExtra (ModulID uniqueidentifier not null, Section nvarchar(20) not null, Name nvarchar(256) not null, FullPath nvarchar(1024) not null)
+GO
+if object_id('dbo.Lizenz') is null create table dbo.Lizenz (ModulID uniqueidentifier not null primary key, LizenzNehmer nvarchar(256) null, Lizenz nvarchar(4000) null)
+GO
+if object_id('dbo.CronDef') is null create table dbo.CronDef (ID uniqueidentifier not null primary key, Name nvarchar(256) not null, Description nvarchar(1000) null, Barrier datetime null, Active bit not null default 0)
+GO
