@@ -9,7 +9,7 @@ using System.Data;
 
 namespace SqlServerStandIn
 {
-	internal sealed class Procedure
+	internal sealed partial class Procedure
 	{
 		public readonly string[] Parameters;
 		public readonly Func<Batch, IDictionary<string, object>, object> Body;
@@ -24,7 +24,8 @@ namespace SqlServerStandIn
 		public static Procedure Find(string database, string name)
 		{
 			Procedure p;
-			return procedures.TryGetValue(name.StartsWith("sp_", StringComparison.OrdinalIgnoreCase) ? name : database + "." + name, out p) ? p : null;
+			string key = name.StartsWith("sp_", StringComparison.OrdinalIgnoreCase) ? name : database + "." + name;
+			return procedures.TryGetValue(key, out p) || moduleProcedures.TryGetValue(key, out p) ? p : null;
 		} // func Find
 
 		private static object First(DataTable t)
@@ -77,9 +78,9 @@ namespace SqlServerStandIn
 			["Module.ModulList"] = new Procedure(new[] { "@lOnlyActive" }, (b, a) =>
 			{
 				b.Run("with recursive tree (ID, Path) as (" +
-					"select ID, Name from Module.dbo.Modul where ParentID = '00000000-0000-0000-0000-000000000000' " +
-					"union all select m.ID, tree.Path || '/' || m.Name from Module.dbo.Modul m join tree on m.ParentID = tree.ID) " +
-					"select m.ID, m.ParentID, m.Name, m.Beschreibung, m.Version, m.ScriptVersion, m.Datum, m.Icon from tree join Module.dbo.Modul m on m.ID = tree.ID " +
+					"select ID, Name from Module.dbo.Modul where ParentID = '00000000-0000-0000-0000-000000000000' or ParentID = ID " +
+					"union all select m.ID, tree.Path || '/' || m.Name from Module.dbo.Modul m join tree on m.ParentID = tree.ID and m.ID <> m.ParentID) " +
+					"select m.ID, m.ParentID, m.Name, m.Beschreibung, m.DatabaseName, m.Hidden, m.Version, m.ScriptVersion, m.Datum, m.Icon from tree join Module.dbo.Modul m on m.ID = tree.ID " +
 					"where ifnull(@lOnlyActive, 0) = 0 or m.Active = 1 order by tree.Path", a);
 				return 0;
 			}),

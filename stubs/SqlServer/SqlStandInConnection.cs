@@ -23,6 +23,7 @@ namespace SqlServerStandIn
 		public override DbCommand CreateCommand() { return new SqlStandInCommand(); }
 		public override DbParameter CreateParameter() { return new SqlStandInParameter(); }
 		public override DbConnectionStringBuilder CreateConnectionStringBuilder() { return new DbConnectionStringBuilder(); }
+		public override DbCommandBuilder CreateCommandBuilder() { return new SqlStandInCommandBuilder(); }
 	} // class SqlStandInFactory
 
 	#endregion

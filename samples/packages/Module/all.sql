@@ -14,3 +14,5 @@ if object_id('dbo.Lizenz') is null create table dbo.Lizenz (ModulID uniqueidenti
 GO
 if object_id('dbo.CronDef') is null create table dbo.CronDef (ID uniqueidentifier not null primary key, Name nvarchar(256) not null, Description nvarchar(1000) null, Barrier datetime null, Active bit not null default 0)
 GO
+if object_id('dbo.ModulBefehl') is null create table dbo.ModulBefehl (ModulID uniqueidentifier not null, Name nvarchar(20) not null, Titel nvarchar(100) not null, Beschreibung nvarchar(1000) null, Task nvarchar(1000) not null, NeedCollect bit not null default 0, Expert bit not null default 0, primary key (ModulID, Name))
+GO

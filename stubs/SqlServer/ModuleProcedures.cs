@@ -1,0 +1,115 @@
+// Stand-in for the procedures of the product's module management that the admin program's module
+// jobs call: Module.dbo.UpdateStart/UpdateEnd (the update records in Module.dbo.Version),
+// RegisterModul (Module.dbo.Modul), ModulExtraPath/ModulExtraList (the files of a module in
+// Module.dbo.ModulExtra, kept in the folder Extra beside the instance's databases), ModulBefehlList/
+// ModulBefehl (the module commands in Module.dbo.ModulBefehl), and Core.dbo.FileLength/FileLoad
+// (a file of the server, in blocks); and for SqlCommandBuilder.DeriveParameters, which asks the
+// server for the parameters of a procedure.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+
+namespace SqlServerStandIn
+{
+	internal sealed partial class Procedure
+	{
+		private const int blockSize = 65536;
+
+		private static readonly Dictionary<string, Procedure> moduleProcedures = new Dictionary<string, Procedure>(StringComparer.OrdinalIgnoreCase)
+		{
+			// a new update record; the last script version is that of the module's finished updates
+			["Module.UpdateStart"] = new Procedure(new[] { "@guidModulID", "@sNumber", "@iID", "@iLastVersion" }, (b, a) =>
+			{
+				a["@iLastVersion"] = First(b.Query("select ifnull(max(ScriptVersion), 0) from Module.dbo.Version where ModulID = @guidModulID and UpdateEnde is not null", a));
+				b.Run("insert into Module.dbo.Version (Id, ModulID, Nummer, UpdateStart) values ((select ifnull(max(Id), 0) + 1 from Module.dbo.Version), @guidModulID, @sNumber, current_timestamp)", a);
+				a["@iID"] = First(b.Query("select max(Id) from Module.dbo.Version", a));
+				return 0;
+			}),
+			["Module.UpdateEnd"] = new Procedure(new[] { "@iID", "@iNewVersion" }, (b, a) =>
+			{
+				b.Run("update Module.dbo.Version set ScriptVersion = @iNewVersion, UpdateEnde = current_timestamp where Id = @iID;" +
+					"update Module.dbo.Modul set Version = (select Nummer from Module.dbo.Version where Id = @iID), ScriptVersion = @iNewVersion, Datum = current_timestamp where ID = (select ModulID from Module.dbo.Version where Id = @iID)", a);
+				return 0;
+			}),
+			// the module with the version of its last finished update
+			["Module.RegisterModul"] = new Procedure(new[] { "@guidID", "@guidParentID", "@sName", "@sBeschreibung", "@sDatabaseName", "@lHidden", "@bIcon" }, (b, a) =>
+			{
+				b.Run("delete from Module.dbo.Modul where ID = @guidID;" +
+					"insert into Module.dbo.Modul (ID, ParentID, Name, Beschreibung, DatabaseName, Hidden, Icon, Version, ScriptVersion, Datum, Active) " +
+					"select @guidID, @guidParentID, @sName, @sBeschreibung, @sDatabaseName, ifnull(@lHidden, 0), @bIcon, v.Nummer, v.ScriptVersion, current_timestamp, 1 " +
+					"from (select 1) x left join Module.dbo.Version v on v.Id = (select max(Id) from Module.dbo.Version where ModulID = @guidID and UpdateEnde is not null)", a);
+				return 0;
+			}),
+			// the path of a module's file: the one recorded, else a new one in the folder Extra of the instance
+			["Module.ModulExtraPath"] = new Procedure(new[] { "@guidModulID", "@sSection", "@sName", "@sFullPath" }, (b, a) =>
+			{
+				object path = First(b.Query("select FullPath from Module.dbo.ModulExtra where ModulID = @guidModulID and Section = @sSection and Name = @sName", a));
+				if (path is DBNull)
+				{
+					string master = (string)First(b.Query("select filename from sysdatabases where name = 'master'", a));
+					a["@sFullPath"] = Path.Combine(new[] { Path.GetDirectoryName(master), "Extra", ((Guid)Batch.ToDbType(a["@guidModulID"], DbType.Guid)).ToString("D"), (string)a["@sSection"] }.Concat(((string)a["@sName"]).Split('\\', '/')).ToArray());
+					b.Run("insert into Module.dbo.ModulExtra (ModulID, Section, Name, FullPath) values (@guidModulID, @sSection, @sName, @sFullPath)", a);
+				}
+				else
+					a["@sFullPath"] = path;
+				return 0;
+			}),
+			["Module.ModulExtraList"] = new Procedure(new[] { "@guidModulID", "@sSection" }, (b, a) =>
+			{
+				b.Run("select Name, FullPath from Module.dbo.ModulExtra where ModulID = @guidModulID and (@sSection is null or Section = @sSection) order by Name", a);
+				return 0;
+			}),
+			["Module.ModulBefehlList"] = new Procedure(new[] { "@guidModulID" }, (b, a) =>
+			{
+				b.Run("select Name, Titel, Beschreibung, Expert from Module.dbo.ModulBefehl where ModulID = @guidModulID order by Titel", a);
+				return 0;
+			}),
+			["Module.ModulBefehl"] = new Procedure(new[] { "@guidModulID", "@sName" }, (b, a) =>
+			{
+				b.Run("select Name, Task, NeedCollect from Module.dbo.ModulBefehl where ModulID = @guidModulID and Name = @sName", a);
+				return 0;
+			}),
+			["Core.FileLength"] = new Procedure(new[] { "@sFileName" }, (b, a) => new FileInfo((string)a["@sFileName"]).Length),
+			// the file in blocks: (length, data)
+			["Core.FileLoad"] = new Procedure(new[] { "@sFileName" }, (b, a) =>
+			{
+				var t = new DataTable();
+				t.Columns.Add("Length", typeof(int));
+				t.Columns.Add("Data", typeof(byte[]));
+				byte[] data = File.ReadAllBytes((string)a["@sFileName"]);
+				for (int i = 0; i < data.Length; i += blockSize)
+					t.Rows.Add(Math.Min(blockSize, data.Length - i), data.Skip(i).Take(blockSize).ToArray());
+				b.Tables.Add(t);
+				return 0;
+			}),
+		};
+	} // class Procedure
+
+	#region -- class SqlStandInCommandBuilder -----------------------------------------
+
+	public sealed class SqlStandInCommandBuilder : DbCommandBuilder
+	{
+		/// <summary>The parameters of the procedure that the command calls, as inputs.</summary>
+		public static void DeriveParameters(SqlStandInCommand cmd)
+		{
+			string[] parts = cmd.CommandText.Split('.');
+			Procedure proc = Procedure.Find(parts.Length >= 3 && parts[0].Length > 0 ? parts[0] : cmd.Connection.Database, parts.Last());
+			if (proc == null)
+				throw SqlServer.Error(2812, "Could not find stored procedure '{0}'.", cmd.CommandText);
+			cmd.Parameters.Clear();
+			foreach (string name in proc.Parameters)
+				cmd.Parameters.Add(new SqlStandInParameter { ParameterName = name });
+		} // proc DeriveParameters
+
+		protected override void ApplyParameterInfo(DbParameter parameter, DataRow row, StatementType statementType, bool whereClause) { }
+		protected override string GetParameterName(int parameterOrdinal) { return "@p" + parameterOrdinal; }
+		protected override string GetParameterName(string parameterName) { return "@" + parameterName; }
+		protected override string GetParameterPlaceholder(int parameterOrdinal) { return "@p" + parameterOrdinal; }
+		protected override void SetRowUpdatingHandler(DbDataAdapter adapter) { }
+	} // class SqlStandInCommandBuilder
+
+	#endregion
+}
