@@ -109,9 +109,9 @@ namespace SqlServerStandIn
 			Scalar(master, "insert or replace into srv_properties values ('ProductVersion', @p0), ('ProductLevel', 'RTM')", version);
 		} // proc SetVersion
 
-		internal static void CreateDatabase(string folder, string name)
+		internal static void CreateDatabase(string folder, string name, string file = null)
 		{
-			string file = Path.Combine(folder, name + ".db");
+			file = file ?? Path.Combine(folder, name + ".db");
 			using (DbConnection master = OpenFile(Path.Combine(folder, "master.db")))
 			{
 				if (Scalar(master, "select count(*) from srv_databases where dbname = @p0", name) is long n && n > 0)

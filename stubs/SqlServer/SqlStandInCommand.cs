@@ -157,8 +157,12 @@ namespace SqlServerStandIn
 				case "reconfigure":
 					Run("update sys.configurations set value_in_use = value", args);
 					break;
-				case "create" when sig.Count == 3 && sig[1].ToLowerInvariant() == "database":
-					con.CreateDatabase(Name(sig[2]));
+				case "create" when sig.Count >= 3 && sig[1].ToLowerInvariant() == "database":
+					// create database name [on (name = ..., filename = 'file') ...]: the first file given holds the database
+					con.CreateDatabase(Name(sig[2]), sig.Skip(3).Where(s => s.StartsWith("'") || s.StartsWith("N'")).Select(s => (string)Value(s, args)).FirstOrDefault());
+					break;
+				case "drop" when sig.Count == 3 && sig[1].ToLowerInvariant() == "database":
+					con.DropDatabase(Name(sig[2]));
 					break;
 				case "select":
 				case "insert":

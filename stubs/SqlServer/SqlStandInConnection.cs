@@ -155,10 +155,22 @@ namespace SqlServerStandIn
 			return "\"" + databaseName.Replace("\"", "\"\"") + "\"";
 		} // func Schema
 
-		internal void CreateDatabase(string name)
+		internal void CreateDatabase(string name, string file)
 		{
-			SqlServer.CreateDatabase(folder, name);
+			SqlServer.CreateDatabase(folder, name, file);
 		} // proc CreateDatabase
+
+		internal void DropDatabase(string name)
+		{
+			if (String.Compare(name, database, true) == 0)
+				throw SqlServer.Error(3702, "Cannot drop database \"{0}\" because it is currently in use.", name);
+			string file = FileOf(name);
+			if (attached.Remove(name))
+				SqlServer.Scalar(sql, "detach database \"" + name.Replace("\"", "\"\"") + "\"");
+			using (DbConnection master = SqlServer.OpenFile(Path.Combine(folder, "master.db")))
+				SqlServer.Scalar(master, "delete from srv_databases where dbname = @p0", name);
+			File.Delete(file);
+		} // proc DropDatabase
 
 		protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
 		{
