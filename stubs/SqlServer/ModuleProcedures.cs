@@ -2,9 +2,8 @@
 // jobs call: Module.dbo.UpdateStart/UpdateEnd (the update records in Module.dbo.Version),
 // RegisterModul (Module.dbo.Modul), ModulExtraPath/ModulExtraList (the files of a module in
 // Module.dbo.ModulExtra, kept in the folder Extra beside the instance's databases), ModulBefehlList/
-// ModulBefehl (the module commands in Module.dbo.ModulBefehl), and Core.dbo.FileLength/FileLoad
-// (a file of the server, in blocks); and for SqlCommandBuilder.DeriveParameters, which asks the
-// server for the parameters of a procedure.
+// ModulBefehl (the module commands in Module.dbo.ModulBefehl); and for
+// SqlCommandBuilder.DeriveParameters, which asks the server for the parameters of a procedure.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -16,8 +15,6 @@ namespace SqlServerStandIn
 {
 	internal sealed partial class Procedure
 	{
-		private const int blockSize = 65536;
-
 		private static readonly Dictionary<string, Procedure> moduleProcedures = new Dictionary<string, Procedure>(StringComparer.OrdinalIgnoreCase)
 		{
 			// a new update record; the last script version is that of the module's finished updates
@@ -70,19 +67,6 @@ namespace SqlServerStandIn
 			["Module.ModulBefehl"] = new Procedure(new[] { "@guidModulID", "@sName" }, (b, a) =>
 			{
 				b.Run("select Name, Task, NeedCollect from Module.dbo.ModulBefehl where ModulID = @guidModulID and Name = @sName", a);
-				return 0;
-			}),
-			["Core.FileLength"] = new Procedure(new[] { "@sFileName" }, (b, a) => new FileInfo((string)a["@sFileName"]).Length),
-			// the file in blocks: (length, data)
-			["Core.FileLoad"] = new Procedure(new[] { "@sFileName" }, (b, a) =>
-			{
-				var t = new DataTable();
-				t.Columns.Add("Length", typeof(int));
-				t.Columns.Add("Data", typeof(byte[]));
-				byte[] data = File.ReadAllBytes((string)a["@sFileName"]);
-				for (int i = 0; i < data.Length; i += blockSize)
-					t.Rows.Add(Math.Min(blockSize, data.Length - i), data.Skip(i).Take(blockSize).ToArray());
-				b.Tables.Add(t);
 				return 0;
 			}),
 		};
