@@ -171,6 +171,8 @@ namespace SqlServerStandIn
 		public int Affected;
 		private DbCommand current;
 		private bool cancelled;
+		/// <summary>Database of the procedure that runs.</summary>
+		public string Database;
 
 		public Batch(SqlStandInConnection con)
 		{
@@ -189,7 +191,9 @@ namespace SqlServerStandIn
 				string l = i == tokens.Count ? null : tokens[i].ToLowerInvariant();
 				// as on SQL Server, a statement keyword also begins the next statement (insert ... select, ... union select, create view ... as select go on)
 				bool next = depth == 0 && first != null && statementStarts.Contains(l) && !continuations.Contains(prev) && !(l == "select" && (first == "insert" || first == "with"));
-				if (l == null || (l == ";" && depth == 0) || next)
+				if (next && first == "if") // the statement after the if's condition belongs to it
+					first = l;
+				else if (l == null || (l == ";" && depth == 0) || next)
 				{
 					var stmt = tokens.GetRange(start, i - start);
 					if (stmt.Any(Significant))
@@ -199,8 +203,8 @@ namespace SqlServerStandIn
 				}
 				if (l != null && l != ";" && Significant(l))
 				{
+					first = first == "if" && l == "begin" && depth == 0 ? l : first ?? l;
 					depth += l == "begin" || l == "case" || l == "(" ? 1 : l == "end" || l == ")" ? -1 : 0;
-					first = first ?? l;
 					prev = l;
 				}
 			}
@@ -240,19 +244,24 @@ namespace SqlServerStandIn
 			var sig = t.Where(Significant).ToList();
 			switch (sig[0].ToLowerInvariant())
 			{
-				case "if": // if <condition> begin <statements> end
-					int b = t.FindIndex(x => x.ToLowerInvariant() == "begin"), e = t.FindLastIndex(x => x.ToLowerInvariant() == "end");
-					if (b < 0 || e < b)
-						throw SqlServer.Error(102, "The SQL Server stand-in knows only IF <condition> BEGIN ... END: {0}", String.Concat(t).Trim());
-					if (Convert.ToInt32(Query("select case when " + String.Concat(t.GetRange(1, b - 1)) + " then 1 else 0 end", args).Rows[0][0]) == 1)
-						Run(String.Concat(t.GetRange(b + 1, e - b - 1)), args);
-					break;
 				case "use":
 					con.ChangeDatabase(Name(sig[1]));
 					break;
 				case "exec":
 				case "execute":
 					ExecText(sig, args);
+					break;
+				case "if":
+					// if <condition> <statement> | if <condition> begin <statements> end: the condition ends at the first statement word outside parentheses
+					int depth = 0, c = t.IndexOf(sig[0]) + 1, k = c;
+					for (; k < t.Count && (depth > 0 || !statementStarts.Contains(t[k].ToLowerInvariant()) && t[k].ToLowerInvariant() != "begin"); k++)
+						depth += t[k] == "(" ? 1 : t[k] == ")" ? -1 : 0;
+					if (Convert.ToInt32(Query("select case when " + String.Concat(t.GetRange(c, k - c)) + " then 1 else 0 end", args).Rows[0][0]) != 1 || k == t.Count)
+						break;
+					if (t[k].ToLowerInvariant() == "begin")
+						Run(String.Concat(t.GetRange(k + 1, t.FindLastIndex(x => x.ToLowerInvariant() == "end") - k - 1)), args);
+					else
+						Statement(t.GetRange(k, t.Count - k), args);
 					break;
 				case "reconfigure":
 					Run("update sys.configurations set value_in_use = value", args);
@@ -413,6 +422,7 @@ namespace SqlServerStandIn
 					args[proc.Parameters[i]] = positional[i];
 				else if (!args.ContainsKey(proc.Parameters[i]))
 					args[proc.Parameters[i]] = DBNull.Value;
+			Database = db;
 			return proc.Body(this, args) ?? 0;
 		} // func Exec
 
@@ -490,7 +500,7 @@ namespace SqlServerStandIn
 					sb.Append("('Microsoft SQL Server (SQLite stand-in) ' || (select value from " + Master + ".srv_properties where name = 'ProductVersion'))");
 				else if (l == "top" && Next(t, i) > 0 && Char.IsDigit(t[Next(t, i)][0]))
 					limit = t[i = Next(t, i)];
-				else if (l == "serverproperty" || l == "databasepropertyex")
+				else if (l == "serverproperty" || l == "databasepropertyex" || l == "db_id" || l == "object_id")
 				{
 					// name ( args ): the arguments up to the closing parenthesis, split at top-level commas
 					var argv = new List<List<string>> { new List<string>() };
@@ -504,7 +514,15 @@ namespace SqlServerStandIn
 							argv.Last().Add(t[j]);
 					}
 					i = j;
-					if (l == "serverproperty")
+					if (l == "db_id")
+						sb.Append("(select database_id from " + Master + ".srv_databases where dbname = " + Translate(argv[0], false) + ")");
+					else if (l == "object_id")
+					{
+						// 'db.schema.name' or 'schema.name' or 'name': the object's row in the SQLite catalogue of its database
+						string[] parts = String.Concat(argv[0]).Trim().Trim('\'').Split('.').Select(Name).ToArray();
+						sb.Append("(select rowid from " + (parts.Length == 3 ? con.Schema(parts[0]) : "main") + ".sqlite_master where name = '" + parts.Last().Replace("'", "''") + "' collate nocase)");
+					}
+					else if (l == "serverproperty")
 						sb.Append("(select value from " + Master + ".srv_properties where name = " + Translate(argv[0], false) + ")");
 					else if (argv.Count == 2 && String.Concat(argv[1]).Trim().ToUpperInvariant() == "'STATUS'")
 						sb.Append("(select state_desc from " + Master + ".srv_databases where dbname = (" + Translate(argv[0], false) + "))");
