@@ -9,7 +9,7 @@ using System.Data;
 
 namespace SqlServerStandIn
 {
-	internal sealed class Procedure
+	internal sealed partial class Procedure
 	{
 		public readonly string[] Parameters;
 		public readonly Func<Batch, IDictionary<string, object>, object> Body;

@@ -90,7 +90,7 @@ namespace SqlServerStandIn
 					"create table sys_configurations (configuration_id int primary key, name nvarchar(35) collate nocase, value int, value_in_use int);" +
 					"insert into sys_configurations values (1562, 'clr enabled', 0, 0), (1580, 'filestream access level', 0, 0);" +
 					"create table srv_logins (name nvarchar(128) collate nocase primary key, type char(1), password_hash nvarchar(64));" +
-					"create table sys_dm_exec_sessions (session_id integer primary key autoincrement, program_name nvarchar(128), login_name nvarchar(128), host_process_id int);" +
+					"create table sys_dm_exec_sessions (session_id integer primary key autoincrement, program_name nvarchar(128), login_name nvarchar(128), host_process_id int, host_name nvarchar(128), is_user_process bit default 1);" +
 					"insert into sqlite_sequence (name, seq) values ('sys_dm_exec_sessions', 50);" +
 					"create table srv_properties (name nvarchar(128) collate nocase primary key, value nvarchar(4000))");
 				Scalar(c, "insert into srv_logins values ('sa', 'S', @p0)", Hash(saPassword));
@@ -119,7 +119,10 @@ namespace SqlServerStandIn
 				if (String.Compare(name, "master", true) != 0)
 					File.Delete(file);
 				using (DbConnection c = OpenFile(file))
-					Scalar(c, "create table sys_extended_properties (class int, major_id int, minor_id int, name nvarchar(128) collate nocase, value nvarchar(4000))");
+					Scalar(c, "create table sys_extended_properties (class int, major_id int, minor_id int, name nvarchar(128) collate nocase, value nvarchar(4000));" +
+						"create table sys_procedures (name nvarchar(128) collate nocase primary key, parameters nvarchar(4000), definition text);" +
+						"create view sys_objects as select name, 'P' as type from sys_procedures union all select name, case type when 'view' then 'V' else 'U' end from sqlite_master " +
+						"where type in ('table', 'view') and name not like 'sys\\_%' escape '\\' and name not like 'sqlite\\_%' escape '\\'");
 				Scalar(master, "insert into srv_databases (dbname, database_id, filename) values (@p0, (select ifnull(max(database_id), 0) + 1 from srv_databases), @p1)", name, file);
 			}
 		} // proc CreateDatabase

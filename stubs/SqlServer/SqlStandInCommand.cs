@@ -162,7 +162,7 @@ namespace SqlServerStandIn
 	{
 		private static readonly Regex tokenizer = new Regex(@"\s+|--[^\n]*|/\*[\s\S]*?\*/|[Nn]?'(?:[^']|'')*'|\[(?:[^\]]|\]\])*\]|""(?:[^""]|"""")*""|@@?\w+|[\p{L}_#][\w$#@]*|\d+(?:\.\d+)?|<>|!=|<=|>=|\S");
 		private static readonly string[] serverViews = { "databases", "configurations", "dm_exec_sessions" };
-		private static readonly string[] statementStarts = { "select", "insert", "update", "delete", "create", "drop", "use", "exec", "execute", "if" };
+		private static readonly string[] statementStarts = { "select", "insert", "update", "delete", "create", "drop", "use", "exec", "execute", "if", "return" };
 		private static readonly string[] continuations = { "union", "all", "except", "intersect", "as" };
 		private static readonly string[] textTypes = { "uniqueidentifier", "nvarchar", "varchar", "nchar", "char", "sysname", "ntext", "text" };
 
@@ -184,6 +184,12 @@ namespace SqlServerStandIn
 		public void Run(string tsql, IDictionary<string, object> args)
 		{
 			var tokens = tokenizer.Matches(tsql ?? "").Cast<Match>().Select(m => m.Value).ToList();
+			var lead = tokens.Where(Significant).Take(2).Select(x => x.ToLowerInvariant()).ToList();
+			if (lead.Count == 2 && lead[0] == "create" && (lead[1] == "procedure" || lead[1] == "proc"))
+			{
+				Statement(tokens, args); // as on SQL Server, the rest of the batch is the procedure's body
+				return;
+			}
 			int start = 0, depth = 0;
 			string first = null, prev = null;
 			for (int i = 0; i <= tokens.Count; i++)
@@ -266,6 +272,17 @@ namespace SqlServerStandIn
 				case "reconfigure":
 					Run("update sys.configurations set value_in_use = value", args);
 					break;
+				case "create" when sig[1].ToLowerInvariant() == "procedure" || sig[1].ToLowerInvariant() == "proc":
+					// create procedure [schema.]name [@parameter type, ...] as body
+					var head = sig.Take(sig.FindIndex(x => x.ToLowerInvariant() == "as")).ToList();
+					int p = head.FindIndex(2, x => x.StartsWith("@") || x == "(");
+					Procedure.Create(this, Name(head[(p < 0 ? head.Count : p) - 1]), head.Where(x => x.StartsWith("@")).ToArray(), String.Concat(t.Skip(t.FindIndex(x => x.ToLowerInvariant() == "as") + 1)));
+					break;
+				case "drop" when sig[1].ToLowerInvariant() == "procedure" || sig[1].ToLowerInvariant() == "proc":
+					Procedure.Drop(this, Name(sig.Last()));
+					break;
+				case "return":
+					throw new Procedure.Return(sig.Count > 1 ? Query("select " + String.Concat(t.Skip(t.IndexOf(sig[0]) + 1)), args).Rows[0][0] : 0);
 				case "create" when sig.Count == 3 && sig[1].ToLowerInvariant() == "database":
 					con.CreateDatabase(Name(sig[2]));
 					break;
@@ -414,7 +431,7 @@ namespace SqlServerStandIn
 			string name = parts[parts.Length - 1];
 			string db = parts.Length >= 3 && parts[0].Length > 0 ? parts[0] : con.Database;
 			con.Schema(db); // an unknown database fails with 911
-			Procedure proc = Procedure.Find(db, name);
+			Procedure proc = Procedure.Find(db, name) ?? Procedure.Stored(this, db, name);
 			if (proc == null)
 				throw SqlServer.Error(2812, "Could not find stored procedure '{0}'.", procName);
 			for (int i = 0; i < proc.Parameters.Length; i++)
@@ -458,6 +475,14 @@ namespace SqlServerStandIn
 			return t;
 		} // func Name
 
+		private static int Prev(List<string> t, int i)
+		{
+			for (i--; i >= 0; i--)
+				if (Significant(t[i]))
+					return i;
+			return -1;
+		} // func Prev
+
 		private static int Next(List<string> t, int i)
 		{
 			for (i++; i < t.Count; i++)
@@ -490,6 +515,8 @@ namespace SqlServerStandIn
 				string l = s.ToLowerInvariant();
 				if (!Significant(s))
 					sb.Append(Char.IsWhiteSpace(s[0]) ? s : " ");
+				else if ((s[0] == '\'' || (l.StartsWith("n'"))) && Prev(t, i) >= 0 && t[Prev(t, i)].ToLowerInvariant() == "like" && Regex.IsMatch(s, @"\[.\]"))
+					sb.Append(Regex.Replace(s.Substring(s.IndexOf('\'')).Replace("\\", "\\\\"), @"\[(.)\]", @"\$1")).Append(@" escape '\'"); // SQL Server's class [x] of one character
 				else if (s[0] == '\'' || (l.StartsWith("n'")))
 					sb.Append(s.Substring(s.IndexOf('\'')));
 				else if (l == "@@spid")
@@ -500,7 +527,7 @@ namespace SqlServerStandIn
 					sb.Append("('Microsoft SQL Server (SQLite stand-in) ' || (select value from " + Master + ".srv_properties where name = 'ProductVersion'))");
 				else if (l == "top" && Next(t, i) > 0 && Char.IsDigit(t[Next(t, i)][0]))
 					limit = t[i = Next(t, i)];
-				else if (l == "serverproperty" || l == "databasepropertyex" || l == "db_id" || l == "object_id")
+				else if (l == "serverproperty" || l == "databasepropertyex" || l == "db_id" || l == "object_id" || l == "datediff")
 				{
 					// name ( args ): the arguments up to the closing parenthesis, split at top-level commas
 					var argv = new List<List<string>> { new List<string>() };
@@ -514,7 +541,9 @@ namespace SqlServerStandIn
 							argv.Last().Add(t[j]);
 					}
 					i = j;
-					if (l == "db_id")
+					if (l == "datediff") // datediff(unit, start, end) in whole units
+						sb.Append("cast(round((julianday(" + Translate(argv[2], false) + ") - julianday(" + Translate(argv[1], false) + ")) * " + new Dictionary<string, int> { ["second"] = 86400, ["minute"] = 1440, ["hour"] = 24, ["day"] = 1 }[String.Concat(argv[0]).Trim().ToLowerInvariant()] + ") as integer)");
+					else if (l == "db_id")
 						sb.Append("(select database_id from " + Master + ".srv_databases where dbname = " + Translate(argv[0], false) + ")");
 					else if (l == "object_id")
 					{

@@ -89,7 +89,7 @@ namespace SqlServerStandIn
 					foreach (long pid in dead)
 						SqlServer.Scalar(master, "delete from sys_dm_exec_sessions where host_process_id = @p0", pid);
 				}
-				SqlServer.Scalar(master, "insert into sys_dm_exec_sessions (program_name, login_name, host_process_id) values (@p0, @p1, @p2)", Option("Application Name", "App") ?? ".Net SqlClient Data Provider", login, Process.GetCurrentProcess().Id);
+				SqlServer.Scalar(master, "insert into sys_dm_exec_sessions (program_name, login_name, host_process_id, host_name) values (@p0, @p1, @p2, @p3)", Option("Application Name", "App") ?? ".Net SqlClient Data Provider", login, Process.GetCurrentProcess().Id, Environment.MachineName);
 				spid = (long)SqlServer.Scalar(master, "select last_insert_rowid()");
 			}
 			ChangeDatabase(catalog);
