@@ -90,7 +90,7 @@ namespace SqlServerStandIn
 					foreach (long pid in dead)
 						SqlServer.Scalar(master, "delete from sys_dm_exec_sessions where host_process_id = @p0", pid);
 				}
-				SqlServer.Scalar(master, "insert into sys_dm_exec_sessions (program_name, login_name, host_process_id) values (@p0, @p1, @p2)", Option("Application Name", "App") ?? ".Net SqlClient Data Provider", login, Process.GetCurrentProcess().Id);
+				SqlServer.Scalar(master, "insert into sys_dm_exec_sessions (program_name, login_name, host_process_id, host_name) values (@p0, @p1, @p2, @p3)", Option("Application Name", "App") ?? ".Net SqlClient Data Provider", login, Process.GetCurrentProcess().Id, Environment.MachineName);
 				spid = (long)SqlServer.Scalar(master, "select last_insert_rowid()");
 			}
 			ChangeDatabase(catalog);
@@ -171,6 +171,21 @@ namespace SqlServerStandIn
 				SqlServer.Scalar(master, "delete from srv_databases where dbname = @p0", name);
 			File.Delete(file);
 		} // proc DropDatabase
+
+		/// <summary>Schema collection "Databases" as SqlClient gives it (database_name, dbid, create_date).</summary>
+		public override DataTable GetSchema(string collectionName)
+		{
+			if (String.Compare(collectionName, "Databases", true) != 0)
+				return base.GetSchema(collectionName);
+			var t = new DataTable("Databases");
+			using (DbCommand cmd = sql.CreateCommand())
+			{
+				cmd.CommandText = "select dbname as database_name, database_id as dbid, create_date from " + Schema("master") + ".srv_databases order by dbname";
+				using (DbDataReader r = cmd.ExecuteReader())
+					t.Load(r);
+			}
+			return t;
+		} // func GetSchema
 
 		protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
 		{
