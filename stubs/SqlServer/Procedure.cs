@@ -90,6 +90,15 @@ namespace SqlServerStandIn
 				b.Run("delete from Module.dbo.ModulExtra where ModulID = @guidModulID", a);
 				return 0;
 			}),
+			// the file of a product's extra data: <DataPath of Core>\<product>\<section>\<name>, kept in ModulExtra
+			["Module.ModulExtraPath"] = new Procedure(new[] { "@guidModulID", "@sSection", "@sName", "@sFullPath" }, (b, a) =>
+			{
+				a["@sFullPath"] = System.IO.Path.Combine(Convert.ToString(First(b.Query("select Value from Core.dbo.Config where ID = 'DataPath'", a))),
+					new Guid(Convert.ToString(a["@guidModulID"])).ToString("D").ToUpperInvariant(), Convert.ToString(a["@sSection"]), Convert.ToString(a["@sName"]));
+				b.Run("delete from Module.dbo.ModulExtra where ModulID = @guidModulID and Section = @sSection and Name = @sName; " +
+					"insert into Module.dbo.ModulExtra (ModulID, Section, Name, FullPath) values (@guidModulID, @sSection, @sName, @sFullPath)", a);
+				return 0;
+			}),
 			// the script version of the product whose database this is, as its updates recorded it
 			["Module.GetCurrVersion"] = new Procedure(new string[0], GetCurrVersion),
 			["DistributeClients.GetCurrVersion"] = new Procedure(new string[0], GetCurrVersion),

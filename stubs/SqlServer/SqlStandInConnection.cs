@@ -159,6 +159,16 @@ namespace SqlServerStandIn
 			SqlServer.CreateDatabase(folder, name);
 		} // proc CreateDatabase
 
+		/// <summary>The schema collection Databases (database_name, dbid, create_date), as SqlClient gives it.</summary>
+		public override DataTable GetSchema(string collectionName)
+		{
+			if (String.Compare(collectionName, "Databases", true) != 0)
+				return base.GetSchema(collectionName);
+			var b = new Batch(this);
+			b.Run("select name as database_name, database_id as dbid, create_date from sys.databases", new Dictionary<string, object>());
+			return b.Tables[0];
+		} // func GetSchema
+
 		protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
 		{
 			return sql.BeginTransaction(isolationLevel);

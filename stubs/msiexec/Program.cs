@@ -1,7 +1,10 @@
 // Stand-in for msiexec, the Windows Installer program, for the one call that 002_Start makes:
 // `msiexec /i "<package>" /qb` records the package's product (ProductCode, ProductName and
 // ProductVersion of its Property table) as installed, in the uninstall entry of the registry
-// where ProductInstallation.AllProducts finds it. It installs nothing else.
+// where ProductInstallation.AllProducts finds it. The admin program's setup call adds properties:
+// ADDLOCAL=Cron installs the feature Cron, the cron service DorleNo_Cron (Admin.Cron.exe in the admin
+// program's folder, the folder of this program), and ADMINARGS="<arguments>" starts the admin program
+// of that folder with these arguments when the install is done. It installs nothing else.
 using System;
 using Microsoft.Deployment.WindowsInstaller;
 using Microsoft.Win32;
@@ -33,6 +36,19 @@ static class Program
 			key.SetValue("DisplayVersion", version);
 			key.SetValue("WindowsInstaller", 1);
 		}
+		string features = Property(args, "ADDLOCAL"), restart = Property(args, "ADMINARGS");
+		string folder = AppDomain.CurrentDomain.BaseDirectory;
+		if (features != null && Array.IndexOf(features.Split(','), "Cron") >= 0 && System.ServiceProcess.ServiceStore.Read("DorleNo_Cron") == null)
+			System.ServiceProcess.ServiceStore.Create("DorleNo_Cron", "\"" + System.IO.Path.Combine(folder, "Admin.Cron.exe") + "\"", "lanvotro Dienst für periodische Aufgaben", 2, null, "LocalSystem");
+		if (restart != null)
+			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(System.IO.Path.Combine(folder, "Admin.exe"), restart) { UseShellExecute = false });
 		return 0;
+	}
+
+	/// <summary>Value of a property NAME=value among the arguments (quotes doubled inside, as msiexec reads them).</summary>
+	static string Property(string[] args, string name)
+	{
+		string a = Array.Find(args, c => c.StartsWith(name + "=", StringComparison.OrdinalIgnoreCase));
+		return a == null ? null : a.Substring(name.Length + 1).Replace("\"\"", "\"");
 	}
 }

@@ -777,15 +777,15 @@ namespace Raldarix.Admin
         serviceInstaller.StartType = ServiceStartMode.Automatic;
         serviceInstaller.Parent = serviceProcessInstaller;
 
-        // At most one dependency is set. TW_Admin_Cron wins over TW_Admin_Client when both are
+        // At most one dependency is set. DorleNo_Cron wins over TW_Admin_Client when both are
         // installed.
         var serviceControllerArray = ServiceController.GetServices();
 
-        // If TW_Admin_Cron is installed:
+        // If DorleNo_Cron is installed:
         if (serviceControllerArray.Count(
-              s => s.ServiceName.Equals("tw_admin_cron", StringComparison.CurrentCultureIgnoreCase)) == 1)
+              s => s.ServiceName.Equals("DorleNo_Cron", StringComparison.CurrentCultureIgnoreCase)) == 1)
         {
-          serviceInstaller.ServicesDependedOn = new string[] { "TW_Admin_Cron" };
+          serviceInstaller.ServicesDependedOn = new string[] { "DorleNo_Cron" };
         }
         // If TW_Admin_Client is installed:
         else if (serviceControllerArray.Count(

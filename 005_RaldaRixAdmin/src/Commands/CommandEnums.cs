@@ -19,6 +19,8 @@ namespace RaldaRix.Admin.Commands
     Start = 1,
     Stop = 2,
     Restart = Start | Stop,
-    StopAll = 4 | Stop
+    // CheckTask: stops the service with all that depend on it and starts it alone again, so that
+    // the system databases are changed with no other connection (the dependents stay stopped)
+    StopAll = 4 | Restart
   } // enum ServiceOperation
 } // namespace RaldaRix.Admin.Commands

@@ -50,13 +50,13 @@ namespace RaldaRix.Admin.Commands
 			{
 				case ServiceOperation.Start:
 					// Starte den Datenbankdienst
-					Wizard.Run(new ServiceInstanceTask(DataSource, ServiceOperation.Start), new ServiceTask("Tw_Admin_Cron", ServiceOperation.Start));
+					Wizard.Run(new ServiceInstanceTask(DataSource, ServiceOperation.Start), new ServiceTask("DorleNo_Cron", ServiceOperation.Start));
 					break;
 				case ServiceOperation.Stop:
-					Wizard.Run(new ServiceTask("Tw_Admin_Cron", ServiceOperation.Stop), new ServiceInstanceTask(DataSource, ServiceOperation.Stop));
+					Wizard.Run(new ServiceTask("DorleNo_Cron", ServiceOperation.Stop), new ServiceInstanceTask(DataSource, ServiceOperation.Stop));
 					break;
 				case ServiceOperation.Restart:
-					Wizard.Run(new ServiceTask("Tw_Admin_Cron", ServiceOperation.Stop), new ServiceInstanceTask(DataSource, ServiceOperation.Stop), new ServiceInstanceTask(DataSource, ServiceOperation.Start), new ServiceTask("Tw_Admin_Cron", ServiceOperation.Start));
+					Wizard.Run(new ServiceTask("DorleNo_Cron", ServiceOperation.Stop), new ServiceInstanceTask(DataSource, ServiceOperation.Stop), new ServiceInstanceTask(DataSource, ServiceOperation.Start), new ServiceTask("DorleNo_Cron", ServiceOperation.Start));
 					break;
 			}
 		} // proc Run

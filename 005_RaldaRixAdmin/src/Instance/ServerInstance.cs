@@ -49,7 +49,7 @@ namespace RaldaRix.Admin.Instance
 
 		#region -- Ctror/Dtor ---------------------------------------------------------
 
-		public ServerInstance(IServiceProvider sp, string sDataSource, string sRegKey, ServerReadState iFlags = ServerReadState.Connection)
+		public ServerInstance(IServiceProvider sp, string sDataSource, string sRegKey, ServerReadState iFlags)
 		{
 			this.sp = sp;
 			this.sDataSource = sDataSource;

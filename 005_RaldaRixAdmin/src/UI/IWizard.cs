@@ -26,7 +26,7 @@ namespace RaldaRix.Admin.UI
 		/// <summary>
 		/// lEnsure is passed on to the instance lookup along with the read flags.
 		/// </summary>
-		ServerInstance GetInstance(IServiceProvider sp, string sDataSource, ServerReadState iFlags, bool lEnsure = true);
+		ServerInstance GetInstance(IServiceProvider sp, string sDataSource, ServerReadState iFlags, bool lEnsure);
 		T FindTask<T>() where T : Task;
 
 		WizardMode Mode { get; }

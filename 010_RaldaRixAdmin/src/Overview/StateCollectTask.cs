@@ -480,7 +480,7 @@ namespace RaldaRix.Admin.Overview
 			// Cron
 			CommandView cvCronJobRoot;
 			// The service is searched among the services of the local machine.
-			ServiceController oTask = ServerInstance.FindService( System.ServiceProcess.ServiceController.GetServices(), "Tw_Admin_Cron" );
+			ServiceController oTask = ServerInstance.FindService( System.ServiceProcess.ServiceController.GetServices(), "DorleNo_Cron" );
 			if(oTask == null)
 			{
 				cvCronJobRoot = new CommandView( null, Resources.ServiceForAdministrativeTasksNotInstalled,
@@ -491,7 +491,7 @@ namespace RaldaRix.Admin.Overview
 			else if(oTask.Status == ServiceControllerStatus.Running)
 			{
 				cvCronJobRoot = new CommandView( null, Resources.ServiceForAdministrativeTasksRunning,
-					CommandView.CreateAction( Resources.Restart, new ServiceCommand( "@Tw_Admin_Cron", ServiceOperation.Restart ) ),
+					CommandView.CreateAction( Resources.Restart, new ServiceCommand( "@DorleNo_Cron", ServiceOperation.Restart ) ),
 					CommandView.CronJobGroup,
 					Color.DarkGreen,
 					Resources.imgServiceCron );
@@ -500,7 +500,7 @@ namespace RaldaRix.Admin.Overview
 			{
 
 				cvCronJobRoot = new CommandView( null, Resources.ServiceForAdministrativeTasksNotRunning,
-					CommandView.CreateAction( Resources.Start, new ServiceCommand( "@Tw_Admin_Cron", ServiceOperation.Start ) ),
+					CommandView.CreateAction( Resources.Start, new ServiceCommand( "@DorleNo_Cron", ServiceOperation.Start ) ),
 					CommandView.CronJobGroup,
 					Color.Maroon, Resources.imgServiceCron );
 			}

@@ -10,7 +10,7 @@ if object_id('dbo.Version') is null create table dbo.Version (Id int not null pr
 GO
 if object_id('dbo.ModulExtra') is null create table dbo.ModulExtra (ModulID uniqueidentifier not null, Section nvarchar(20) not null, Name nvarchar(256) not null, FullPath nvarchar(1024) not null)
 GO
-if object_id('dbo.Lizenz') is null create table dbo.Lizenz (ModulID uniqueidentifier not null primary key, LizenzNehmer nvarchar(256) null, Lizenz nvarchar(4000) null)
+if object_id('dbo.Lizenz') is null create table dbo.Lizenz (ModulID uniqueidentifier not null primary key, LizenzNehmer nvarchar(256) null, Lizenz varbinary(max) null, Typ int null)
 GO
 if object_id('dbo.CronDef') is null create table dbo.CronDef (ID uniqueidentifier not null primary key, Name nvarchar(256) not null, Description nvarchar(1000) null, Barrier datetime null, Active bit not null default 0)
 GO

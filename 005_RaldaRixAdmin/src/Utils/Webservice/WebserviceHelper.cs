@@ -104,7 +104,7 @@ namespace Utils.Webservice
 		public static void GetInstanceLicense(DBCon con, Guid guidProductID, ref string sCustomerID, ref string sLicenseHolder)
 		{
 			string sHolder;
-			if (CoreDB.LicenseInformation(con, guidProductID, out sHolder) == null)
+			if (!CoreDB.ExistsDatabase(con, "Module") || CoreDB.LicenseInformation(con, guidProductID, out sHolder) == null) // ohne Modulverwaltung (Installation der Systemmodule) keine Lizenz
 				return;
 			// Lizenznehmer wie TwLicense.MakeLicenseText ihn schreibt: "Name (Kundennummer)"
 			int iPos = sHolder.LastIndexOf(" (");

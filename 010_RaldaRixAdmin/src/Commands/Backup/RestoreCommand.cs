@@ -73,7 +73,7 @@ namespace RaldaRix.Admin.Commands.Backup
         {
           Version verOldModuleVersion = new Version("0.0.0.0");
           Version verLastDbVersion = new Version("0.0.0.0");
-          using (var si = new ServerInstance(this, DataSource, null))
+          using (var si = new ServerInstance(this, DataSource, null, ServerReadState.Connection))
           {
             using (var cmd = si.Connection.CreateCommand("select value from module.sys.extended_properties where class = 0 and name = 'Version'"))
             {

@@ -80,23 +80,20 @@ namespace RaldaRix.Admin.Commands.Instance
 		]
 		public bool UseLocalSystem { get { return lUseLocalSystem; } set { lUseLocalSystem = value; } }
 
-		/// <summary>
-		/// Shares position 2 with UseLocalSystem.
-		/// </summary>
 		[
-		CommandParameter( 2 ),
+		CommandParameter( 3 ),
 		Description( "Pfad für die Datenbanken der einzelnen Anwendungen." )
 		]
 		public string DatabasePath { get { return sDatabasePath; } set { sDatabasePath = value; } }
 
 		[
-		CommandParameter( 3 ),
+		CommandParameter( 4 ),
 		Description( "Pfad für das Datenbanklog." )
 		]
 		public string LogPath { get { return sLogPath; } set { sLogPath = value; } }
 
 		[
-		CommandParameter( 4 ),
+		CommandParameter( 5 ),
 		Description( "Pfad in dem die Backups erstellt werden." )
 		]
 		public string BackupPath { get { return sBackupPath; } set { sBackupPath = value; } }

@@ -40,7 +40,7 @@ namespace RaldaRix.Admin.Commands.Instance
         {
             // Schema read state is requested because both flags are read from the database, not
             // from the registry.
-            Instance = Wizard.GetInstance(ServiceProvider, DataSource, ServerReadState.Schema);
+            Instance = Wizard.GetInstance(ServiceProvider, DataSource, ServerReadState.Schema, true);
 
             InAdminOperation = Instance.IsInAdminOperation();
             RollbackPending = Instance.GetRollbackPending();

@@ -50,7 +50,7 @@ namespace RaldaRix.Admin.Commands.Instance
 		public void Init()
 		{
 			// Hole Daten aus der Instance
-			var oInstance = Wizard.GetInstance(ServiceProvider, sDataSource, ServerReadState.Registry);
+			var oInstance = Wizard.GetInstance(ServiceProvider, sDataSource, ServerReadState.Registry, false);
 			if ((Wizard.Mode & OperationMode.Quiet) == 0)
 			{
 				// The panel is shown only when a value is missing; with both given it is skipped.
@@ -103,7 +103,7 @@ namespace RaldaRix.Admin.Commands.Instance
 		{
 			using (CreateProgressBar(Name))
 			{
-				var oInstance = Wizard.GetInstance(ServiceProvider, sDataSource, ServerReadState.Setup);
+				var oInstance = Wizard.GetInstance(ServiceProvider, sDataSource, ServerReadState.Setup, true);
 
 				var sRegProtocollKeyName = oInstance.RegKey + "\\" + @"MSSQLServer\SuperSocketNetLib\Tcp";
 
