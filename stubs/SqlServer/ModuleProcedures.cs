@@ -1,7 +1,7 @@
 // Stand-in for the procedures of the product's module management that the admin program's module
 // jobs call: Module.dbo.UpdateStart/UpdateEnd (the update records in Module.dbo.Version),
-// RegisterModul (Module.dbo.Modul), ModulExtraPath/ModulExtraList (the files of a module in
-// Module.dbo.ModulExtra, kept in the folder Extra beside the instance's databases), ModulBefehlList/
+// RegisterModul (Module.dbo.Modul), ModulExtraList (the files of a module in Module.dbo.ModulExtra,
+// which ModulExtraPath records), ModulBefehlList/
 // ModulBefehl (the module commands in Module.dbo.ModulBefehl); and for
 // SqlCommandBuilder.DeriveParameters, which asks the server for the parameters of a procedure.
 using System;
@@ -38,20 +38,6 @@ namespace SqlServerStandIn
 					"insert into Module.dbo.Modul (ID, ParentID, Name, Beschreibung, DatabaseName, Hidden, Icon, Version, ScriptVersion, Datum, Active) " +
 					"select @guidID, @guidParentID, @sName, @sBeschreibung, @sDatabaseName, ifnull(@lHidden, 0), @bIcon, v.Nummer, v.ScriptVersion, current_timestamp, 1 " +
 					"from (select 1) x left join Module.dbo.Version v on v.Id = (select max(Id) from Module.dbo.Version where ModulID = @guidID and UpdateEnde is not null)", a);
-				return 0;
-			}),
-			// the path of a module's file: the one recorded, else a new one in the folder Extra of the instance
-			["Module.ModulExtraPath"] = new Procedure(new[] { "@guidModulID", "@sSection", "@sName", "@sFullPath" }, (b, a) =>
-			{
-				object path = First(b.Query("select FullPath from Module.dbo.ModulExtra where ModulID = @guidModulID and Section = @sSection and Name = @sName", a));
-				if (path is DBNull)
-				{
-					string master = (string)First(b.Query("select filename from sysdatabases where name = 'master'", a));
-					a["@sFullPath"] = Path.Combine(new[] { Path.GetDirectoryName(master), "Extra", ((Guid)Batch.ToDbType(a["@guidModulID"], DbType.Guid)).ToString("D"), (string)a["@sSection"] }.Concat(((string)a["@sName"]).Split('\\', '/')).ToArray());
-					b.Run("insert into Module.dbo.ModulExtra (ModulID, Section, Name, FullPath) values (@guidModulID, @sSection, @sName, @sFullPath)", a);
-				}
-				else
-					a["@sFullPath"] = path;
 				return 0;
 			}),
 			["Module.ModulExtraList"] = new Procedure(new[] { "@guidModulID", "@sSection" }, (b, a) =>

@@ -172,19 +172,14 @@ namespace SqlServerStandIn
 			File.Delete(file);
 		} // proc DropDatabase
 
-		/// <summary>Schema collection "Databases" as SqlClient gives it (database_name, dbid, create_date).</summary>
+		/// <summary>The schema collection Databases (database_name, dbid, create_date), as SqlClient gives it.</summary>
 		public override DataTable GetSchema(string collectionName)
 		{
 			if (String.Compare(collectionName, "Databases", true) != 0)
 				return base.GetSchema(collectionName);
-			var t = new DataTable("Databases");
-			using (DbCommand cmd = sql.CreateCommand())
-			{
-				cmd.CommandText = "select dbname as database_name, database_id as dbid, create_date from " + Schema("master") + ".srv_databases order by dbname";
-				using (DbDataReader r = cmd.ExecuteReader())
-					t.Load(r);
-			}
-			return t;
+			var b = new Batch(this);
+			b.Run("select name as database_name, database_id as dbid, create_date from sys.databases", new Dictionary<string, object>());
+			return b.Tables[0];
 		} // func GetSchema
 
 		protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
