@@ -3,5 +3,5 @@ if db_id('Laborbuch') is null create database Laborbuch on primary (name = Labor
 GO
 use Laborbuch
 GO
-if object_id('dbo.Eintrag') is null create table dbo.Eintrag (ID int not null primary key, Datum datetime not null, Text nvarchar(1000) not null)
+if object_id('dbo.Eintrag') is null create table dbo.Eintrag (ID int not null primary key, Datum datetime not null, Inhalt nvarchar(1000) not null)
 GO
