@@ -219,7 +219,7 @@ namespace RaldaRix.Admin.Commands
 				// If there is no content of a web source there is a try to load the source as archive file.
 				if (content == null)
 				{
-					CollectWebDirect(source, proxy);
+					CollectWebDirect(source.TrimEnd('/'), proxy); // the source without the '/' appended above
 				}
 			}
 			else
