@@ -1,0 +1,103 @@
+using System;
+using System.Data;
+using System.Data.Common;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text.RegularExpressions;
+using RaldaRix.Core.Data;
+using RaldaRix.License;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>The module management on an instance of the SQL Server stand-in, as the sample package Module creates it,
+	/// called as ModulTask calls it; and the licence check.</summary>
+	public class ModuleTests : IDisposable
+	{
+		private static readonly string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", ".."));
+		private readonly string dir = Path.Combine(Path.GetTempPath(), "mod" + Guid.NewGuid().ToString("N"));
+		private readonly Guid guid = new Guid("E491CA78-9C3F-4CA0-9416-AE71CB4137B1");
+
+		public ModuleTests()
+		{
+			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", Path.Combine(dir, "root"));
+			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(root, "bin", "SQLEXPR_GER.exe") + "\" /Q /ACTION=Install /INSTANCENAME=\"CKTWHEALTH\" /SECURITYMODE=SQL /SAPWD=\"geheim\" /ADDCURRENTUSERASSQLADMIN /IACCEPTSQLSERVERLICENSETERMS") { UseShellExecute = false, RedirectStandardOutput = true };
+			psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "reg");
+			using (var p = Process.Start(psi))
+			{
+				p.StandardOutput.ReadToEnd();
+				p.WaitForExit();
+			}
+		}
+
+		public void Dispose()
+		{
+			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", null);
+			Directory.Delete(dir, true);
+		}
+
+		private int UpdateStart(DBCon con, out int iLastVersion)
+		{
+			using (DbCommand cmd = con.CreateProcedure("Module.dbo.UpdateStart"))
+			{
+				con.AddParameter(cmd, "@guidModulID", guid);
+				con.AddParameter(cmd, "@sNumber", "1.0.0.0");
+				DbParameter id = con.AddParameter(cmd, "@iID", DbType.Int32, 0, ParameterDirection.Output, null);
+				DbParameter last = con.AddParameter(cmd, "@iLastVersion", DbType.Int32, 0, ParameterDirection.Output, null);
+				cmd.ExecuteNonQuery();
+				iLastVersion = (int)last.Value;
+				return (int)id.Value;
+			}
+		}
+
+		[Fact]
+		public void UpdatesAreRecordedAndTheRegisteredModuleIsARoot()
+		{
+			using (var con = new DBCon("Provider=System.Data.SqlClient;Data Source=" + Environment.MachineName + "\\CKTWHEALTH;Pooling=false;Initial Catalog=master;Integrated Security=true", true))
+			{
+				foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(root, "samples", "packages", "Module", "all.sql")), @"^GO\s*$", RegexOptions.Multiline).Where(b => b.Trim().Length > 0))
+					con.ExecuteNonQueryCommand(batch);
+
+				int iLast;
+				int id = UpdateStart(con, out iLast);
+				Assert.Equal(0, iLast); // a new module: every numbered script runs
+				using (DbCommand cmd = con.CreateProcedure("Module.dbo.UpdateEnd"))
+				{
+					con.AddParameter(cmd, "@iID", id);
+					con.AddParameter(cmd, "@iNewVersion", 2);
+					cmd.ExecuteNonQuery();
+				}
+				using (DbCommand cmd = con.CreateProcedure("Module.dbo.RegisterModul", true))
+				{
+					cmd.Parameters["@guidID"].Value = guid;
+					cmd.Parameters["@guidParentID"].Value = guid;
+					cmd.Parameters["@sName"].Value = "Terminplaner";
+					cmd.Parameters["@lHidden"].Value = false;
+					cmd.ExecuteNonQuery();
+				}
+				using (DbCommand cmd = con.CreateCommand("exec Module.dbo.ModulList 1"))
+				using (DbDataReader r = cmd.ExecuteReader())
+				{
+					Assert.True(r.Read());
+					Assert.Equal("Terminplaner", r["Name"]);
+					Assert.Equal("1.0.0.0", r["Version"]);
+					Assert.Equal(2, Convert.ToInt32(r["ScriptVersion"]));
+				}
+				UpdateStart(con, out iLast);
+				Assert.Equal(2, iLast); // the next update runs the scripts after 2
+			}
+		}
+
+		[Fact]
+		public void ATypedLicenceKeyIsRefused()
+		{
+			var rsa = new RSACryptoServiceProvider();
+			rsa.ImportCspBlob((byte[])typeof(RaldaRix.Admin.Global).Assembly.GetType("RaldaRix.Admin.Properties.Resources").GetProperty("pupLicense", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null));
+			string sName;
+			Assert.ThrowsAny<Exception>(() => TwLicense.DecodeLicense(rsa, "12345", new byte[12], new byte[300], out sName));
+		}
+	}
+}
