@@ -178,7 +178,7 @@ namespace SqlServerStandIn
 			if (String.Compare(collectionName, "Databases", true) != 0)
 				return base.GetSchema(collectionName);
 			var b = new Batch(this);
-			b.Run("select name as database_name, database_id as dbid, create_date from sys.databases", new Dictionary<string, object>());
+			b.Run("select name as database_name, database_id as dbid, create_date from sys.databases order by name", new Dictionary<string, object>());
 			return b.Tables[0];
 		} // func GetSchema
 
