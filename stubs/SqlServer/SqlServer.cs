@@ -111,7 +111,7 @@ namespace SqlServerStandIn
 
 		internal static void CreateDatabase(string folder, string name, string file = null)
 		{
-			file = file ?? Path.Combine(folder, name + ".db");
+			file = file == null ? Path.Combine(folder, name + ".db") : file.Replace('\\', Path.DirectorySeparatorChar); // a Windows path (the scripts' $(dbfile)), as SQLite's attach opens it
 			using (DbConnection master = OpenFile(Path.Combine(folder, "master.db")))
 			{
 				if (Scalar(master, "select count(*) from srv_databases where dbname = @p0", name) is long n && n > 0)
