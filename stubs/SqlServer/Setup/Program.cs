@@ -7,7 +7,7 @@
 //                                           master, tempdb, model and msdb, the registry keys under
 //                                           HKLM\Software\Microsoft\Microsoft SQL Server and the service
 //                                           HKLM\SYSTEM\CurrentControlSet\Services\MSSQL$<name> (sqlservr.exe,
-//                                           found beside this program or on the PATH), started with sc.exe
+//                                           found beside this program or on the PATH), started with sc.exe; the service SQLBrowser
 //   /Q /ACTION=Upgrade /INSTANCENAME="<name>" /INSTANCEID="<name>" /IACCEPTSQLSERVERLICENSETERMS ...
 //                                           raises the instance to this setup's version
 // Exit codes as setup's: 0 done, 0x84BE0007 no administrative rights, 0x84B40001 request refused (named
@@ -117,12 +117,20 @@ static class Program
 			k.SetValue("Type", 16, RegistryValueKind.DWord);
 			k.SetValue("ObjectName", opt.TryGetValue("SQLSVCACCOUNT", out value) ? value : "LocalSystem");
 		}
-		// setup starts the new instance, through the service control program on the PATH
-		using (var sc = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("sc.exe", "start \"" + service + "\"") { UseShellExecute = false }))
-			sc.WaitForExit();
+		// the SQL Server browser, shared by the instances, and the start of the new instance, through the service
+		// control program on the PATH
+		Sc("create SQLBrowser binPath= \"" + Path.Combine(Path.GetFullPath(binRoot), "sqlbrowser.exe") + "\" DisplayName= \"SQL Server-Browser\" start= " +
+			(opt.TryGetValue("BROWSERSVCStartupType", out value) && String.Compare(value, "Automatic", true) == 0 ? "auto" : "demand"));
+		Sc("start \"" + service + "\"");
 		Console.WriteLine("Setup completed: service {0}", service);
 		return 0;
 	} // func Install
+
+	static void Sc(string arguments)
+	{
+		using (var sc = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("sc.exe", arguments) { UseShellExecute = false }))
+			sc.WaitForExit();
+	} // proc Sc
 
 	static int Upgrade(string name, string version)
 	{
