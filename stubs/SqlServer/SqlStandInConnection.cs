@@ -23,7 +23,34 @@ namespace SqlServerStandIn
 		public override DbCommand CreateCommand() { return new SqlStandInCommand(); }
 		public override DbParameter CreateParameter() { return new SqlStandInParameter(); }
 		public override DbConnectionStringBuilder CreateConnectionStringBuilder() { return new DbConnectionStringBuilder(); }
+		public override DbCommandBuilder CreateCommandBuilder() { return new SqlStandInCommandBuilder(); }
 	} // class SqlStandInFactory
+
+	#endregion
+
+	#region -- class SqlStandInCommandBuilder -----------------------------------------
+
+	/// <summary>Only DeriveParameters, as SqlCommandBuilder has it: the parameters of a procedure.</summary>
+	public sealed class SqlStandInCommandBuilder : DbCommandBuilder
+	{
+		public static void DeriveParameters(SqlStandInCommand command)
+		{
+			string[] parts = command.CommandText.Split('.');
+			Procedure proc = Procedure.Find(parts.Length >= 3 && parts[0].Length > 0 ? parts[0] : command.Connection.Database, parts[parts.Length - 1]);
+			if (proc == null)
+				throw SqlServer.Error(2812, "Could not find stored procedure '{0}'.", command.CommandText);
+			command.Parameters.Clear();
+			command.Parameters.Add(new SqlStandInParameter { ParameterName = "@RETURN_VALUE", DbType = DbType.Int32, Direction = ParameterDirection.ReturnValue });
+			foreach (string p in proc.Parameters)
+				command.Parameters.Add(new SqlStandInParameter { ParameterName = p });
+		} // proc DeriveParameters
+
+		protected override void ApplyParameterInfo(DbParameter parameter, DataRow row, StatementType statementType, bool whereClause) { }
+		protected override string GetParameterName(int parameterOrdinal) { return "@p" + parameterOrdinal; }
+		protected override string GetParameterName(string parameterName) { return "@" + parameterName; }
+		protected override string GetParameterPlaceholder(int parameterOrdinal) { return "@p" + parameterOrdinal; }
+		protected override void SetRowUpdatingHandler(DbDataAdapter adapter) { }
+	} // class SqlStandInCommandBuilder
 
 	#endregion
 
