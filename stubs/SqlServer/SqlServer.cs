@@ -84,8 +84,8 @@ namespace SqlServerStandIn
 			Directory.CreateDirectory(folder);
 			using (DbConnection c = OpenFile(Path.Combine(folder, "master.db")))
 			{
-				Scalar(c, "create table srv_databases (dbname nvarchar(128) collate nocase primary key, database_id integer, filename nvarchar(260), state_desc nvarchar(60) default 'ONLINE', create_date datetime default current_timestamp);" +
-					"create view sys_databases as select dbname as name, database_id, state_desc, create_date from srv_databases;" +
+				Scalar(c, "create table srv_databases (dbname nvarchar(128) collate nocase primary key, database_id integer, filename nvarchar(260), state_desc nvarchar(60) default 'ONLINE', user_access_desc nvarchar(60) default 'MULTI_USER', create_date datetime default current_timestamp);" +
+					"create view sys_databases as select dbname as name, database_id, state_desc, user_access_desc, create_date from srv_databases;" +
 					"create view sysdatabases as select dbname as name, database_id as dbid, filename from srv_databases;" +
 					"create table sys_configurations (configuration_id int primary key, name nvarchar(35) collate nocase, value int, value_in_use int);" +
 					"insert into sys_configurations values (1562, 'clr enabled', 0, 0), (1580, 'filestream access level', 0, 0);" +

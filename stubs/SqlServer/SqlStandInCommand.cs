@@ -154,6 +154,15 @@ namespace SqlServerStandIn
 					if (Convert.ToInt32(Query(test, args).Rows[0][0]) == 1 && k < t.Count)
 						Statement(t.GetRange(k, t.Count - k), args);
 					break;
+				case "alter" when sig.Count == 5 && sig[1].ToLowerInvariant() == "database" && sig[3].ToLowerInvariant() == "set":
+					// SINGLE_USER, MULTI_USER: the access; ONLINE, OFFLINE, EMERGENCY: the state
+					con.Schema(Name(sig[2])); // an unknown database fails with 911
+					Sqlite("update " + Master + ".srv_databases set " + (sig[4].ToUpperInvariant().EndsWith("_USER") ? "user_access_desc" : "state_desc") + " = @value where dbname = @db",
+						new Dictionary<string, object> { ["@value"] = sig[4].ToUpperInvariant(), ["@db"] = Name(sig[2]) }, String.Concat(t).Trim());
+					break;
+				case "dbcc" when sig.Count >= 5 && sig[1].ToLowerInvariant() == "checkdb":
+					CheckDb(Name(sig[3]), sig[4] == "," ? sig[5].ToUpperInvariant() : null);
+					break;
 				case "reconfigure":
 					Run("update sys.configurations set value_in_use = value", args);
 					break;
@@ -206,6 +215,27 @@ namespace SqlServerStandIn
 				throw SqlServer.Error(number, "{0} (in: {1})", msg, tsql);
 			}
 		} // proc Sqlite
+
+		/// <summary>DBCC CHECKDB: SQLite's integrity check of the database's file, its findings as messages; a repair
+		/// option (single user mode only, as on SQL Server) rebuilds the indexes first.</summary>
+		private void CheckDb(string db, string repair)
+		{
+			string schema = con.Schema(db);
+			if (repair != null && Convert.ToString(Query("select user_access_desc from master.sys.databases where name = @db", new Dictionary<string, object> { ["@db"] = db }).Rows[0][0]) != "SINGLE_USER")
+				throw SqlServer.Error(7919, "Repair statement not processed. Database needs to be in single user mode.");
+			var errors = new List<string>();
+			using (DbCommand cmd = con.Sql.CreateCommand())
+			{
+				cmd.CommandText = (repair != null ? "reindex; " : "") + "pragma " + schema + ".integrity_check";
+				using (DbDataReader r = cmd.ExecuteReader())
+					while (r.Read())
+						if (r.GetString(0) != "ok")
+							errors.Add(r.GetString(0));
+			}
+			foreach (string e in errors)
+				con.Message(e);
+			con.Message(String.Format("CHECKDB found 0 allocation errors and {0} consistency errors in database '{1}'.", errors.Count, db));
+		} // proc CheckDb
 
 		private static DataTable Load(DbDataReader r)
 		{

@@ -66,6 +66,15 @@ namespace SqlServerStandIn
 		private DbConnection sql;
 		private readonly HashSet<string> attached = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
+		/// <summary>Messages of the server (PRINT, DBCC), as SqlConnection.InfoMessage; the arguments carry Message.</summary>
+		public event EventHandler InfoMessage;
+
+		internal void Message(string text)
+		{
+			if (InfoMessage != null)
+				InfoMessage(this, new SqlStandInInfoMessageEventArgs { Message = text });
+		} // proc Message
+
 		public override string ConnectionString { get { return connectionString; } set { connectionString = value ?? ""; } }
 		public override string Database { get { return database; } }
 		public override string DataSource { get { return Option("Data Source", "Server", "Address"); } }
@@ -215,6 +224,11 @@ namespace SqlServerStandIn
 	} // class SqlStandInConnection
 
 	#endregion
+
+	public sealed class SqlStandInInfoMessageEventArgs : EventArgs
+	{
+		public string Message { get; set; }
+	} // class SqlStandInInfoMessageEventArgs
 
 	#region -- class SqlStandInParameter ----------------------------------------------
 

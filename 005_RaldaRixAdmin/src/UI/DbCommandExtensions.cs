@@ -34,7 +34,7 @@ namespace RaldaRix.Admin.UI
 			{
 				PropertyInfo pi = e.GetType().GetProperty("Message");
 				if (pi != null)
-					log.LogMsg(LogMsgType.Information, "{0}", pi.GetValue(e));
+					log.LogMsg(LogMsgType.Information, Convert.ToString(pi.GetValue(e))); // der Text selbst: DatabaseRepairTask sammelt ihn ungeformt
 			} // proc InfoMessage
 		} // class InfoLogger
 

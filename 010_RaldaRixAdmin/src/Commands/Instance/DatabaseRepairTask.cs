@@ -39,6 +39,10 @@ namespace RaldaRix.Admin.Commands.Instance
 		private IServiceProvider ServiceProvider { get; set; }
 		private DatabaseState State { get; set; }
 
+		[CommandParameter(1001, Name = "Datenbank", Optional = false)]
+		[System.ComponentModel.Description("Datenbank, die geprüft oder repariert wird.")]
+		public string Database { get { return State == null ? null : State.Name; } set { State = new DatabaseState(value, DatabaseState.DatabaseStates.Absend); } }
+
 		public override void Run()
 		{
 			Wizard.Run(new DatabaseRepairTask(ServiceProvider, DataSource, State));
@@ -72,7 +76,9 @@ namespace RaldaRix.Admin.Commands.Instance
 		{
 			// Called before the wizard shows pages; only opens a connection-level instance, the
 			// write mode is requested in Execute.
-			Wizard.GetInstance(ServiceProvider, DataSource, ServerReadState.Connect, false);
+			var instance = Wizard.GetInstance(ServiceProvider, DataSource, ServerReadState.Connect, false);
+			// der Zustand, den der Server jetzt meldet (von der Befehlszeile kommt nur der Name)
+			State = instance.GetDatabaseStates().Find(c => String.Compare(c.Name, State.Name, true) == 0) ?? State;
 		} // proc Init
 
 		public override void Execute()
