@@ -2,8 +2,7 @@
 // jobs call: Module.dbo.UpdateStart/UpdateEnd (the update records in Module.dbo.Version),
 // RegisterModul (Module.dbo.Modul), ModulExtraList (the files of a module in Module.dbo.ModulExtra,
 // which ModulExtraPath records), ModulBefehlList/
-// ModulBefehl (the module commands in Module.dbo.ModulBefehl); and for
-// SqlCommandBuilder.DeriveParameters, which asks the server for the parameters of a procedure.
+// ModulBefehl (the module commands in Module.dbo.ModulBefehl).
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -57,29 +56,4 @@ namespace SqlServerStandIn
 			}),
 		};
 	} // class Procedure
-
-	#region -- class SqlStandInCommandBuilder -----------------------------------------
-
-	public sealed class SqlStandInCommandBuilder : DbCommandBuilder
-	{
-		/// <summary>The parameters of the procedure that the command calls, as inputs.</summary>
-		public static void DeriveParameters(SqlStandInCommand cmd)
-		{
-			string[] parts = cmd.CommandText.Split('.');
-			Procedure proc = Procedure.Find(parts.Length >= 3 && parts[0].Length > 0 ? parts[0] : cmd.Connection.Database, parts.Last());
-			if (proc == null)
-				throw SqlServer.Error(2812, "Could not find stored procedure '{0}'.", cmd.CommandText);
-			cmd.Parameters.Clear();
-			foreach (string name in proc.Parameters)
-				cmd.Parameters.Add(new SqlStandInParameter { ParameterName = name });
-		} // proc DeriveParameters
-
-		protected override void ApplyParameterInfo(DbParameter parameter, DataRow row, StatementType statementType, bool whereClause) { }
-		protected override string GetParameterName(int parameterOrdinal) { return "@p" + parameterOrdinal; }
-		protected override string GetParameterName(string parameterName) { return "@" + parameterName; }
-		protected override string GetParameterPlaceholder(int parameterOrdinal) { return "@p" + parameterOrdinal; }
-		protected override void SetRowUpdatingHandler(DbDataAdapter adapter) { }
-	} // class SqlStandInCommandBuilder
-
-	#endregion
 }
