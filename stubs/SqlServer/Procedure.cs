@@ -9,7 +9,7 @@ using System.Data;
 
 namespace SqlServerStandIn
 {
-	internal sealed class Procedure
+	internal sealed partial class Procedure
 	{
 		public readonly string[] Parameters;
 		public readonly Func<Batch, IDictionary<string, object>, object> Body;
@@ -24,7 +24,8 @@ namespace SqlServerStandIn
 		public static Procedure Find(string database, string name)
 		{
 			Procedure p;
-			return procedures.TryGetValue(name.StartsWith("sp_", StringComparison.OrdinalIgnoreCase) ? name : database + "." + name, out p) ? p : null;
+			string key = name.StartsWith("sp_", StringComparison.OrdinalIgnoreCase) ? name : database + "." + name;
+			return procedures.TryGetValue(key, out p) || moduleProcedures.TryGetValue(key, out p) ? p : null;
 		} // func Find
 
 		private static object First(DataTable t)
@@ -41,6 +42,12 @@ namespace SqlServerStandIn
 				throw SqlServer.Error(number, message, args["@name"]);
 			return 0;
 		} // func Change
+
+		private static object GetCurrVersion(Batch b, IDictionary<string, object> a)
+		{
+			a["@db"] = b.Database;
+			return First(b.Query("select ifnull(max(v.ScriptVersion), 0) from Module.dbo.Version v join Module.dbo.Modul m on m.ID = v.ModulID where m.DatabaseName = @db and v.UpdateEnde is not null", a));
+		} // func GetCurrVersion
 
 		private static readonly Dictionary<string, Procedure> procedures = new Dictionary<string, Procedure>(StringComparer.OrdinalIgnoreCase)
 		{
@@ -60,18 +67,42 @@ namespace SqlServerStandIn
 				Change(b, a, "update sys.configurations set value = @value where name like '%' || @name || '%'", 15123, "The configuration option '{0}' does not exist, or it may be an advanced option.")),
 
 			["Core.GetConfigStr"] = new Procedure(new[] { "@sID" }, (b, a) => First(b.Query("select Value from Core.dbo.Config where ID = @sID", a))),
+			["Core.ConfigSet"] = new Procedure(new[] { "@sID", "@sValue" }, (b, a) =>
+			{
+				b.Run("delete from Core.dbo.Config where ID = @sID; insert into Core.dbo.Config (ID, Value) values (@sID, @sValue)", a);
+				return 0;
+			}),
 			["Core.RollbackPending"] = new Procedure(new string[0], (b, a) =>
 				Convert.ToInt32(First(b.Query("select count(*) from Core.dbo.Config where ID = 'RollbackPending' and Value = 'true'", a))) > 0),
 			// the modules as a tree: each one followed by its children (ParentID of the roots is the empty guid)
 			["Module.ModulList"] = new Procedure(new[] { "@lOnlyActive" }, (b, a) =>
 			{
 				b.Run("with recursive tree (ID, Path) as (" +
-					"select ID, Name from Module.dbo.Modul where ParentID = '00000000-0000-0000-0000-000000000000' " +
-					"union all select m.ID, tree.Path || '/' || m.Name from Module.dbo.Modul m join tree on m.ParentID = tree.ID) " +
-					"select m.ID, m.ParentID, m.Name, m.Beschreibung, m.Version, m.ScriptVersion, m.Datum, m.Icon from tree join Module.dbo.Modul m on m.ID = tree.ID " +
+					"select ID, Name from Module.dbo.Modul where ParentID = '00000000-0000-0000-0000-000000000000' or ParentID = ID " +
+					"union all select m.ID, tree.Path || '/' || m.Name from Module.dbo.Modul m join tree on m.ParentID = tree.ID and m.ID <> m.ParentID) " +
+					"select m.ID, m.ParentID, m.Name, m.Beschreibung, m.DatabaseName, m.Hidden, m.Version, m.ScriptVersion, m.Datum, m.Icon from tree join Module.dbo.Modul m on m.ID = tree.ID " +
 					"where ifnull(@lOnlyActive, 0) = 0 or m.Active = 1 order by tree.Path", a);
 				return 0;
 			}),
+			["Module.ModulInstalled"] = new Procedure(new[] { "@guidID" }, (b, a) =>
+				Convert.ToInt32(First(b.Query("select count(*) from Module.dbo.Modul where ID = @guidID", a))) > 0),
+			["Module.ModulExtraClear"] = new Procedure(new[] { "@guidModulID" }, (b, a) =>
+			{
+				b.Run("delete from Module.dbo.ModulExtra where ModulID = @guidModulID", a);
+				return 0;
+			}),
+			// the file of a product's extra data: <DataPath of Core>\<product>\<section>\<name>, kept in ModulExtra
+			["Module.ModulExtraPath"] = new Procedure(new[] { "@guidModulID", "@sSection", "@sName", "@sFullPath" }, (b, a) =>
+			{
+				a["@sFullPath"] = System.IO.Path.Combine(Convert.ToString(First(b.Query("select Value from Core.dbo.Config where ID = 'DataPath'", a))),
+					new Guid(Convert.ToString(a["@guidModulID"])).ToString("D").ToUpperInvariant(), Convert.ToString(a["@sSection"]), Convert.ToString(a["@sName"]));
+				b.Run("delete from Module.dbo.ModulExtra where ModulID = @guidModulID and Section = @sSection and Name = @sName; " +
+					"insert into Module.dbo.ModulExtra (ModulID, Section, Name, FullPath) values (@guidModulID, @sSection, @sName, @sFullPath)", a);
+				return 0;
+			}),
+			// the script version of the product whose database this is, as its updates recorded it
+			["Module.GetCurrVersion"] = new Procedure(new string[0], GetCurrVersion),
+			["DistributeClients.GetCurrVersion"] = new Procedure(new string[0], GetCurrVersion),
 			["Module.CronDefList"] = new Procedure(new string[0], (b, a) =>
 			{
 				b.Run("select ID, Name, Active from Module.dbo.CronDef order by Name", a);

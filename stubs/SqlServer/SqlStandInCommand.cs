@@ -162,7 +162,7 @@ namespace SqlServerStandIn
 	{
 		private static readonly Regex tokenizer = new Regex(@"\s+|--[^\n]*|/\*[\s\S]*?\*/|[Nn]?'(?:[^']|'')*'|\[(?:[^\]]|\]\])*\]|""(?:[^""]|"""")*""|@@?\w+|[\p{L}_#][\w$#@]*|\d+(?:\.\d+)?|<>|!=|<=|>=|\S");
 		private static readonly string[] serverViews = { "databases", "configurations", "dm_exec_sessions" };
-		private static readonly string[] statementStarts = { "select", "insert", "update", "delete", "create", "drop", "use", "exec", "execute", "if" };
+		private static readonly string[] statementStarts = { "select", "insert", "update", "delete", "create", "drop", "use", "exec", "execute", "if", "return" };
 		private static readonly string[] continuations = { "union", "all", "except", "intersect", "as" };
 		private static readonly string[] textTypes = { "uniqueidentifier", "nvarchar", "varchar", "nchar", "char", "sysname", "ntext", "text" };
 
@@ -171,6 +171,8 @@ namespace SqlServerStandIn
 		public int Affected;
 		private DbCommand current;
 		private bool cancelled;
+		/// <summary>Database of the procedure that runs.</summary>
+		public string Database;
 
 		public Batch(SqlStandInConnection con)
 		{
@@ -182,6 +184,12 @@ namespace SqlServerStandIn
 		public void Run(string tsql, IDictionary<string, object> args)
 		{
 			var tokens = tokenizer.Matches(tsql ?? "").Cast<Match>().Select(m => m.Value).ToList();
+			var lead = tokens.Where(Significant).Take(2).Select(x => x.ToLowerInvariant()).ToList();
+			if (lead.Count == 2 && lead[0] == "create" && (lead[1] == "procedure" || lead[1] == "proc"))
+			{
+				Statement(tokens, args); // as on SQL Server, the rest of the batch is the procedure's body
+				return;
+			}
 			int start = 0, depth = 0;
 			string first = null, prev = null;
 			for (int i = 0; i <= tokens.Count; i++)
@@ -189,7 +197,9 @@ namespace SqlServerStandIn
 				string l = i == tokens.Count ? null : tokens[i].ToLowerInvariant();
 				// as on SQL Server, a statement keyword also begins the next statement (insert ... select, ... union select, create view ... as select go on)
 				bool next = depth == 0 && first != null && statementStarts.Contains(l) && !continuations.Contains(prev) && !(l == "select" && (first == "insert" || first == "with"));
-				if (l == null || (l == ";" && depth == 0) || next)
+				if (next && first == "if") // the statement after the if's condition belongs to it
+					first = l;
+				else if (l == null || (l == ";" && depth == 0) || next)
 				{
 					var stmt = tokens.GetRange(start, i - start);
 					if (stmt.Any(Significant))
@@ -199,8 +209,8 @@ namespace SqlServerStandIn
 				}
 				if (l != null && l != ";" && Significant(l))
 				{
+					first = first == "if" && l == "begin" && depth == 0 ? l : first ?? l;
 					depth += l == "begin" || l == "case" || l == "(" ? 1 : l == "end" || l == ")" ? -1 : 0;
-					first = first ?? l;
 					prev = l;
 				}
 			}
@@ -240,13 +250,6 @@ namespace SqlServerStandIn
 			var sig = t.Where(Significant).ToList();
 			switch (sig[0].ToLowerInvariant())
 			{
-				case "if": // if <condition> begin <statements> end
-					int b = t.FindIndex(x => x.ToLowerInvariant() == "begin"), e = t.FindLastIndex(x => x.ToLowerInvariant() == "end");
-					if (b < 0 || e < b)
-						throw SqlServer.Error(102, "The SQL Server stand-in knows only IF <condition> BEGIN ... END: {0}", String.Concat(t).Trim());
-					if (Convert.ToInt32(Query("select case when " + String.Concat(t.GetRange(1, b - 1)) + " then 1 else 0 end", args).Rows[0][0]) == 1)
-						Run(String.Concat(t.GetRange(b + 1, e - b - 1)), args);
-					break;
 				case "use":
 					con.ChangeDatabase(Name(sig[1]));
 					break;
@@ -254,11 +257,47 @@ namespace SqlServerStandIn
 				case "execute":
 					ExecText(sig, args);
 					break;
+				case "if":
+					// if <condition> <statement> | if <condition> begin <statements> end: the condition ends at the first statement word outside parentheses
+					int depth = 0, c = t.IndexOf(sig[0]) + 1, k = c;
+					for (; k < t.Count && (depth > 0 || !statementStarts.Contains(t[k].ToLowerInvariant()) && t[k].ToLowerInvariant() != "begin"); k++)
+						depth += t[k] == "(" ? 1 : t[k] == ")" ? -1 : 0;
+					if (Convert.ToInt32(Query("select case when " + String.Concat(t.GetRange(c, k - c)) + " then 1 else 0 end", args).Rows[0][0]) != 1 || k == t.Count)
+						break;
+					if (t[k].ToLowerInvariant() == "begin")
+						Run(String.Concat(t.GetRange(k + 1, t.FindLastIndex(x => x.ToLowerInvariant() == "end") - k - 1)), args);
+					else
+						Statement(t.GetRange(k, t.Count - k), args);
+					break;
+				case "alter" when sig.Count == 5 && sig[1].ToLowerInvariant() == "database" && sig[3].ToLowerInvariant() == "set":
+					// SINGLE_USER, MULTI_USER: the access; ONLINE, OFFLINE, EMERGENCY: the state
+					con.Schema(Name(sig[2])); // an unknown database fails with 911
+					Sqlite("update " + Master + ".srv_databases set " + (sig[4].ToUpperInvariant().EndsWith("_USER") ? "user_access_desc" : "state_desc") + " = @value where dbname = @db",
+						new Dictionary<string, object> { ["@value"] = sig[4].ToUpperInvariant(), ["@db"] = Name(sig[2]) }, String.Concat(t).Trim());
+					break;
+				case "dbcc" when sig.Count >= 5 && sig[1].ToLowerInvariant() == "checkdb":
+					CheckDb(Name(sig[3]), sig[4] == "," ? sig[5].ToUpperInvariant() : null);
+					break;
 				case "reconfigure":
 					Run("update sys.configurations set value_in_use = value", args);
 					break;
-				case "create" when sig.Count == 3 && sig[1].ToLowerInvariant() == "database":
-					con.CreateDatabase(Name(sig[2]));
+				case "create" when sig[1].ToLowerInvariant() == "procedure" || sig[1].ToLowerInvariant() == "proc":
+					// create procedure [schema.]name [@parameter type, ...] as body
+					var head = sig.Take(sig.FindIndex(x => x.ToLowerInvariant() == "as")).ToList();
+					int p = head.FindIndex(2, x => x.StartsWith("@") || x == "(");
+					Procedure.Create(this, Name(head[(p < 0 ? head.Count : p) - 1]), head.Where(x => x.StartsWith("@")).ToArray(), String.Concat(t.Skip(t.FindIndex(x => x.ToLowerInvariant() == "as") + 1)));
+					break;
+				case "drop" when sig[1].ToLowerInvariant() == "procedure" || sig[1].ToLowerInvariant() == "proc":
+					Procedure.Drop(this, Name(sig.Last()));
+					break;
+				case "return":
+					throw new Procedure.Return(sig.Count > 1 ? Query("select " + String.Concat(t.Skip(t.IndexOf(sig[0]) + 1)), args).Rows[0][0] : 0);
+				case "create" when sig.Count >= 3 && sig[1].ToLowerInvariant() == "database":
+					// create database name [on (name = ..., filename = 'file') ...]: the first file given holds the database
+					con.CreateDatabase(Name(sig[2]), sig.Skip(3).Where(s => s.StartsWith("'") || s.StartsWith("N'")).Select(s => (string)Value(s, args)).FirstOrDefault());
+					break;
+				case "drop" when sig.Count == 3 && sig[1].ToLowerInvariant() == "database":
+					con.DropDatabase(Name(sig[2]));
 					break;
 				case "select":
 				case "insert":
@@ -320,6 +359,27 @@ namespace SqlServerStandIn
 				throw SqlServer.Error(number, "{0} (in: {1})", msg, tsql);
 			}
 		} // proc Sqlite
+
+		/// <summary>DBCC CHECKDB: SQLite's integrity check of the database's file, its findings as messages; a repair
+		/// option (single user mode only, as on SQL Server) rebuilds the indexes first.</summary>
+		private void CheckDb(string db, string repair)
+		{
+			string schema = con.Schema(db);
+			if (repair != null && Convert.ToString(Query("select user_access_desc from master.sys.databases where name = @db", new Dictionary<string, object> { ["@db"] = db }).Rows[0][0]) != "SINGLE_USER")
+				throw SqlServer.Error(7919, "Repair statement not processed. Database needs to be in single user mode.");
+			var errors = new List<string>();
+			using (DbCommand cmd = con.Sql.CreateCommand())
+			{
+				cmd.CommandText = (repair != null ? "reindex; " : "") + "pragma " + schema + ".integrity_check";
+				using (DbDataReader r = cmd.ExecuteReader())
+					while (r.Read())
+						if (r.GetString(0) != "ok")
+							errors.Add(r.GetString(0));
+			}
+			foreach (string e in errors)
+				con.Message(e);
+			con.Message(String.Format("CHECKDB found 0 allocation errors and {0} consistency errors in database '{1}'.", errors.Count, db));
+		} // proc CheckDb
 
 		private static DataTable Load(DbDataReader r)
 		{
@@ -405,7 +465,7 @@ namespace SqlServerStandIn
 			string name = parts[parts.Length - 1];
 			string db = parts.Length >= 3 && parts[0].Length > 0 ? parts[0] : con.Database;
 			con.Schema(db); // an unknown database fails with 911
-			Procedure proc = Procedure.Find(db, name);
+			Procedure proc = Procedure.Find(db, name) ?? Procedure.Stored(this, db, name);
 			if (proc == null)
 				throw SqlServer.Error(2812, "Could not find stored procedure '{0}'.", procName);
 			for (int i = 0; i < proc.Parameters.Length; i++)
@@ -413,6 +473,7 @@ namespace SqlServerStandIn
 					args[proc.Parameters[i]] = positional[i];
 				else if (!args.ContainsKey(proc.Parameters[i]))
 					args[proc.Parameters[i]] = DBNull.Value;
+			Database = db;
 			return proc.Body(this, args) ?? 0;
 		} // func Exec
 
@@ -448,6 +509,14 @@ namespace SqlServerStandIn
 			return t;
 		} // func Name
 
+		private static int Prev(List<string> t, int i)
+		{
+			for (i--; i >= 0; i--)
+				if (Significant(t[i]))
+					return i;
+			return -1;
+		} // func Prev
+
 		private static int Next(List<string> t, int i)
 		{
 			for (i++; i < t.Count; i++)
@@ -480,6 +549,8 @@ namespace SqlServerStandIn
 				string l = s.ToLowerInvariant();
 				if (!Significant(s))
 					sb.Append(Char.IsWhiteSpace(s[0]) ? s : " ");
+				else if ((s[0] == '\'' || (l.StartsWith("n'"))) && Prev(t, i) >= 0 && t[Prev(t, i)].ToLowerInvariant() == "like" && Regex.IsMatch(s, @"\[.\]"))
+					sb.Append(Regex.Replace(s.Substring(s.IndexOf('\'')).Replace("\\", "\\\\"), @"\[(.)\]", @"\$1")).Append(@" escape '\'"); // SQL Server's class [x] of one character
 				else if (s[0] == '\'' || (l.StartsWith("n'")))
 					sb.Append(s.Substring(s.IndexOf('\'')));
 				else if (l == "@@spid")
@@ -490,7 +561,7 @@ namespace SqlServerStandIn
 					sb.Append("('Microsoft SQL Server (SQLite stand-in) ' || (select value from " + Master + ".srv_properties where name = 'ProductVersion'))");
 				else if (l == "top" && Next(t, i) > 0 && Char.IsDigit(t[Next(t, i)][0]))
 					limit = t[i = Next(t, i)];
-				else if (l == "serverproperty" || l == "databasepropertyex")
+				else if (l == "serverproperty" || l == "databasepropertyex" || l == "db_id" || l == "object_id" || l == "datediff")
 				{
 					// name ( args ): the arguments up to the closing parenthesis, split at top-level commas
 					var argv = new List<List<string>> { new List<string>() };
@@ -504,7 +575,17 @@ namespace SqlServerStandIn
 							argv.Last().Add(t[j]);
 					}
 					i = j;
-					if (l == "serverproperty")
+					if (l == "datediff") // datediff(unit, start, end) in whole units
+						sb.Append("cast(round((julianday(" + Translate(argv[2], false) + ") - julianday(" + Translate(argv[1], false) + ")) * " + new Dictionary<string, int> { ["second"] = 86400, ["minute"] = 1440, ["hour"] = 24, ["day"] = 1 }[String.Concat(argv[0]).Trim().ToLowerInvariant()] + ") as integer)");
+					else if (l == "db_id")
+						sb.Append("(select database_id from " + Master + ".srv_databases where dbname = " + Translate(argv[0], false) + ")");
+					else if (l == "object_id")
+					{
+						// 'db.schema.name' or 'schema.name' or 'name': the object's row in the SQLite catalogue of its database
+						string[] parts = String.Concat(argv[0]).Trim().Trim('\'').Split('.').Select(Name).ToArray();
+						sb.Append("(select rowid from " + (parts.Length == 3 ? con.Schema(parts[0]) : "main") + ".sqlite_master where name = '" + parts.Last().Replace("'", "''") + "' collate nocase)");
+					}
+					else if (l == "serverproperty")
 						sb.Append("(select value from " + Master + ".srv_properties where name = " + Translate(argv[0], false) + ")");
 					else if (argv.Count == 2 && String.Concat(argv[1]).Trim().ToUpperInvariant() == "'STATUS'")
 						sb.Append("(select state_desc from " + Master + ".srv_databases where dbname = (" + Translate(argv[0], false) + "))");

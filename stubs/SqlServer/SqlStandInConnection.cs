@@ -23,7 +23,34 @@ namespace SqlServerStandIn
 		public override DbCommand CreateCommand() { return new SqlStandInCommand(); }
 		public override DbParameter CreateParameter() { return new SqlStandInParameter(); }
 		public override DbConnectionStringBuilder CreateConnectionStringBuilder() { return new DbConnectionStringBuilder(); }
+		public override DbCommandBuilder CreateCommandBuilder() { return new SqlStandInCommandBuilder(); }
 	} // class SqlStandInFactory
+
+	#endregion
+
+	#region -- class SqlStandInCommandBuilder -----------------------------------------
+
+	/// <summary>Only DeriveParameters, as SqlCommandBuilder has it: the parameters of a procedure.</summary>
+	public sealed class SqlStandInCommandBuilder : DbCommandBuilder
+	{
+		public static void DeriveParameters(SqlStandInCommand command)
+		{
+			string[] parts = command.CommandText.Split('.');
+			Procedure proc = Procedure.Find(parts.Length >= 3 && parts[0].Length > 0 ? parts[0] : command.Connection.Database, parts[parts.Length - 1]);
+			if (proc == null)
+				throw SqlServer.Error(2812, "Could not find stored procedure '{0}'.", command.CommandText);
+			command.Parameters.Clear();
+			command.Parameters.Add(new SqlStandInParameter { ParameterName = "@RETURN_VALUE", DbType = DbType.Int32, Direction = ParameterDirection.ReturnValue });
+			foreach (string p in proc.Parameters)
+				command.Parameters.Add(new SqlStandInParameter { ParameterName = p });
+		} // proc DeriveParameters
+
+		protected override void ApplyParameterInfo(DbParameter parameter, DataRow row, StatementType statementType, bool whereClause) { }
+		protected override string GetParameterName(int parameterOrdinal) { return "@p" + parameterOrdinal; }
+		protected override string GetParameterName(string parameterName) { return "@" + parameterName; }
+		protected override string GetParameterPlaceholder(int parameterOrdinal) { return "@p" + parameterOrdinal; }
+		protected override void SetRowUpdatingHandler(DbDataAdapter adapter) { }
+	} // class SqlStandInCommandBuilder
 
 	#endregion
 
@@ -38,6 +65,15 @@ namespace SqlServerStandIn
 		private long spid;
 		private DbConnection sql;
 		private readonly HashSet<string> attached = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
+		/// <summary>Messages of the server (PRINT, DBCC), as SqlConnection.InfoMessage; the arguments carry Message.</summary>
+		public event EventHandler InfoMessage;
+
+		internal void Message(string text)
+		{
+			if (InfoMessage != null)
+				InfoMessage(this, new SqlStandInInfoMessageEventArgs { Message = text });
+		} // proc Message
 
 		public override string ConnectionString { get { return connectionString; } set { connectionString = value ?? ""; } }
 		public override string Database { get { return database; } }
@@ -89,7 +125,7 @@ namespace SqlServerStandIn
 					foreach (long pid in dead)
 						SqlServer.Scalar(master, "delete from sys_dm_exec_sessions where host_process_id = @p0", pid);
 				}
-				SqlServer.Scalar(master, "insert into sys_dm_exec_sessions (program_name, login_name, host_process_id) values (@p0, @p1, @p2)", Option("Application Name", "App") ?? ".Net SqlClient Data Provider", login, Process.GetCurrentProcess().Id);
+				SqlServer.Scalar(master, "insert into sys_dm_exec_sessions (program_name, login_name, host_process_id, host_name) values (@p0, @p1, @p2, @p3)", Option("Application Name", "App") ?? ".Net SqlClient Data Provider", login, Process.GetCurrentProcess().Id, Environment.MachineName);
 				spid = (long)SqlServer.Scalar(master, "select last_insert_rowid()");
 			}
 			ChangeDatabase(catalog);
@@ -154,24 +190,31 @@ namespace SqlServerStandIn
 			return "\"" + databaseName.Replace("\"", "\"\"") + "\"";
 		} // func Schema
 
-		internal void CreateDatabase(string name)
+		internal void CreateDatabase(string name, string file)
 		{
-			SqlServer.CreateDatabase(folder, name);
+			SqlServer.CreateDatabase(folder, name, file);
 		} // proc CreateDatabase
 
-		/// <summary>Schema collection "Databases" as SqlClient gives it (database_name, dbid, create_date).</summary>
+		internal void DropDatabase(string name)
+		{
+			if (String.Compare(name, database, true) == 0)
+				throw SqlServer.Error(3702, "Cannot drop database \"{0}\" because it is currently in use.", name);
+			string file = FileOf(name);
+			if (attached.Remove(name))
+				SqlServer.Scalar(sql, "detach database \"" + name.Replace("\"", "\"\"") + "\"");
+			using (DbConnection master = SqlServer.OpenFile(Path.Combine(folder, "master.db")))
+				SqlServer.Scalar(master, "delete from srv_databases where dbname = @p0", name);
+			File.Delete(file);
+		} // proc DropDatabase
+
+		/// <summary>The schema collection Databases (database_name, dbid, create_date), as SqlClient gives it.</summary>
 		public override DataTable GetSchema(string collectionName)
 		{
 			if (String.Compare(collectionName, "Databases", true) != 0)
 				return base.GetSchema(collectionName);
-			var t = new DataTable("Databases");
-			using (DbCommand cmd = sql.CreateCommand())
-			{
-				cmd.CommandText = "select dbname as database_name, database_id as dbid, create_date from " + Schema("master") + ".srv_databases order by dbname";
-				using (DbDataReader r = cmd.ExecuteReader())
-					t.Load(r);
-			}
-			return t;
+			var b = new Batch(this);
+			b.Run("select name as database_name, database_id as dbid, create_date from sys.databases order by name", new Dictionary<string, object>());
+			return b.Tables[0];
 		} // func GetSchema
 
 		protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
@@ -193,6 +236,11 @@ namespace SqlServerStandIn
 	} // class SqlStandInConnection
 
 	#endregion
+
+	public sealed class SqlStandInInfoMessageEventArgs : EventArgs
+	{
+		public string Message { get; set; }
+	} // class SqlStandInInfoMessageEventArgs
 
 	#region -- class SqlStandInParameter ----------------------------------------------
 

@@ -7,11 +7,12 @@
 //                                           master, tempdb, model and msdb, the registry keys under
 //                                           HKLM\Software\Microsoft\Microsoft SQL Server and the service
 //                                           HKLM\SYSTEM\CurrentControlSet\Services\MSSQL$<name> (sqlservr.exe,
-//                                           found beside this program or on the PATH)
+//                                           found beside this program or on the PATH), started with sc.exe; the service SQLBrowser
 //   /Q /ACTION=Upgrade /INSTANCENAME="<name>" /INSTANCEID="<name>" /IACCEPTSQLSERVERLICENSETERMS ...
 //                                           raises the instance to this setup's version
 // Exit codes as setup's: 0 done, 0x84BE0007 no administrative rights, 0x84B40001 request refused (named
-// on the output).
+// on the output); as Linux keeps only the low 8 bits of an exit code, a failure also writes the whole code to
+// <this program>.exitcode, where the admin program's SqlServerHelper reads it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -65,6 +66,8 @@ static class Program
 	static int Fail(uint code, string message)
 	{
 		Console.WriteLine(message);
+		// a process keeps only the low 8 bits of its exit code on Linux: the whole code beside this program
+		File.WriteAllText(typeof(Program).Assembly.Location + ".exitcode", unchecked((int)code).ToString());
 		return unchecked((int)code);
 	} // func Fail
 
@@ -117,9 +120,20 @@ static class Program
 			k.SetValue("Type", 16, RegistryValueKind.DWord);
 			k.SetValue("ObjectName", opt.TryGetValue("SQLSVCACCOUNT", out value) ? value : "LocalSystem");
 		}
+		// the SQL Server browser, shared by the instances, and the start of the new instance, through the service
+		// control program on the PATH
+		Sc("create SQLBrowser binPath= \"" + Path.Combine(Path.GetFullPath(binRoot), "sqlbrowser.exe") + "\" DisplayName= \"SQL Server-Browser\" start= " +
+			(opt.TryGetValue("BROWSERSVCStartupType", out value) && String.Compare(value, "Automatic", true) == 0 ? "auto" : "demand"));
+		Sc("start \"" + service + "\"");
 		Console.WriteLine("Setup completed: service {0}", service);
 		return 0;
 	} // func Install
+
+	static void Sc(string arguments)
+	{
+		using (var sc = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("sc.exe", arguments) { UseShellExecute = false }))
+			sc.WaitForExit();
+	} // proc Sc
 
 	static int Upgrade(string name, string version)
 	{
