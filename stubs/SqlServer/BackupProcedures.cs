@@ -152,6 +152,8 @@ namespace SqlServerStandIn
 			a["@dtStart"] = DateTime.Now;
 			a["@cType"] = type;
 			a["@sError"] = DBNull.Value;
+			if (!a.ContainsKey("@sDescription"))
+				a["@sDescription"] = DBNull.Value;
 			try
 			{
 				action();

@@ -497,6 +497,8 @@ namespace SqlServerStandIn
 		private string Object(string db, string schema, string obj)
 		{
 			bool sys = String.Compare(schema, "sys", true) == 0;
+			if (sys && String.Compare(obj, "dm_exec_sessions", true) == 0)
+				SqlStandInConnection.EndDeadSessions(con.Sql, Master);
 			if (sys && serverViews.Contains(obj.ToLowerInvariant()))
 				return Master + ".sys_" + obj;
 			if (String.Compare(schema, "information_schema", true) == 0 && String.Compare(obj, "tables", true) == 0)

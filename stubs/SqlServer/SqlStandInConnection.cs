@@ -77,23 +77,28 @@ namespace SqlServerStandIn
 					throw SqlServer.Error(4060, "Cannot open database \"{0}\" requested by the login. The login failed.", catalog);
 				version = (string)SqlServer.Scalar(master, "select value from srv_properties where name = 'ProductVersion'");
 
-				// sessions of processes that ended are gone, as their network connections would be
-				using (DbCommand cmd = master.CreateCommand())
-				{
-					cmd.CommandText = "select distinct host_process_id from sys_dm_exec_sessions";
-					var dead = new List<long>();
-					using (DbDataReader r = cmd.ExecuteReader())
-						while (r.Read())
-							if (!ProcessAlive(r.GetInt32(0)))
-								dead.Add(r.GetInt32(0));
-					foreach (long pid in dead)
-						SqlServer.Scalar(master, "delete from sys_dm_exec_sessions where host_process_id = @p0", pid);
-				}
+				EndDeadSessions(master, "main");
 				SqlServer.Scalar(master, "insert into sys_dm_exec_sessions (program_name, login_name, host_process_id, host_name) values (@p0, @p1, @p2, @p3)", Option("Application Name", "App") ?? ".Net SqlClient Data Provider", login, Process.GetCurrentProcess().Id, Environment.MachineName);
 				spid = (long)SqlServer.Scalar(master, "select last_insert_rowid()");
 			}
 			ChangeDatabase(catalog);
 		} // proc Open
+
+		/// <summary>Sessions of processes that ended are gone, as their network connections would be.</summary>
+		internal static void EndDeadSessions(DbConnection c, string masterSchema)
+		{
+			using (DbCommand cmd = c.CreateCommand())
+			{
+				cmd.CommandText = "select distinct host_process_id from " + masterSchema + ".sys_dm_exec_sessions";
+				var dead = new List<long>();
+				using (DbDataReader r = cmd.ExecuteReader())
+					while (r.Read())
+						if (!ProcessAlive(r.GetInt32(0)))
+							dead.Add(r.GetInt32(0));
+				foreach (long pid in dead)
+					SqlServer.Scalar(c, "delete from " + masterSchema + ".sys_dm_exec_sessions where host_process_id = @p0", pid);
+			}
+		} // proc EndDeadSessions
 
 		private static bool ProcessAlive(int pid)
 		{
