@@ -21,6 +21,9 @@ namespace RaldaRix.Admin.Commands.Backup
       // Task.Backups is filled in Init, which runs only outside quiet mode, so the panel expects
       // that list.
       bsSource.DataSource = Task.Backups;
+      // Mono's DataGridView shows no values in rows of a list that its binding source gets after binding
+      grdSource.DataSource = null;
+      grdSource.DataSource = bsSource;
       rdbServSource.Checked = true;
     } // proc OnInit
 

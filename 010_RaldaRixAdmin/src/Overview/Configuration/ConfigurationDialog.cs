@@ -240,7 +240,7 @@ namespace RaldaRix.Admin.Overview.Configuration
 			UpdateSection.Copy.Values["ProxyUserName"] = userNameBox.Text;
 			UpdateSection.Copy.Values["ProxyPassword"] = Strs.EncryptString(passwordBox.Text);
 
-			BackupSection.Copy.Values["Timeout"] = backupTimeoutBox.Text;
+			BackupSection.Copy.Values["Timeout"] = Int32.TryParse(backupTimeoutBox.Text, out int iTimeout) ? iTimeout : 0; // als Zahl (Sekunden), wie Restore.cs sie liest
 
 			// Entferne alle Pfade
 			foreach(AppDataSectionInstance p in UpdateSection.Copy.Sections)
