@@ -125,7 +125,8 @@ namespace System.ServiceProcess
 				s.Status = ServiceState.StartPending;
 				s.ProcessId = 0;
 				ServiceStore.Write(s);
-				using (var p = Process.Start(new ProcessStartInfo(program, image.Substring(Math.Min(end + 1, image.Length)).Trim()) { UseShellExecute = false }))
+				// a service has no console: it keeps none of the caller's streams open (a caller reading to the end would wait for it)
+				using (var p = Process.Start(new ProcessStartInfo(program, image.Substring(Math.Min(end + 1, image.Length)).Trim()) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true }))
 					s.ProcessId = p.Id;
 			}
 			else

@@ -7,7 +7,7 @@
 //                                           master, tempdb, model and msdb, the registry keys under
 //                                           HKLM\Software\Microsoft\Microsoft SQL Server and the service
 //                                           HKLM\SYSTEM\CurrentControlSet\Services\MSSQL$<name> (sqlservr.exe,
-//                                           found beside this program or on the PATH), started with sc.exe; the service SQLBrowser
+//                                           found beside this program or on the PATH), started with the sc.exe beside it; the service SQLBrowser
 //   /Q /ACTION=Upgrade /INSTANCENAME="<name>" /INSTANCEID="<name>" /IACCEPTSQLSERVERLICENSETERMS ...
 //                                           raises the instance to this setup's version
 // Exit codes as setup's: 0 done, 0x84BE0007 no administrative rights, 0x84B40001 request refused (named
@@ -121,17 +121,17 @@ static class Program
 			k.SetValue("ObjectName", opt.TryGetValue("SQLSVCACCOUNT", out value) ? value : "LocalSystem");
 		}
 		// the SQL Server browser, shared by the instances, and the start of the new instance, through the service
-		// control program on the PATH
-		Sc("create SQLBrowser binPath= \"" + Path.Combine(Path.GetFullPath(binRoot), "sqlbrowser.exe") + "\" DisplayName= \"SQL Server-Browser\" start= " +
+		// control program beside sqlservr.exe
+		Sc(binRoot, "create SQLBrowser binPath= \"" + Path.Combine(Path.GetFullPath(binRoot), "sqlbrowser.exe") + "\" DisplayName= \"SQL Server-Browser\" start= " +
 			(opt.TryGetValue("BROWSERSVCStartupType", out value) && String.Compare(value, "Automatic", true) == 0 ? "auto" : "demand"));
-		Sc("start \"" + service + "\"");
+		Sc(binRoot, "start \"" + service + "\"");
 		Console.WriteLine("Setup completed: service {0}", service);
 		return 0;
 	} // func Install
 
-	static void Sc(string arguments)
+	static void Sc(string binRoot, string arguments)
 	{
-		using (var sc = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("sc.exe", arguments) { UseShellExecute = false }))
+		using (var sc = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Path.Combine(binRoot, "sc.exe"), arguments) { UseShellExecute = false }))
 			sc.WaitForExit();
 	} // proc Sc
 

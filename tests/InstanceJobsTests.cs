@@ -1,0 +1,137 @@
+using System;
+using System.Data.Common;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Windows.Forms;
+using RaldaRix.Admin.Commands.Instance;
+using RaldaRix.Admin.Instance;
+using RaldaRix.Admin.UI;
+using RaldaRix.Core.Stuff;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>The instance jobs of the admin program (issue 9).</summary>
+	public class InstanceJobsTests
+	{
+		private static readonly string bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin"));
+
+		/// <summary>Runs a program of bin/ with a registry, SQL Server stand-in, settings and archive of the test's own.</summary>
+		private static int Run(string dir, string program, string arguments)
+		{
+			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, program) + "\" " + arguments) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = bin };
+			foreach (string v in new[] { "reg", "sql", "data", "home" })
+				psi.EnvironmentVariables[v == "reg" ? "MONO_REGISTRY_PATH" : v == "sql" ? "SQLSTANDIN_ROOT" : v == "data" ? "ProgramData" : "XDG_DATA_HOME"] = Path.Combine(dir, v);
+			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+			psi.EnvironmentVariables["PATH"] = bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
+			using (var p = Process.Start(psi))
+			{
+				p.StandardOutput.ReadToEnd();
+				Assert.True(p.WaitForExit(180000), program + " " + arguments);
+				return p.ExitCode;
+			}
+		}
+
+		private static object Scalar(string file, string sql)
+		{
+			using (DbConnection con = DbProviderFactories.GetFactory("Mono.Data.Sqlite").CreateConnection())
+			{
+				con.ConnectionString = "Data Source=" + file;
+				con.Open();
+				using (DbCommand cmd = con.CreateCommand())
+				{
+					cmd.CommandText = sql;
+					return cmd.ExecuteScalar();
+				}
+			}
+		} // func Scalar
+
+		[Fact]
+		public void InstcheckInstallsTheSystemModules()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "inst9" + Guid.NewGuid().ToString("N"));
+			try
+			{
+				Assert.Equal(0, Run(dir, "SQLEXPR_GER.exe", "/Q /ACTION=Install /INSTANCENAME=\"CKTWHEALTH\" /SECURITYMODE=SQL /SAPWD=\"\" /ADDCURRENTUSERASSQLADMIN /IACCEPTSQLSERVERLICENSETERMS"));
+				Assert.Equal(0, Run(dir, "sc.exe", "create DorleNo_Cron binPath= Admin.Cron.exe start= auto"));
+				string paths = Path.Combine(dir, "paths");
+				Assert.Equal(0, Run(dir, "Admin.exe", String.Format("--command instcheck CKTWHEALTH False \"{0}/Data\" \"{0}/Log\" \"{0}/Backup\" --quiet --search \"{1}\"", paths, Path.Combine(bin, "Data"))));
+
+				string instance = Path.Combine(dir, "sql", "CKTWHEALTH");
+				Assert.True(new[] { "Core", "Module", "DistributeClients" }.All(db => File.Exists(Path.Combine(instance, db + ".db"))));
+				Assert.Equal(paths + "/Data", Scalar(Path.Combine(instance, "Core.db"), "select Value from Config where ID = 'DataPath'"));
+				Assert.Equal("1.1.0.0", Scalar(Path.Combine(instance, "Core.db"), "select value from sys_extended_properties where name = 'Version'"));
+				Assert.Equal(1L, Convert.ToInt64(Scalar(Path.Combine(instance, "master.db"), "select value_in_use from sys_configurations where name = 'clr enabled'")));
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
+		public void InstanceNameRules()
+		{
+			Assert.Contains("16 Zeichen", Assert.Throws<WizardException>(() => CreateTask.CheckInstanceName(false, "ABCDEFGHIJKLMNOPQ")).Message);
+			Assert.Contains("reserviert", Assert.Throws<WizardException>(() => CreateTask.CheckInstanceName(false, "Select")).Message);
+			Assert.Contains("ungültige", Assert.Throws<WizardException>(() => CreateTask.CheckInstanceName(false, "1ABC")).Message);
+			Assert.Contains("ungültige", Assert.Throws<WizardException>(() => CreateTask.CheckInstanceName(false, "AB-C")).Message);
+			CreateTask.CheckInstanceName(false, "Praxis_2");
+			CreateTask.CheckInstanceName(true, "1-reserviert-aber-still");
+		}
+
+		[Fact]
+		public void FreePortSearchSkipsAPortInUse()
+		{
+			var used = new TcpListener(IPAddress.Any, 0);
+			used.Start();
+			try
+			{
+				int port = ((IPEndPoint)used.LocalEndpoint).Port;
+				Assert.True(Procs.GetFreeTcpPort(port) > port);
+			}
+			finally
+			{
+				used.Stop();
+			}
+		}
+
+		[Fact]
+		public void SetupExitCodeMessages()
+		{
+			MethodInfo translate = typeof(CreateTask).Assembly.GetType("RaldaRix.Admin.Helper.SqlServerHelper").GetMethod("TranslateSqlServerErrorCode");
+			Func<uint, string> text = code => (string)translate.Invoke(null, new object[] { code });
+			Assert.Equal("Der SQL Server konnte nicht installiert werden.\nDie nötigen Rechte fehlen.", text(0x84BE0007).Replace("\r", ""));
+			Assert.StartsWith("Der Computer muss neu gestartet werden", text(0x00010BC2)); // 3010 in the low word
+			Assert.Equal("", text(0x84B40001));
+		}
+
+		[Fact]
+		public void RepairStatementsForEachOption()
+		{
+			var panel = new DatabaseRepairPanel(new DatabaseRepairTask(null, "srv\\x", new DatabaseState("Co]re", DatabaseState.DatabaseStates.Suspect)));
+			using (var frm = new Form { Controls = { panel } })
+			{
+				frm.Show();
+				Func<string, string> choose = name =>
+				{
+					RadioButton rb = All(panel).OfType<RadioButton>().Single(c => c.Name == name);
+					rb.Checked = false;
+					rb.Checked = true;
+					return All(panel).OfType<TextBox>().Single(c => c.Multiline).Text.Replace("\r\n", "\n").Replace("\n\n", "\n").Trim();
+				};
+				Assert.Equal("ALTER DATABASE [Co]]re] SET SINGLE_USER;\nDBCC CHECKDB ([Co]]re], REPAIR_ALLOW_DATA_LOSS);\nALTER DATABASE [Co]]re] SET ONLINE;\nALTER DATABASE [Co]]re] SET MULTI_USER;", choose("repairAllowDataLossButton"));
+				Assert.Equal("ALTER DATABASE [Co]]re] SET SINGLE_USER;\nDBCC CHECKDB ([Co]]re], REPAIR_REBUILD);\nALTER DATABASE [Co]]re] SET ONLINE;\nALTER DATABASE [Co]]re] SET MULTI_USER;", choose("repairRebuildButton"));
+				Assert.Equal("ALTER DATABASE [Co]]re] SET ONLINE;", choose("noRepairButton"));
+				All(panel).OfType<CheckBox>().Single().Checked = true;
+				Assert.StartsWith("ALTER DATABASE [Co]]re] SET EMERGENCY;\nALTER DATABASE [Co]]re] SET SINGLE_USER;", choose("repairRebuildButton"));
+			}
+		}
+
+		private static Control[] All(Control c) { return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x))).ToArray(); }
+	}
+}
