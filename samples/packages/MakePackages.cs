@@ -1,5 +1,5 @@
-// Builds the sample packages: each folder beside this program that holds a package.xml becomes
-// <bin>/Data/<folder>.mix in the .mix format (README), the package signed with signing.pfx, whose
+// Builds the sample packages: each folder below this program's that holds a package.xml becomes
+// <bin>/Data/<folder>.mix (Upgrade/MSSQL64: <bin>/Data/Upgrade/MSSQL64.mix) in the .mix format (README), the package signed with signing.pfx, whose
 // certificate the admin program carries as its resource pkRaldaRix. An item's file is looked up
 // in the package's folder, else in <bin> (the setup stand-in); .sql scripts are stored as UTF-16,
 // as the admin program's ScriptFile reads them.
@@ -16,10 +16,8 @@ static class MakePackages
 {
 	static void Main(string[] args)
 	{
-		string target = Path.Combine(args[1], "Data");
-		Directory.CreateDirectory(target);
 		var cert = new X509Certificate2(Path.Combine(args[0], "signing.pfx"), "", X509KeyStorageFlags.Exportable);
-		foreach (string dir in Directory.GetDirectories(args[0]).Where(d => File.Exists(Path.Combine(d, "package.xml"))))
+		foreach (string dir in Directory.GetDirectories(args[0], "*", SearchOption.AllDirectories).Where(d => File.Exists(Path.Combine(d, "package.xml"))))
 		{
 			XElement pkg = XElement.Load(Path.Combine(dir, "package.xml"));
 			var files = pkg.Elements("item").Select(x =>
@@ -39,7 +37,9 @@ static class MakePackages
 
 			XElement info = new XElement("backupinfo", new XElement("property", new XAttribute("name", "Created"), DateTime.Now.ToString("s")),
 				new XElement("product", new XAttribute("id", (string)pkg.Attribute("id")), new XAttribute("name", (string)pkg.Attribute("name")), new XAttribute("version", (string)pkg.Attribute("version"))), pkg);
-			using (var w = new BinaryWriter(File.Create(Path.Combine(target, Path.GetFileName(dir) + ".mix")), Encoding.UTF8))
+			string target = Path.Combine(args[1], "Data", dir.Substring(args[0].Length).Trim('/', '\\') + ".mix");
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			using (var w = new BinaryWriter(File.Create(target), Encoding.UTF8))
 			{
 				w.Write(Encoding.ASCII.GetBytes("MIX1"));
 				w.Write(info.ToString(SaveOptions.DisableFormatting));

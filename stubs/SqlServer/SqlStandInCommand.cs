@@ -404,7 +404,7 @@ namespace SqlServerStandIn
 					sb.Append("('Microsoft SQL Server (SQLite stand-in) ' || (select value from " + Master + ".srv_properties where name = 'ProductVersion'))");
 				else if (l == "top" && Next(t, i) > 0 && Char.IsDigit(t[Next(t, i)][0]))
 					limit = t[i = Next(t, i)];
-				else if (l == "serverproperty" || l == "databasepropertyex" || l == "db_id" || l == "object_id")
+				else if (l == "serverproperty" || l == "databasepropertyex" || l == "db_id" || l == "object_id" || l == "datediff")
 				{
 					// name ( args ): the arguments up to the closing parenthesis, split at top-level commas
 					var argv = new List<List<string>> { new List<string>() };
@@ -418,7 +418,15 @@ namespace SqlServerStandIn
 							argv.Last().Add(t[j]);
 					}
 					i = j;
-					if (l == "db_id")
+					if (l == "datediff")
+					{
+						// datediff(day|hour|minute|second, start, end): whole units between the two times
+						int unit = Array.IndexOf(new[] { "day", "hour", "minute", "second" }, String.Concat(argv[0]).Trim().ToLowerInvariant());
+						if (unit < 0)
+							throw SqlServer.Error(155, "'{0}' is not a recognized datediff option.", String.Concat(argv[0]).Trim());
+						sb.Append("cast((julianday(" + Translate(argv[2], false) + ") - julianday(" + Translate(argv[1], false) + ")) * " + new[] { 1, 24, 1440, 86400 }[unit] + " as integer)");
+					}
+					else if (l == "db_id")
 						sb.Append("(select database_id from " + Master + ".srv_databases where dbname = " + Translate(argv[0], false) + ")");
 					else if (l == "object_id")
 					{

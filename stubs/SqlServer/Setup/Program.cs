@@ -21,7 +21,11 @@ using System.Security.Principal;
 using Microsoft.Win32;
 using SqlServerStandIn;
 
+#if LATER
+[assembly: AssemblyVersion("15.0.2000.5")]
+#else
 [assembly: AssemblyVersion("14.0.1000.169")]
+#endif
 
 static class Program
 {

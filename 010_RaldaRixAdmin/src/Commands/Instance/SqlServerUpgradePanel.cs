@@ -29,10 +29,10 @@ namespace RaldaRix.Admin.Commands.Instance
 			ServerInstance.SplitDataSourceName(task.DataSource, out machine, out name);
 			SubTitle = task.Name;
 			lblText.Text = String.Format(
-				"Der Microsoft SQL Server der Installation {0} (Version {1}) wird auf die Version des Pakets MSSQL64 aktualisiert.\n\n" +
+				"Der Microsoft SQL Server der Installation {0} (Version {1}) wird auf die Version {2} des Pakets MSSQL64 aktualisiert.\n\n" +
 				"Vorher wird ein Backup der Installation erstellt. Während der Aktualisierung ist die Installation nicht erreichbar; " +
 				"beenden Sie alle Programme, die mit ihr verbunden sind.\n\nMit \"Weiter\" beginnt die Aktualisierung.",
-				task.DataSource, ServerInstance.LocalInstanceVersion(name));
+				task.DataSource, ServerInstance.LocalInstanceVersion(name), task.Wizard.FindTask<CollectPackagesTask>().FindByName("MSSQL64").Version);
 		} // proc OnInit
 	} // class SqlServerUpgradePanel
 
