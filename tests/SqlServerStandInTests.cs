@@ -36,7 +36,10 @@ namespace Tests
 		public void Dispose()
 		{
 			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", null);
-			Directory.Delete(dir, true);
+			Sc("stop"); // setup started the instance's service; it writes its log when it stops
+			for (int i = 0; ; i++)
+				try { Directory.Delete(dir, true); break; }
+				catch (IOException) when (i < 40) { System.Threading.Thread.Sleep(250); }
 		}
 
 		private static SqlException Fails(Action a) { return Assert.Throws<SqlException>(a); }
