@@ -78,6 +78,44 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ServiceStopsAndStartsTheInstanceAndTheCronService()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "inst2" + Guid.NewGuid().ToString("N"));
+			Func<string, string> state = name => File.ReadAllLines(Path.Combine(dir, "reg", "services", name + ".state"))[1];
+			try
+			{
+				Assert.Equal(0, Run(dir, "SQLEXPR_GER.exe", "/Q /ACTION=Install /INSTANCENAME=\"CKTWHEALTH\" /SECURITYMODE=SQL /SAPWD=\"\" /IACCEPTSQLSERVERLICENSETERMS"));
+				Assert.Equal(0, Run(dir, "sc.exe", "create DorleNo_Cron binPath= Admin.Cron.exe start= auto"));
+				Run(dir, "Admin.exe", "--command service Stop .\\CKTWHEALTH --quiet");
+				Assert.Equal("1", state("mssql$cktwhealth"));
+				Run(dir, "Admin.exe", "--command service Start .\\CKTWHEALTH --quiet");
+				Assert.Equal("4", state("mssql$cktwhealth"));
+				Assert.Equal("4", state("dorleno_cron"));
+			}
+			finally
+			{
+				Run(dir, "sc.exe", "stop DorleNo_Cron");
+				Run(dir, "sc.exe", "stop MSSQL$CKTWHEALTH");
+				for (int i = 0; ; i++)
+					try { Directory.Delete(dir, true); break; }
+					catch (IOException) when (i < 40) { System.Threading.Thread.Sleep(250); }
+			}
+		}
+
+		[Fact]
+		public void PathProposalIsTheFixedDriveWithMostFreeSpaceOfAtLeast4GB()
+		{
+			var ok = DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Fixed && d.AvailableFreeSpace >= 4L << 30).OrderByDescending(d => d.AvailableFreeSpace).ToArray();
+			using (var panel = new SystemPathPanelEasy())
+			{
+				typeof(WizardPanel).GetMethod("Init", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { null, new CheckTask("x", null, null, null) });
+				Func<string, Control> field = name => (Control)typeof(SystemPathPanelEasy).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
+				Assert.Equal(ok.Length, ((ListView)field("lstDrives")).Items.Count);
+				Assert.Equal(Path.Combine(ok[0].RootDirectory.FullName, "LanvoTro"), field("txtDataDir").Text);
+			}
+		}
+
+		[Fact]
 		public void InstanceNameRules()
 		{
 			Assert.Contains("16 Zeichen", Assert.Throws<WizardException>(() => CreateTask.CheckInstanceName(false, "ABCDEFGHIJKLMNOPQ")).Message);

@@ -13,7 +13,7 @@ namespace RaldaRix.Admin.Commands.Instance
         { }
 
         /// <summary>
-        /// The exception is passed in by the caller; the parameterless constructor leaves it null.
+        /// The exception is passed in by the caller; from the command line it comes from the text parameter.
         /// </summary>
         public ShowExceptionCommand(Exception exception)
             : base()
@@ -23,9 +23,13 @@ namespace RaldaRix.Admin.Commands.Instance
 
         Exception Exception { get; set; }
 
+        [CommandParameter(1, Name = "Meldung", Optional = false)]
+        [Description("Text der Ausnahme, die angezeigt wird.")]
+        public string Message { get { return Exception == null ? null : Exception.Message; } set { Exception = new Exception(value); } }
+
         public override void Run()
         {
-            // Shows the stored exception; with the parameterless constructor nothing was stored.
+            // Shows the stored exception.
             PUExceptionBox.Show(Exception);
         } // proc Run
     }
