@@ -86,9 +86,9 @@ namespace Tests
 			{
 				Assert.Equal(0, Run(dir, "SQLEXPR_GER.exe", "/Q /ACTION=Install /INSTANCENAME=\"CKTWHEALTH\" /SECURITYMODE=SQL /SAPWD=\"\" /IACCEPTSQLSERVERLICENSETERMS"));
 				Assert.Equal(0, Run(dir, "sc.exe", "create DorleNo_Cron binPath= Admin.Cron.exe start= auto"));
-				Run(dir, "Admin.exe", "--command service Stop .\\CKTWHEALTH --quiet");
+				Run(dir, "Admin.exe", "--command service Stop \".\\CKTWHEALTH\" --quiet");
 				Assert.Equal("1", state("mssql$cktwhealth"));
-				Run(dir, "Admin.exe", "--command service Start .\\CKTWHEALTH --quiet");
+				Run(dir, "Admin.exe", "--command service Start \".\\CKTWHEALTH\" --quiet");
 				Assert.Equal("4", state("mssql$cktwhealth"));
 				Assert.Equal("4", state("dorleno_cron"));
 			}
