@@ -1,0 +1,1 @@
+# Terminplaner am Arbeitsplatz: keine Dateien, nur die Verknüpfungen aus shortcuts.xml

@@ -1,0 +1,1 @@
+# Terminplaner vom Arbeitsplatz entfernen: nichts zu tun
