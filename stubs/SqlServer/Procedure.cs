@@ -117,6 +117,8 @@ namespace SqlServerStandIn
 			{
 				a["@sFullPath"] = System.IO.Path.Combine(Convert.ToString(First(b.Query("select Value from Core.dbo.Config where ID = 'DataPath'", a))),
 					new Guid(Convert.ToString(a["@guidModulID"])).ToString("D").ToUpperInvariant(), Convert.ToString(a["@sSection"]), Convert.ToString(a["@sName"]));
+				if (String.IsNullOrEmpty(Convert.ToString(a["@sName"]))) // without a name: the section's folder, no file to record
+					return 0;
 				b.Run("delete from Module.dbo.ModulExtra where ModulID = @guidModulID and Section = @sSection and Name = @sName; " +
 					"insert into Module.dbo.ModulExtra (ModulID, Section, Name, FullPath) values (@guidModulID, @sSection, @sName, @sFullPath)", a);
 				return 0;

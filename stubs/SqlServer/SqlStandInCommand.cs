@@ -628,6 +628,15 @@ namespace SqlServerStandIn
 							break;
 					}
 					string schema = parts.Count >= 2 ? parts[parts.Count - 2].ToLowerInvariant() : null;
+					int f = Next(t, j);
+					if (f > 0 && t[f] == "(" && String.Compare(parts.Last(), "GetConfigStr", true) == 0)
+					{
+						// the scalar function Core.dbo.GetConfigStr(id): the setting's value in Core's Config
+						int e = t.IndexOf(")", f);
+						sb.Append("(select Value from " + Object(parts.Count == 3 ? parts[0] : null, "dbo", "Config") + " where ID = " + Translate(t.GetRange(f + 1, e - f - 1), false) + ")");
+						i = e;
+						continue;
+					}
 					if (parts.Count == 3)
 						sb.Append(Object(parts[0].Length == 0 ? null : parts[0], parts[1], parts[2]));
 					else if (parts.Count == 2 && (schema == "sys" || schema == "dbo" || schema == "information_schema"))
