@@ -2492,6 +2492,7 @@ namespace RaldaRix.Admin.Client
 			this.shortcutListView.DoubleBuffered = true;
 			this.shortcutListView.FullSizeColumnIndex = 0;
 			this.shortcutListView.LargeImageList = this.imglst;
+			this.shortcutListView.SmallImageList = this.imglst; // Mono's ListViewItem.ImageList gives this one in tile view
 			this.shortcutListView.MultiSelect = false;
 			this.shortcutListView.Name = "shortcutListView";
 			this.shortcutListView.OwnerDraw = true;
