@@ -72,27 +72,6 @@ namespace SqlServerStandIn
 				b.Run("delete from Core.dbo.Config where ID = @sID; insert into Core.dbo.Config (ID, Value) values (@sID, @sValue)", a);
 				return 0;
 			}),
-			// the backup of the installation: the files of the user databases in <BackupPath>\<name>.mbakz (a zip with the
-			// manifest .backupinfo.xml and one entry per database), kept in Core.dbo.Backups as type 'B'
-			["Core.BackupSystem"] = new Procedure(new[] { "@sName", "@sDescription" }, (b, a) =>
-			{
-				a["@dtStart"] = DateTime.Now;
-				string type = Convert.ToString(First(b.Query("select Value from Core.dbo.Config where ID = 'BackupType'", a)));
-				if (type.Length > 0 && String.Compare(type, ".mbakz", true) != 0)
-					throw SqlServer.Error(50000, "The SQL Server stand-in writes backups only as .mbakz, not as {0}.", type);
-				string file = System.IO.Path.Combine(Convert.ToString(First(b.Query("select Value from Core.dbo.Config where ID = 'BackupPath'", a))), a["@sName"] + ".mbakz");
-				System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
-				using (var zip = System.IO.Compression.ZipFile.Open(file, System.IO.Compression.ZipArchiveMode.Create))
-				{
-					using (var w = new System.IO.StreamWriter(zip.CreateEntry(".backupinfo.xml").Open()))
-						new System.Xml.Linq.XElement("backupinfo", new System.Xml.Linq.XElement("property", new System.Xml.Linq.XAttribute("name", "Created"), DateTime.Now.ToString("s")),
-							new System.Xml.Linq.XElement("property", new System.Xml.Linq.XAttribute("name", "Description"), Convert.ToString(a["@sDescription"]))).Save(w);
-					foreach (DataRow r in b.Query("select dbname, filename from master.dbo.srv_databases where database_id > 4", a).Rows)
-						System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(zip, (string)r[1], r[0] + ".db");
-				}
-				b.Run("insert into Core.dbo.Backups (Name, Type, Description, Start, Finish) values (@sName, 'B', @sDescription, @dtStart, current_timestamp)", a);
-				return 0;
-			}),
 			["Core.RollbackPending"] = new Procedure(new string[0], (b, a) =>
 				Convert.ToInt32(First(b.Query("select count(*) from Core.dbo.Config where ID = 'RollbackPending' and Value = 'true'", a))) > 0),
 			// the modules as a tree: each one followed by its children (ParentID of the roots is the empty guid)
