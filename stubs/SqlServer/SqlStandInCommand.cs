@@ -563,7 +563,7 @@ namespace SqlServerStandIn
 					sb.Append("('Microsoft SQL Server (SQLite stand-in) ' || (select value from " + Master + ".srv_properties where name = 'ProductVersion'))");
 				else if (l == "top" && Next(t, i) > 0 && Char.IsDigit(t[Next(t, i)][0]))
 					limit = t[i = Next(t, i)];
-				else if (l == "serverproperty" || l == "databasepropertyex" || l == "db_id" || l == "object_id" || l == "datediff")
+				else if (l == "serverproperty" || l == "databasepropertyex" || l == "db_id" || l == "object_id" || l == "datediff" || (l == "len" && Next(t, i) > 0 && t[Next(t, i)] == "("))
 				{
 					// name ( args ): the arguments up to the closing parenthesis, split at top-level commas
 					var argv = new List<List<string>> { new List<string>() };
@@ -579,6 +579,8 @@ namespace SqlServerStandIn
 					i = j;
 					if (l == "datediff") // datediff(unit, start, end) in whole units
 						sb.Append("cast(round((julianday(" + Translate(argv[2], false) + ") - julianday(" + Translate(argv[1], false) + ")) * " + new Dictionary<string, int> { ["second"] = 86400, ["minute"] = 1440, ["hour"] = 24, ["day"] = 1 }[String.Concat(argv[0]).Trim().ToLowerInvariant()] + ") as integer)");
+					else if (l == "len") // characters without the trailing blanks, as LEN counts them
+						sb.Append("length(rtrim(" + Translate(argv[0], false) + "))");
 					else if (l == "db_id")
 						sb.Append("(select database_id from " + Master + ".srv_databases where dbname = " + Translate(argv[0], false) + ")");
 					else if (l == "object_id")
