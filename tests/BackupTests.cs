@@ -36,10 +36,7 @@ namespace Tests
 		public void Dispose()
 		{
 			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", null);
-			Run("sc.exe", "stop MSSQL$CKTWHEALTH");
-			for (int i = 0; ; i++) // the service writes its log when it stops
-				try { Directory.Delete(dir, true); break; }
-				catch (IOException) when (i < 40) { Thread.Sleep(250); }
+			Instances.StopAndDelete(bin, dir, "MSSQL$CKTWHEALTH");
 		}
 
 		private string Run(string program, string args)

@@ -69,11 +69,7 @@ namespace Tests
 			}
 			finally
 			{
-				Run(dir, "sc.exe", "stop DorleNo_Cron");
-				Run(dir, "sc.exe", "stop MSSQL$CKTWHEALTH");
-				for (int i = 0; ; i++)
-					try { Directory.Delete(dir, true); break; }
-					catch (IOException) when (i < 40) { System.Threading.Thread.Sleep(250); }
+				Instances.StopAndDelete(bin, dir, "DorleNo_Cron", "MSSQL$CKTWHEALTH");
 			}
 		}
 
@@ -94,11 +90,7 @@ namespace Tests
 			}
 			finally
 			{
-				Run(dir, "sc.exe", "stop DorleNo_Cron");
-				Run(dir, "sc.exe", "stop MSSQL$CKTWHEALTH");
-				for (int i = 0; ; i++)
-					try { Directory.Delete(dir, true); break; }
-					catch (IOException) when (i < 40) { System.Threading.Thread.Sleep(250); }
+				Instances.StopAndDelete(bin, dir, "DorleNo_Cron", "MSSQL$CKTWHEALTH");
 			}
 		}
 

@@ -36,17 +36,7 @@ namespace Tests
 		public void Dispose()
 		{
 			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", null);
-			// setup started the instance's service: stop it, it writes its log when it stops
-			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(root, "bin", "sc.exe") + "\" stop MSSQL$CKTWHEALTH") { UseShellExecute = false, RedirectStandardOutput = true };
-			psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "reg");
-			using (var p = Process.Start(psi))
-			{
-				p.StandardOutput.ReadToEnd();
-				p.WaitForExit();
-			}
-			for (int i = 0; ; i++)
-				try { Directory.Delete(dir, true); break; }
-				catch (IOException) when (i < 40) { System.Threading.Thread.Sleep(250); }
+			Instances.StopAndDelete(Path.Combine(root, "bin"), dir, "MSSQL$CKTWHEALTH");
 		}
 
 		private int UpdateStart(DBCon con, out int iLastVersion)

@@ -47,17 +47,7 @@ namespace Tests
 		{
 			form.Dispose();
 			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", null);
-			// setup started the instance's service: stop it, it writes its log when it stops
-			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "sc.exe") + "\" stop MSSQL$PUDB") { UseShellExecute = false, RedirectStandardOutput = true };
-			psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "reg");
-			using (var p = Process.Start(psi))
-			{
-				p.StandardOutput.ReadToEnd();
-				p.WaitForExit();
-			}
-			for (int i = 0; ; i++)
-				try { Directory.Delete(dir, true); break; }
-				catch (IOException) when (i < 40) { System.Threading.Thread.Sleep(250); }
+			Instances.StopAndDelete(bin, dir, "MSSQL$PUDB");
 		}
 
 		private static ConnectionForm Login(string password)

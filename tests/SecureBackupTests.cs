@@ -25,10 +25,7 @@ namespace Tests
 		public void Dispose()
 		{
 			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", null);
-			Start("sc.exe", "stop MSSQL$CKTWHEALTH").WaitForExit();
-			for (int i = 0; ; i++)
-				try { Directory.Delete(dir, true); break; }
-				catch (IOException) when (i < 40) { Thread.Sleep(250); }
+			Instances.StopAndDelete(bin, dir, "MSSQL$CKTWHEALTH");
 		}
 
 		private Process Start(string program, string args)

@@ -36,10 +36,7 @@ namespace Tests
 		public void Dispose()
 		{
 			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", null);
-			Sc("stop"); // setup started the instance's service; it writes its log when it stops
-			for (int i = 0; ; i++)
-				try { Directory.Delete(dir, true); break; }
-				catch (IOException) when (i < 40) { System.Threading.Thread.Sleep(250); }
+			Instances.StopAndDelete(bin, dir, "MSSQL$CKTWHEALTH");
 		}
 
 		private static SqlException Fails(Action a) { return Assert.Throws<SqlException>(a); }
