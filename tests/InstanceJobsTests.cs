@@ -20,21 +20,7 @@ namespace Tests
 	{
 		private static readonly string bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin"));
 
-		/// <summary>Runs a program of bin/ with a registry, SQL Server stand-in, settings and archive of the test's own.</summary>
-		private static int Run(string dir, string program, string arguments)
-		{
-			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, program) + "\" " + arguments) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = bin };
-			foreach (string v in new[] { "reg", "sql", "data", "home" })
-				psi.EnvironmentVariables[v == "reg" ? "MONO_REGISTRY_PATH" : v == "sql" ? "SQLSTANDIN_ROOT" : v == "data" ? "ProgramData" : "XDG_DATA_HOME"] = Path.Combine(dir, v);
-			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-			psi.EnvironmentVariables["PATH"] = bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
-			using (var p = Process.Start(psi))
-			{
-				p.StandardOutput.ReadToEnd();
-				Assert.True(p.WaitForExit(180000), program + " " + arguments);
-				return p.ExitCode;
-			}
-		}
+		private static int Run(string dir, string program, string arguments) { return Instances.Run(bin, dir, program, arguments); }
 
 		private static object Scalar(string file, string sql)
 		{

@@ -1,6 +1,8 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using Xunit;
 
 namespace Tests
 {
@@ -24,5 +26,22 @@ namespace Tests
 				try { Directory.Delete(dir, true); break; }
 				catch (IOException) when (i < 40) { Thread.Sleep(250); }
 		} // proc StopAndDelete
+
+		/// <summary>Runs a program of bin/ with a registry, SQL Server stand-in, settings and archive of the test's own.</summary>
+		public static int Run(string bin, string dir, string program, string arguments)
+		{
+			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, program) + "\" " + arguments) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = bin };
+			foreach (string v in new[] { "reg", "sql", "data", "home" })
+				psi.EnvironmentVariables[v == "reg" ? "MONO_REGISTRY_PATH" : v == "sql" ? "SQLSTANDIN_ROOT" : v == "data" ? "ProgramData" : "XDG_DATA_HOME"] = Path.Combine(dir, v);
+			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+			psi.EnvironmentVariables["LD_LIBRARY_PATH"] = bin; // the ole32 stand-in (the firewall step)
+			psi.EnvironmentVariables["PATH"] = bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
+			using (var p = Process.Start(psi))
+			{
+				p.StandardOutput.ReadToEnd();
+				Assert.True(p.WaitForExit(180000), program + " " + arguments);
+				return p.ExitCode;
+			}
+		} // func Run
 	} // class Instances
 }

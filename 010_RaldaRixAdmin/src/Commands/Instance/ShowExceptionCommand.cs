@@ -23,7 +23,7 @@ namespace RaldaRix.Admin.Commands.Instance
 
         Exception Exception { get; set; }
 
-        [CommandParameter(1, Name = "Meldung", Optional = false)]
+        [CommandParameter(1, Name = "Meldung", Optional = true)]
         [Description("Text der Ausnahme, die angezeigt wird.")]
         public string Message { get { return Exception == null ? null : Exception.Message; } set { Exception = new Exception(value); } }
 
