@@ -8,10 +8,12 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using RaldaRix.Admin;
 using RaldaRix.Admin.Commands.Instance;
+using RaldaRix.Admin.Overview;
 using RaldaRix.Admin.UI;
 using RaldaRix.Core;
 using RaldaRix.Core.Data;
 using Xunit;
+using ZENVEVO.Controls;
 
 namespace Tests
 {
@@ -184,6 +186,37 @@ namespace Tests
 			Assert.Contains("CHECKDB found 0 allocation errors and 0 consistency errors in database 'DistributeClients'.", end);
 			Assert.Equal("ONLINE", f.Sql("select state_desc from sys.databases where name = 'DistributeClients'"));
 			Assert.Equal("MULTI_USER", f.Sql("select user_access_desc from sys.databases where name = 'DistributeClients'"));
+		}
+
+		[Fact]
+		public void ShowErrorShowsTheErrorThatTheOverviewMet()
+		{
+			f.Sql("exec sp_configure 'clr enabled', 0; reconfigure");
+			PUExceptionBox.MessageLevel level = PUExceptionBox.MessageLevelDefault;
+			PUExceptionBox.MessageLevelDefault = level | PUExceptionBox.MessageLevel.WriteLog; // the box's text also goes to its log
+			try
+			{
+				using (var t = new Timer { Interval = 200 })
+				{
+					t.Tick += (s, e) =>
+					{
+						Form frm = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && (x is OverviewWindow || x.Text == PUExceptionBox.Caption));
+						if (frm is OverviewWindow)
+							frm.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => (i.Tag as CommandView)?.Action).Single(a => a?.Title == "Fehler anzeigen").AddCommand(frm);
+						frm?.Close();
+					};
+					t.Start();
+					CommandLoop.AddCommand("showexception"); // without a message too: a box without text
+					CommandLoop.AddCommand("overview", ".\\CKTWHEALTH"); // not registered in this process: found as a remote instance
+					CommandLoop.Run();
+				}
+			}
+			finally
+			{
+				PUExceptionBox.MessageLevelDefault = level;
+				f.Sql("exec sp_configure 'clr enabled', 1; reconfigure");
+			}
+			Assert.Contains("Die CLR-Integration des SQL Servers ist nicht aktiviert (clr enabled = False).", File.ReadAllText(Path.Combine(f.Dir, "inproc", PUExceptionBox.Caption, PUExceptionBox.Caption + ".log")));
 		}
 	}
 }

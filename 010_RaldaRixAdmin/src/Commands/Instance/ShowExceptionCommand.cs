@@ -13,7 +13,8 @@ namespace RaldaRix.Admin.Commands.Instance
         { }
 
         /// <summary>
-        /// The exception is passed in by the caller; from the command line it comes from the text parameter.
+        /// The exception is passed in by the caller; from the command line it comes from the text parameter;
+        /// without one nothing is stored and the box shows no text.
         /// </summary>
         public ShowExceptionCommand(Exception exception)
             : base()
