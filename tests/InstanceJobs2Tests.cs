@@ -54,13 +54,14 @@ namespace Tests
 	public class InstanceJobs2Tests : IClassFixture<InstanceJobs2Fixture>, IDisposable
 	{
 		private readonly InstanceJobs2Fixture f;
-		private readonly string oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+		private readonly string oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME"), oldProgramData = Environment.GetEnvironmentVariable("ProgramData");
 
 		public InstanceJobs2Tests(InstanceJobs2Fixture f)
 		{
 			this.f = f;
 			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", Path.Combine(f.Dir, "sql"));
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(f.Dir, "inproc"));
+			Environment.SetEnvironmentVariable("ProgramData", Path.Combine(f.Dir, "inproc")); // the archive of Global
 			AppEnv.Init("AdminTest" + Guid.NewGuid().ToString("N"), "1.1", new AppData(new AppDataFiles()));
 			AppEnv.Data.Values["UI\\Wizard\\Location"] = new Point(-1, -1);
 			AppEnv.Data.Values["UI\\Wizard\\Dimension"] = new Point(640, 480);
@@ -71,6 +72,7 @@ namespace Tests
 			CommandLoop.PrepareRestart(false); // leert die Warteschlange
 			AppEnv.Done();
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldDataHome);
+			Environment.SetEnvironmentVariable("ProgramData", oldProgramData);
 		}
 
 		private static Control[] All(Control c) { return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x))).ToArray(); }
