@@ -21,8 +21,8 @@ namespace RaldaRix.Admin.Instance
     Remove,
     Deinstall = Remove,
     Create = Install,
-    Keep,
-    KeepUpdate
+    Keep = None, // an installed module without an action stays
+    KeepUpdate = Update
   } // enum ModulAction
 
   /// <summary>
