@@ -49,6 +49,7 @@ namespace RaldaRix.Admin.Commands.Module
 			
 			grd.AutoGenerateColumns = false;
 			bs.DataSource = lstActions;
+			grd.DataSource = null; grd.DataSource = bs; // Mono binds the columns only when the grid gets its source
 		} // proc OnInit		
 
 		public override bool IsBtnEnabled(WizardButton iBtn)
@@ -198,9 +199,8 @@ namespace RaldaRix.Admin.Commands.Module
 			this.colDescription.SortMode = DataGridViewColumnSortMode.NotSortable;
 			this.colDescription.Width = 222;
 			// 
-			// bs
+			// bs: no Sort, the List<ModulItem> cannot sort (Mono's BindingSource throws for it)
 			// 
-			this.bs.Sort = "Name";
 			// 
 			// imgWarning
 			// 
