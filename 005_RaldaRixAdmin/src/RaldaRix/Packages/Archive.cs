@@ -262,7 +262,7 @@ namespace RaldaRix.Packages
 						log.Warn("Paket {0}: Datei {1} fehlt.", pkg.Name, pi.ID);
 						lValid = false;
 					}
-					else if (!Procs.CompareBytes(pi.Data.CheckSum, pi.CheckSum))
+					else if (!Procs.CompareBytes(ArchiveItem.ComputeCheckSum(pi.Data.ReadToArray()), pi.CheckSum)) // the file as it is now, not the cached sum
 					{
 						log.Warn("Paket {0}: Datei {1} ist beschädigt.", pkg.Name, pi.ID);
 						lValid = false;
