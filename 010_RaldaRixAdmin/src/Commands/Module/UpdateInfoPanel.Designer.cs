@@ -121,9 +121,8 @@ namespace RaldaRix.Admin.Commands.Module
           this.colVersionRemote.ReadOnly = true;
           this.colVersionRemote.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.NotSortable;
           // 
-          // bs
+          // bs: no Sort, the List<ModulItem> cannot sort (Mono's BindingSource throws for it)
           // 
-          this.bs.Sort = "Name";
           this.bs.CurrentChanged += new System.EventHandler(this.bs_CurrentChanged);
           // 
           // modinfo

@@ -40,6 +40,7 @@ namespace RaldaRix.Admin.Commands.Module
 			// Initialize alle Variablen
 			grd.AutoGenerateColumns = false;
 			bs.DataSource = lstActions;
+			grd.DataSource = null; grd.DataSource = bs; // Mono binds the columns only when the grid gets its source
 		} // proc OnInit
 
 		public override WizardPanel Next { get { return Task.GetNextWizard(GetType()); } }
