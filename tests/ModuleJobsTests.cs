@@ -108,13 +108,16 @@ namespace Tests
 			AppEnv.Init("AdminJobs", "1.1", new AppData(new AppDataFiles()));
 			AppEnv.Data.Values["UI\\Wizard\\Location"] = new Point(-1, -1);
 			AppEnv.Data.Values["UI\\Wizard\\Dimension"] = new Point(520, 420);
-			for (int i = 0; i < searchFolders.Length; i++)
-			{
-				AppDataSectionInstance s = AppEnv.Data.Sections["Update"].Sections["Path"].Add(i.ToString());
-				s.Values["value"] = Path.Combine(inst.Dir, searchFolders[i]);
-				s.Values["enabled"] = true;
-			}
+			foreach (string folder in searchFolders)
+				AddSearchPath(folder);
 		} // proc InitAdmin
+
+		private void AddSearchPath(string folder)
+		{
+			AppDataSectionInstance s = AppEnv.Data.Sections["Update"].Sections["Path"].Add(folder.GetHashCode().ToString());
+			s.Values["value"] = Path.Combine(inst.Dir, folder);
+			s.Values["enabled"] = true;
+		} // proc AddSearchPath
 
 		/// <summary>Runs a command as Program.Main does; each new wizard page goes through onPage once, then "Weiter";
 		/// a question is answered "Yes"; the last page (its labels are returned) is closed with "Fertig stellen".</summary>
@@ -171,27 +174,30 @@ namespace Tests
 		} // func Choose
 
 		[Fact]
-		public void TheWizardInstallsTwoModulesAndRemovesOneAfterTheConfirmation()
+		public void TheWizardInstallsTwoModulesThenRemovesOneAfterTheConfirmationAndUpdatesTheOther()
 		{
 			InitAdmin(Path.Combine(ModuleJobsInstance.Bin, "Data")); // with the system packages the wizard needs
-			string[] listed = null, removed = null;
+			string[] listed = null;
+			var lists = new System.Collections.Generic.List<string>();
 			Func<bool, string[], Action<Control>> choose = (lCheck, names) => p =>
 			{
 				if (p is ModulUpdateInstallPanel)
 					listed = Choose(p, lCheck, names);
-				else if (p is RemoveInfoPanel)
+				else if (p is RemoveInfoPanel || p is UpdateInfoPanel)
 				{
-					removed = p.Controls.OfType<DataGridView>().Single().Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[1].Value).ToArray();
-					p.Controls.OfType<CheckBox>().Single().Checked = true; // the warning read
+					lists.Add(p.GetType().Name + ":" + String.Join(",", p.Controls.OfType<DataGridView>().Single().Rows.Cast<DataGridViewRow>().Select(r => r.Cells[1].Value)));
+					if (p is RemoveInfoPanel)
+						p.Controls.OfType<CheckBox>().Single().Checked = true; // the warning read
 				}
 			};
 			RunCommand(choose(true, new[] { "Terminplaner", "Laborbuch" }), "module", "~");
 			Assert.Equal(new[] { "Client-Verteilung+", "Core+", "Laborbuch+", "Modulverwaltung+", "Praxisstatistik - keine Lizenz", "Terminplaner+" }, listed);
 			Assert.Equal("Laborbuch,Terminplaner", inst.Modules());
 
+			AddSearchPath("v11"); // Terminplaner 1.1: the wizard also updates it
 			RunCommand(choose(false, new[] { "Laborbuch" }), "module", "~");
-			Assert.Equal(new[] { "Laborbuch" }, removed);
-			Assert.Equal("Terminplaner", inst.Modules());
+			Assert.Equal(new[] { "RemoveInfoPanel:Laborbuch", "UpdateInfoPanel:Terminplaner" }, lists);
+			Assert.Equal("Terminplaner 1.1.0.0", inst.Modules("select Name || ' ' || Version from Modul"));
 			Assert.False(File.Exists(Path.Combine(inst.Dir, "paths", "Data", "Laborbuch.mdf"))); // unins.sql dropped its database
 
 			RunCommand(choose(false, new[] { "Terminplaner" }), "module", "~");
