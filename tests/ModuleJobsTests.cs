@@ -114,7 +114,7 @@ namespace Tests
 
 		private void AddSearchPath(string folder)
 		{
-			AppDataSectionInstance s = AppEnv.Data.Sections["Update"].Sections["Path"].Add(folder.GetHashCode().ToString());
+			AppDataSectionInstance s = AppEnv.Data.Sections["Update"].Sections["Path"].Add(Guid.NewGuid().ToString("N"));
 			s.Values["value"] = Path.Combine(inst.Dir, folder);
 			s.Values["enabled"] = true;
 		} // proc AddSearchPath
