@@ -66,6 +66,7 @@ namespace Tests
 				Assert.Equal(paths + "/Data", Scalar(Path.Combine(instance, "Core.db"), "select Value from Config where ID = 'DataPath'"));
 				Assert.Equal("1.1.0.0", Scalar(Path.Combine(instance, "Core.db"), "select value from sys_extended_properties where name = 'Version'"));
 				Assert.Equal(1L, Convert.ToInt64(Scalar(Path.Combine(instance, "master.db"), "select value_in_use from sys_configurations where name = 'clr enabled'")));
+				Assert.Equal("Client-Verteilung,Core,Modulverwaltung", Scalar(Path.Combine(instance, "Module.db"), "select group_concat(Name) from (select Name from Modul where Hidden = 1 order by Name)"));
 			}
 			finally
 			{

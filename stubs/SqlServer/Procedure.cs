@@ -74,11 +74,12 @@ namespace SqlServerStandIn
 			}),
 			["Core.RollbackPending"] = new Procedure(new string[0], (b, a) =>
 				Convert.ToInt32(First(b.Query("select count(*) from Core.dbo.Config where ID = 'RollbackPending' and Value = 'true'", a))) > 0),
-			// the modules as a tree: each one followed by its children (ParentID of the roots is the empty guid)
+			// the modules as a tree: each one followed by its children (ParentID of the roots is the empty guid or their own);
+			// hidden roots (the system modules, which the admin program shows apart) are left out
 			["Module.ModulList"] = new Procedure(new[] { "@lOnlyActive" }, (b, a) =>
 			{
 				b.Run("with recursive tree (ID, Path) as (" +
-					"select ID, Name from Module.dbo.Modul where ParentID = '00000000-0000-0000-0000-000000000000' or ParentID = ID " +
+					"select ID, Name from Module.dbo.Modul where (ParentID = '00000000-0000-0000-0000-000000000000' or ParentID = ID) and Hidden = 0 " +
 					"union all select m.ID, tree.Path || '/' || m.Name from Module.dbo.Modul m join tree on m.ParentID = tree.ID and m.ID <> m.ParentID) " +
 					"select m.ID, m.ParentID, m.Name, m.Beschreibung, m.DatabaseName, m.Hidden, m.Version, m.ScriptVersion, m.Datum, m.Icon from tree join Module.dbo.Modul m on m.ID = tree.ID " +
 					"where ifnull(@lOnlyActive, 0) = 0 or m.Active = 1 order by tree.Path", a);

@@ -1,5 +1,6 @@
 -- Systemdatenbank Module: die installierten Produkte (Module.dbo.ModulList, RegisterModul, ModulInstalled), ihre
--- Aktualisierungen (UpdateStart, UpdateEnd), Zusatzdateien (ModulExtraPath, ModulExtraClear), Lizenzen und periodischen Aufgaben
+-- Aktualisierungen (UpdateStart, UpdateEnd), Zusatzdateien (ModulExtraPath, ModulExtraClear), Lizenzen und periodischen Aufgaben;
+-- sie trägt sich und den vor ihr installierten Core als (verborgene) Systemmodule ein
 if db_id('Module') is null create database Module
 GO
 use Module
@@ -15,4 +16,8 @@ GO
 if object_id('dbo.CronDef') is null create table dbo.CronDef (ID uniqueidentifier not null primary key, Name nvarchar(256) not null, Description nvarchar(1000) null, Barrier datetime null, Active bit not null default 0)
 GO
 if object_id('dbo.ModulBefehl') is null create table dbo.ModulBefehl (ModulID uniqueidentifier not null, Name nvarchar(20) not null, Titel nvarchar(100) not null, Beschreibung nvarchar(1000) null, Task nvarchar(1000) not null, NeedCollect bit not null default 0, Expert bit not null default 0, primary key (ModulID, Name))
+GO
+exec Module.dbo.RegisterModul @guidID = 'C5795E08-364A-4291-A8F7-BC04A0EEB6A7', @guidParentID = 'C5795E08-364A-4291-A8F7-BC04A0EEB6A7', @sName = 'Core', @sBeschreibung = 'Systemdatenbank: Einstellungen und Backups der Installation', @sDatabaseName = 'Core', @lHidden = 1
+GO
+exec Module.dbo.RegisterModul @guidID = '5E9D3E1C-ABDA-4A3A-A878-395C4BF8BFA4', @guidParentID = '5E9D3E1C-ABDA-4A3A-A878-395C4BF8BFA4', @sName = 'Modulverwaltung', @sBeschreibung = 'Systemdatenbank: die installierten Produkte, ihre Versionen und periodischen Aufgaben', @sDatabaseName = 'Module', @lHidden = 1
 GO
