@@ -122,8 +122,8 @@ namespace RaldaRix.Admin.Commands.Module
           this.colVersionRemote.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.NotSortable;
           // 
           // bs
+          // no Sort: the list is a List<ModulItem> that cannot sort (Mono's BindingSource throws for a sort it cannot apply)
           // 
-          this.bs.Sort = "Name";
           this.bs.CurrentChanged += new System.EventHandler(this.bs_CurrentChanged);
           // 
           // modinfo

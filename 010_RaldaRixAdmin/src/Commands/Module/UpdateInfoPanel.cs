@@ -40,6 +40,9 @@ namespace RaldaRix.Admin.Commands.Module
 			// Initialize alle Variablen
 			grd.AutoGenerateColumns = false;
 			bs.DataSource = lstActions;
+			// Mono's DataGridView shows no values in rows of a list that its binding source gets after binding
+			grd.DataSource = null;
+			grd.DataSource = bs;
 		} // proc OnInit
 
 		public override WizardPanel Next { get { return Task.GetNextWizard(GetType()); } }
