@@ -92,7 +92,7 @@ namespace Tests
 		private string OnlineUpdate()
 		{
 			string folder = Path.Combine(dir, "web");
-			foreach (string f in Directory.GetFiles(Path.Combine(bin, "Web"), "*", SearchOption.AllDirectories))
+			foreach (string f in Directory.GetFiles(Path.Combine(bin, "Web"), "*", SearchOption.AllDirectories).Where(f => Path.GetFileName(f) != "installs.log"))
 			{
 				string to = Path.Combine(folder, f.Substring(bin.Length + 5));
 				Directory.CreateDirectory(Path.GetDirectoryName(to));
