@@ -4,7 +4,8 @@
    machine created or that another program could find, so each call gives the Windows answer for
    "nothing there": FindWindow no window (NULL), GetActiveWindow and GetForegroundWindow no window,
    IsIconic/IsWindowVisible/ShowWindow/SetForegroundWindow/AttachThreadInput FALSE,
-   GetWindowThreadProcessId thread 0 and no process id, SendMessage 0. */
+   GetWindowThreadProcessId thread 0 and no process id, SendMessage 0. DestroyIcon frees an icon that the
+   shell32 stand-in handed out (a libgdiplus bitmap, see stubs/shell32/shell32.c). */
 #include <stdint.h>
 void *FindWindowW(const void *cls, const void *title) { return 0; }
 void *GetActiveWindow(void) { return 0; }
@@ -18,3 +19,5 @@ intptr_t GetWindowThreadProcessId(void *hwnd, unsigned int *processId) { if (pro
 intptr_t SendMessageW(void *hwnd, int msg, intptr_t wparam, intptr_t lparam) { return 0; }
 void *FindWindow(const void *cls, const void *title) { return 0; }
 intptr_t SendMessage(void *hwnd, int msg, intptr_t wparam, intptr_t lparam) { return 0; }
+int GdipDisposeImage(void *image);
+int DestroyIcon(void *hicon) { return GdipDisposeImage(hicon) == 0; }
