@@ -1,0 +1,113 @@
+using System;
+using System.ComponentModel.Design;
+using System.Data;
+using System.Data.Common;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using RaldaRix.Admin;
+using RaldaRix.Admin.Commands.Module;
+using RaldaRix.Admin.Instance;
+using RaldaRix.Core;
+using RaldaRix.Core.Data;
+using RaldaRix.Core.Stuff;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>"Info" on a product line of the overview: ModulInfoWindow for Terminplaner, installed by `module ~ Install` of
+	/// bin/Admin.exe on an instance of the SQL Server stand-in in folders of the test's own.</summary>
+	[Collection("AppEnv")]
+	public class ModulInfoTests : IDisposable
+	{
+		private static readonly string bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin"));
+		private readonly string dir = Path.Combine(Path.GetTempPath(), "mi" + Guid.NewGuid().ToString("N"));
+		private readonly Guid guid = new Guid("E491CA78-9C3F-4CA0-9416-AE71CB4137B1");
+		private readonly string oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+
+		public ModulInfoTests()
+		{
+			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", Path.Combine(dir, "sql"));
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dir, "home"));
+			AppEnv.Init("AdminTest" + Guid.NewGuid().ToString("N"), "1.1", new AppData(new AppDataFiles()));
+			Start("SQLEXPR_GER.exe", "/Q /ACTION=Install /INSTANCENAME=CKTWHEALTH /SECURITYMODE=SQL /SAPWD=geheim /ADDCURRENTUSERASSQLADMIN /IACCEPTSQLSERVERLICENSETERMS");
+			string root = Path.Combine(bin, "..", "samples", "packages");
+			using (var con = new DBCon("Provider=System.Data.SqlClient;Data Source=" + Environment.MachineName + "\\CKTWHEALTH;Pooling=false;Initial Catalog=master;Integrated Security=true", true))
+				foreach (string b in new[] { "Core", "Module", "DistributeClients" }.Select(p => File.ReadAllText(Path.Combine(root, p, "all.sql")))
+					.Concat(new[] { "exec sp_configure 'clr enabled', 1; reconfigure", "exec Core.dbo.ConfigSet 'DataPath', '" + Directory.CreateDirectory(Path.Combine(dir, "db")).FullName + "'" })
+					.SelectMany(b => Regex.Split(b, @"^\s*GO\s*$", RegexOptions.Multiline)).Where(b => b.Trim().Length > 0))
+					con.ExecuteScalarCommand(b);
+			Start("Admin.exe", "--quiet --command module ~ Install " + guid + " --internal --nobackup --search \"" + Path.Combine(bin, "Data") + "\"");
+		}
+
+		public void Dispose()
+		{
+			CommandLoop.PrepareRestart(false); // leert die Warteschlange
+			AppEnv.Done();
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldDataHome);
+			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", null);
+			Instances.StopAndDelete(bin, dir, "MSSQL$CKTWHEALTH");
+		}
+
+		private void Start(string program, string args)
+		{
+			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, program) + "\" " + args) { UseShellExecute = false, RedirectStandardOutput = true };
+			psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "reg");
+			psi.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(dir, "home");
+			psi.EnvironmentVariables["ProgramData"] = Path.Combine(dir, "data");
+			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+			using (Process p = Process.Start(psi))
+				if (!p.WaitForExit(180000)) // an error page stays open
+					p.Kill();
+		}
+
+		[Fact]
+		public void InfoListsVersionManualAndActionWhoseLinkQueuesModaction()
+		{
+			// the instance is not in this process's registry: it is reached as a remote one, as the Windows user
+			var sp = new ServiceContainer();
+			sp.AddService(typeof(LogFile), new LogFile(Path.Combine(dir, "admin.log")));
+			using (var inst = new ServerInstance(sp, Environment.MachineName + "\\CKTWHEALTH", null, ServerReadState.None))
+			{
+				inst.LoginType = LoginType.Integrated;
+				ModulInfoAction info;
+				using (DbCommand cmd = inst.Connection.CreateCommand("select Name, Beschreibung, Version, ScriptVersion, Datum, Icon from Module.dbo.Modul where ID = @guidID"))
+				{
+					inst.Connection.AddParameter(cmd, "@guidID", DbType.Guid, 0, ParameterDirection.Input, guid);
+					using (DbDataReader r = cmd.ExecuteReader())
+					{
+						r.Read();
+						info = new ModulInfoAction(inst, guid, r.GetString(0), r.GetString(1), new Version(r.GetString(2)), r.GetInt32(3), r.GetDateTime(4), (byte[])r.GetValue(5));
+					}
+				}
+
+				CommandLoop.AddCommand("overview"); // the window is opened from the overview, which Program.Main queues by its name
+				CommandLoop.PrepareRestart(false);
+				string sShown = null;
+				using (var t = new Timer { Interval = 100 })
+				{
+					t.Tick += (s, e) =>
+					{
+						ModulInfoWindow wnd = Application.OpenForms.OfType<ModulInfoWindow>().FirstOrDefault(f => f.Visible);
+						if (wnd == null)
+							return;
+						t.Stop();
+						ListBox lst = wnd.Controls.OfType<ListBox>().Single();
+						sShown = String.Join("|", wnd.Controls.OfType<Label>().Where(l => l.Text.StartsWith("Version")).Select(l => l.Text.Substring(0, 29))
+							.Concat(lst.Items.Cast<DataRowView>().Select(r => Path.GetFileName((string)r["FullPath"])))
+							.Concat(wnd.Controls.OfType<LinkLabel>().Select(l => l.Text)));
+						LinkLabel link = wnd.Controls.OfType<LinkLabel>().First(l => l.Tag != null);
+						typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+					};
+					t.Start();
+					Assert.True(info.AddCommand(null));
+				}
+				Assert.Equal("Version 1.0.0.0 / Skript 0.01|Handbuch.txt|&Zurück|Erledigte Termine löschen", sShown);
+				Assert.Equal(" --command modaction " + Environment.MachineName + "\\CKTWHEALTH " + guid + " bereinigen \"\"", CommandLoop.PrepareRestart(false));
+			}
+		}
+	}
+}
