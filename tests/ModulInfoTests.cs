@@ -87,18 +87,23 @@ namespace Tests
 				CommandLoop.AddCommand("overview"); // the window is opened from the overview, which Program.Main queues by its name
 				CommandLoop.PrepareRestart(false);
 				string sShown = null;
+				using (var tBox = new Timer { Interval = 100 })
 				using (var t = new Timer { Interval = 100 })
 				{
+					// Mono starts no program for the manual: the code's error box ("Access denied") is closed
+					tBox.Tick += (s, e) => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm")?.Close();
+					tBox.Start();
 					t.Tick += (s, e) =>
 					{
 						ModulInfoWindow wnd = Application.OpenForms.OfType<ModulInfoWindow>().FirstOrDefault(f => f.Visible);
-						if (wnd == null)
+						if (wnd == null || sShown != null)
 							return;
-						t.Stop();
 						ListBox lst = wnd.Controls.OfType<ListBox>().Single();
 						sShown = String.Join("|", wnd.Controls.OfType<Label>().Where(l => l.Text.StartsWith("Version")).Select(l => l.Text.Substring(0, 29))
 							.Concat(lst.Items.Cast<DataRowView>().Select(r => Path.GetFileName((string)r["FullPath"])))
 							.Concat(wnd.Controls.OfType<LinkLabel>().Select(l => l.Text)));
+						lst.SelectedIndex = 0;
+						typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lst, new object[] { EventArgs.Empty });
 						LinkLabel link = wnd.Controls.OfType<LinkLabel>().First(l => l.Tag != null);
 						typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
 					};
@@ -106,6 +111,11 @@ namespace Tests
 					Assert.True(info.AddCommand(null));
 				}
 				Assert.Equal("Version 1.0.0.0 / Skript 0.01|Handbuch.txt|&Zurück|Erledigte Termine löschen", sShown);
+				// the double-click loaded the manual through Core.dbo.FileLoad into a temporary copy
+				FileInfo copy = new DirectoryInfo(Path.GetTempPath()).GetFiles("tmp*.Handbuch.txt").OrderBy(f => f.LastWriteTimeUtc).Last();
+				string sText = File.ReadAllText(copy.FullName);
+				copy.Delete();
+				Assert.Equal(File.ReadAllText(Path.Combine(bin, "..", "samples", "modules", "Terminplaner", "Handbuch.txt")), sText);
 				Assert.Equal(" --command modaction " + Environment.MachineName + "\\CKTWHEALTH " + guid + " bereinigen \"\"", CommandLoop.PrepareRestart(false));
 			}
 		}
