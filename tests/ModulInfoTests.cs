@@ -86,12 +86,20 @@ namespace Tests
 
 				CommandLoop.AddCommand("overview"); // the window is opened from the overview, which Program.Main queues by its name
 				CommandLoop.PrepareRestart(false);
-				string sShown = null;
+				string sShown = null, sText = null;
 				using (var tBox = new Timer { Interval = 100 })
 				using (var t = new Timer { Interval = 100 })
 				{
-					// Mono starts no program for the manual: the code's error box ("Access denied") is closed
-					tBox.Tick += (s, e) => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm")?.Close();
+					// Mono starts no program for the manual: while the code's error box ("Access denied") shows, the double-click's
+					// copy loaded through Core.dbo.FileLoad is read; closing the box deletes it
+					tBox.Tick += (s, e) =>
+					{
+						Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+						if (box == null)
+							return;
+						sText = File.ReadAllText(new DirectoryInfo(Path.GetTempPath()).GetFiles("tmp*.Handbuch.txt").OrderBy(f => f.LastWriteTimeUtc).Last().FullName);
+						box.Close();
+					};
 					tBox.Start();
 					t.Tick += (s, e) =>
 					{
@@ -111,10 +119,6 @@ namespace Tests
 					Assert.True(info.AddCommand(null));
 				}
 				Assert.Equal("Version 1.0.0.0 / Skript 0.01|Handbuch.txt|&Zurück|Erledigte Termine löschen", sShown);
-				// the double-click loaded the manual through Core.dbo.FileLoad into a temporary copy
-				FileInfo copy = new DirectoryInfo(Path.GetTempPath()).GetFiles("tmp*.Handbuch.txt").OrderBy(f => f.LastWriteTimeUtc).Last();
-				string sText = File.ReadAllText(copy.FullName);
-				copy.Delete();
 				Assert.Equal(File.ReadAllText(Path.Combine(bin, "..", "samples", "modules", "Terminplaner", "Handbuch.txt")), sText);
 				Assert.Equal(" --command modaction " + Environment.MachineName + "\\CKTWHEALTH " + guid + " bereinigen \"\"", CommandLoop.PrepareRestart(false));
 			}

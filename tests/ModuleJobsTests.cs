@@ -60,7 +60,7 @@ namespace Tests
 		} // proc Run
 
 		/// <summary>Names of Module.dbo.Modul, ordered.</summary>
-		public string Modules(string sql = "select group_concat(Name, ',') from (select Name from Modul order by Name)")
+		public string Modules(string sql = "select group_concat(Name, ',') from (select Name from Modul where Hidden = 0 order by Name)")
 		{
 			using (DbConnection con = DbProviderFactories.GetFactory("Mono.Data.Sqlite").CreateConnection())
 			{
@@ -197,7 +197,7 @@ namespace Tests
 			AddSearchPath("v11"); // Terminplaner 1.1: the wizard also updates it
 			RunCommand(choose(false, new[] { "Laborbuch" }), "module", "~");
 			Assert.Equal(new[] { "RemoveInfoPanel:Laborbuch", "UpdateInfoPanel:Terminplaner" }, lists);
-			Assert.Equal("Terminplaner 1.1.0.0", inst.Modules("select Name || ' ' || Version from Modul"));
+			Assert.Equal("Terminplaner 1.1.0.0", inst.Modules("select Name || ' ' || Version from Modul where Hidden = 0"));
 			Assert.False(File.Exists(Path.Combine(inst.Dir, "paths", "Data", "Laborbuch.mdf"))); // unins.sql dropped its database
 
 			RunCommand(choose(false, new[] { "Terminplaner" }), "module", "~");

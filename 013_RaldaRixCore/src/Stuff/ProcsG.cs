@@ -466,7 +466,7 @@ namespace RaldaRix.Core.Stuff
       catch (Exception e)
       {
         MessageBox.Show(e.Message, Resources.rsError, MessageBoxButtons.OK, MessageBoxIcon.Hand);
-        File.Delete(sTempFile);
+        File.Delete(sFileName);
       }
     } // proc ShowFile
 
