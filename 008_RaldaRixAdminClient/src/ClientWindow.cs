@@ -2113,7 +2113,7 @@ namespace RaldaRix.Admin.Client
 			}
 
 			// Name und Beschreibung zeichnen
-			Rectangle rcText = new Rectangle(e.Bounds.Left + iLeft, e.Bounds.Top + 3, e.Bounds.Width - iLeft - iRight, e.Item.Font.Height);
+			Rectangle rcText = new Rectangle(e.Bounds.Left + iLeft, e.Bounds.Top + 3, e.Bounds.Width - iLeft - iRight, (int)Math.Ceiling(g.MeasureString(e.Item.Text, e.Item.Font).Height)); // Höhe einer Zeile (unter Mono mehr als Font.Height, LineLimit zeichnete sonst nichts)
 			Rectangle rcDescription = new Rectangle(rcText.Left, rcText.Bottom + 4, rcText.Width, rcText.Height);
 
 			using (Brush brText = new SolidBrush(e.Item.ForeColor))

@@ -51,17 +51,18 @@ namespace SqlServerStandIn
 
 		private static readonly Dictionary<string, Procedure> procedures = new Dictionary<string, Procedure>(StringComparer.OrdinalIgnoreCase)
 		{
+			// the database's own properties (Module.sys.sp_addextendedproperty runs in Module)
 			["sp_addextendedproperty"] = new Procedure(new[] { "@name", "@value" }, (b, a) =>
 			{
-				if (Convert.ToInt32(First(b.Query("select count(*) from sys.extended_properties where class = 0 and name = @name", a))) > 0)
+				if (Convert.ToInt32(First(b.Query("select count(*) from [" + b.Database + "].sys.extended_properties where class = 0 and name = @name", a))) > 0)
 					throw SqlServer.Error(15233, "Property cannot be added. Property '{0}' already exists.", a["@name"]);
-				b.Run("insert into sys.extended_properties (class, major_id, minor_id, name, value) values (0, 0, 0, @name, @value)", a);
+				b.Run("insert into [" + b.Database + "].sys.extended_properties (class, major_id, minor_id, name, value) values (0, 0, 0, @name, @value)", a);
 				return 0;
 			}),
 			["sp_updateextendedproperty"] = new Procedure(new[] { "@name", "@value" }, (b, a) =>
-				Change(b, a, "update sys.extended_properties set value = @value where class = 0 and name = @name", 15217, "Property cannot be updated or deleted. Property '{0}' does not exist.")),
+				Change(b, a, "update [" + b.Database + "].sys.extended_properties set value = @value where class = 0 and name = @name", 15217, "Property cannot be updated or deleted. Property '{0}' does not exist.")),
 			["sp_dropextendedproperty"] = new Procedure(new[] { "@name" }, (b, a) =>
-				Change(b, a, "delete from sys.extended_properties where class = 0 and name = @name", 15217, "Property cannot be updated or deleted. Property '{0}' does not exist.")),
+				Change(b, a, "delete from [" + b.Database + "].sys.extended_properties where class = 0 and name = @name", 15217, "Property cannot be updated or deleted. Property '{0}' does not exist.")),
 			// like SQL Server, the name is matched with like, so 'filestream_access_level' finds 'filestream access level'
 			["sp_configure"] = new Procedure(new[] { "@name", "@value" }, (b, a) =>
 				Change(b, a, "update sys.configurations set value = @value where name like '%' || @name || '%'", 15123, "The configuration option '{0}' does not exist, or it may be an advanced option.")),
