@@ -1021,7 +1021,7 @@ namespace RaldaRix.Admin.Client
 				var newItem = new ShortCutInfo(ShortCutType.Program, "PUDataBase", "PUDataBase",
 				"Startet den Direktzugriff auf die Datenbank", "Experte");
 
-				newItem.Command = String.Format("\"{0} \" /instance:\"{1}\"  /username:\"sa\"",
+				newItem.Command = String.Format("\"{0}\" /instance:\"{1}\"  /username:\"sa\"",
 				Path.Combine(Path.GetDirectoryName(GetLanvoTroClientFileName()), @"PUDataBase.exe"),
 				(CurrentInstance.ConData.DataSource ?? String.Empty).Replace("\"", String.Empty));
 
