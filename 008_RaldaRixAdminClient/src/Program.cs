@@ -222,7 +222,7 @@ namespace RaldaRix.Admin.Client
         /// </summary>
         static bool PreparedShadow()
         {
-            String[] sFiles = new String[] { "Admin.Client.exe", "Tw.Core.dll", "Tw.GUI.dll", "Admin.ClLib.dll", "PU.Controls.dll", "Microsoft.ExceptionMessageBox.dll", "TeamViewerQS.exe" };
+            String[] sFiles = new String[] { "Admin.Client.exe", "Tw.Core.dll", "Tw.GUI.dll", "Admin.ClLib.dll", "PU.Controls.dll", "Microsoft.ExceptionMessageBox.dll", "TeamViewerQS.exe", "Admin.Client.exe.config", "Tw.Core.dll.config", "System.Resources.Extensions.dll", "System.Memory.dll", "System.Buffers.dll", "System.Runtime.CompilerServices.Unsafe.dll", "System.Numerics.Vectors.dll", "ZENVEVO.Log.dll", "System.ServiceProcess.dll", "libtwuser32.so", "libtwgdi32.so" };
             String[] sLang = new String[] { "de" };
 
             DirectoryInfo diApp = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RaldaRix\\Admin.Client.Cache"));
