@@ -219,6 +219,8 @@ namespace RaldaRix.Admin.Client.Commands
 			if (instances != null)
 				foreach (InstanceInfo info in instances)
 					owner.DelInstance(info.Name);
+			// erst die Meldungen des Dienstes zum Trennen abarbeiten (RefreshInstances), dann schließen
+			System.Windows.Forms.Application.DoEvents();
 			owner.Close();
 		} // proc Execute
 	} // class UninstCommand
