@@ -54,7 +54,7 @@ namespace Tests
 			psi.EnvironmentVariables["PATH"] = Bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
 			using (var p = Process.Start(psi))
 			{
-				p.StandardOutput.ReadToEnd();
+				p.BeginOutputReadLine(); // not to the end: instcheck starts Admin.Client.exe, which keeps the output open
 				Assert.True(p.WaitForExit(180000), program + " " + arguments);
 			}
 		} // proc Run
