@@ -4,7 +4,8 @@
 // where ProductInstallation.AllProducts finds it. The admin program's setup call adds properties:
 // ADDLOCAL=Cron installs the feature Cron, the cron service DorleNo_Cron (Admin.Cron.exe in the admin
 // program's folder, the folder of this program), and ADMINARGS="<arguments>" starts the admin program
-// of that folder with these arguments when the install is done. It installs nothing else.
+// of that folder with these arguments when the install is done. It installs nothing else (no program
+// files): a product already installed at the package's version is left as it is and nothing is started.
 using System;
 using Microsoft.Deployment.WindowsInstaller;
 using Microsoft.Win32;
@@ -32,6 +33,8 @@ static class Program
 		}
 		using (var key = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + code))
 		{
+			if (version.Equals(key.GetValue("DisplayVersion")))
+				return 0; // this version is installed already: nothing to install, nothing to start
 			key.SetValue("DisplayName", name);
 			key.SetValue("DisplayVersion", version);
 			key.SetValue("WindowsInstaller", 1);
@@ -41,7 +44,7 @@ static class Program
 		if (features != null && Array.IndexOf(features.Split(','), "Cron") >= 0 && System.ServiceProcess.ServiceStore.Read("DorleNo_Cron") == null)
 			System.ServiceProcess.ServiceStore.Create("DorleNo_Cron", "\"" + System.IO.Path.Combine(folder, "Admin.Cron.exe") + "\"", "lanvotro Dienst für periodische Aufgaben", 2, null, "LocalSystem");
 		if (restart != null)
-			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(System.IO.Path.Combine(folder, "Admin.exe"), restart) { UseShellExecute = false });
+			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(System.IO.Path.Combine(folder, "Admin.exe"), restart.Replace("\\", "\\\\")) { UseShellExecute = false }); // Mono splits with shell rules: keep the backslashes (vm\INSTANCE)
 		return 0;
 	}
 
