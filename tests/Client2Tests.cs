@@ -45,16 +45,10 @@ namespace Tests
 
 		public Client2Fixture()
 		{
-			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", Path.Combine(Dir, "root"));
+			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", Path.Combine(Dir, "sql"));
 			Environment.SetEnvironmentVariable("ProgramData", Path.Combine(Dir, "data"));
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Dir, "home"));
-			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(Root, "bin", "SQLEXPR_GER.exe") + "\" /Q /ACTION=Install /INSTANCENAME=\"CLIENT2\" /SECURITYMODE=SQL /SAPWD=\"geheim\" /ADDCURRENTUSERASSQLADMIN /IACCEPTSQLSERVERLICENSETERMS") { UseShellExecute = false, RedirectStandardOutput = true };
-			psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Dir, "reg");
-			using (var p = Process.Start(psi))
-			{
-				p.StandardOutput.ReadToEnd();
-				p.WaitForExit();
-			}
+			Instances.Run(Path.Combine(Root, "bin"), Dir, "SQLEXPR_GER.exe", "/Q /ACTION=Install /INSTANCENAME=\"CLIENT2\" /SECURITYMODE=SQL /SAPWD=\"geheim\" /ADDCURRENTUSERASSQLADMIN /IACCEPTSQLSERVERLICENSETERMS");
 			using (DBCon con = Connect())
 			{
 				foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(Root, "samples", "packages", "Core", "all.sql")), @"^GO\s*$", RegexOptions.Multiline).Where(b => b.Trim().Length > 0))

@@ -31,15 +31,9 @@ namespace Tests
 
 		public Client4ConnectTests()
 		{
-			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", Path.Combine(dir, "root"));
+			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", Path.Combine(dir, "sql"));
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dir, "home"));
-			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(root, "bin", "SQLEXPR_GER.exe") + "\" /Q /ACTION=Install /INSTANCENAME=\"CLIENT4\" /SECURITYMODE=SQL /SAPWD=\"geheim\" /IACCEPTSQLSERVERLICENSETERMS") { UseShellExecute = false, RedirectStandardOutput = true };
-			psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "reg");
-			using (var p = Process.Start(psi))
-			{
-				p.StandardOutput.ReadToEnd();
-				p.WaitForExit();
-			}
+			Instances.Run(Path.Combine(root, "bin"), dir, "SQLEXPR_GER.exe", "/Q /ACTION=Install /INSTANCENAME=\"CLIENT4\" /SECURITYMODE=SQL /SAPWD=\"geheim\" /IACCEPTSQLSERVERLICENSETERMS");
 			using (var con = new DBCon("Provider=System.Data.SqlClient;Data Source=" + ds + ";Pooling=false;Initial Catalog=master;User ID=sa;Password=geheim", true))
 				foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(root, "samples", "packages", "Core", "all.sql")), @"^GO\s*$", RegexOptions.Multiline).Where(b => b.Trim().Length > 0))
 					con.ExecuteNonQueryCommand(batch);

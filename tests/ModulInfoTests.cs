@@ -33,14 +33,14 @@ namespace Tests
 			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", Path.Combine(dir, "sql"));
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dir, "home"));
 			AppEnv.Init("AdminTest" + Guid.NewGuid().ToString("N"), "1.1", new AppData(new AppDataFiles()));
-			Start("SQLEXPR_GER.exe", "/Q /ACTION=Install /INSTANCENAME=CKTWHEALTH /SECURITYMODE=SQL /SAPWD=geheim /ADDCURRENTUSERASSQLADMIN /IACCEPTSQLSERVERLICENSETERMS");
+			Instances.Run(bin, dir, "SQLEXPR_GER.exe", "/Q /ACTION=Install /INSTANCENAME=CKTWHEALTH /SECURITYMODE=SQL /SAPWD=geheim /ADDCURRENTUSERASSQLADMIN /IACCEPTSQLSERVERLICENSETERMS");
 			string root = Path.Combine(bin, "..", "samples", "packages");
 			using (var con = new DBCon("Provider=System.Data.SqlClient;Data Source=" + Environment.MachineName + "\\CKTWHEALTH;Pooling=false;Initial Catalog=master;Integrated Security=true", true))
 				foreach (string b in new[] { "Core", "Module", "DistributeClients" }.Select(p => File.ReadAllText(Path.Combine(root, p, "all.sql")))
 					.Concat(new[] { "exec sp_configure 'clr enabled', 1; reconfigure", "exec Core.dbo.ConfigSet 'DataPath', '" + Directory.CreateDirectory(Path.Combine(dir, "db")).FullName + "'" })
 					.SelectMany(b => Regex.Split(b, @"^\s*GO\s*$", RegexOptions.Multiline)).Where(b => b.Trim().Length > 0))
 					con.ExecuteScalarCommand(b);
-			Start("Admin.exe", "--quiet --command module ~ Install " + guid + " --internal --nobackup --search \"" + Path.Combine(bin, "Data") + "\"");
+			Instances.Run(bin, dir, "Admin.exe", "--quiet --command module ~ Install " + guid + " --internal --nobackup --search \"" + Path.Combine(bin, "Data") + "\"");
 		}
 
 		public void Dispose()
@@ -50,18 +50,6 @@ namespace Tests
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldDataHome);
 			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", null);
 			Instances.StopAndDelete(bin, dir, "MSSQL$CKTWHEALTH");
-		}
-
-		private void Start(string program, string args)
-		{
-			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, program) + "\" " + args) { UseShellExecute = false, RedirectStandardOutput = true };
-			psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "reg");
-			psi.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(dir, "home");
-			psi.EnvironmentVariables["ProgramData"] = Path.Combine(dir, "data");
-			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-			using (Process p = Process.Start(psi))
-				if (!p.WaitForExit(180000)) // an error page stays open
-					p.Kill();
 		}
 
 		[Fact]
