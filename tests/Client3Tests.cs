@@ -31,14 +31,8 @@ namespace Tests
 
 		public Client3ServiceTests()
 		{
-			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", Path.Combine(dir, "root"));
-			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(root, "bin", "SQLEXPR_GER.exe") + "\" /Q /ACTION=Install /INSTANCENAME=\"CKTWHEALTH\" /SECURITYMODE=SQL /SAPWD=\"geheim\" /ADDCURRENTUSERASSQLADMIN /IACCEPTSQLSERVERLICENSETERMS") { UseShellExecute = false, RedirectStandardOutput = true };
-			psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "reg");
-			using (var p = Process.Start(psi))
-			{
-				p.StandardOutput.ReadToEnd();
-				p.WaitForExit();
-			}
+			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", Path.Combine(dir, "sql"));
+			Instances.Run(Path.Combine(root, "bin"), dir, "SQLEXPR_GER.exe", "/Q /ACTION=Install /INSTANCENAME=\"CKTWHEALTH\" /SECURITYMODE=SQL /SAPWD=\"geheim\" /ADDCURRENTUSERASSQLADMIN /IACCEPTSQLSERVERLICENSETERMS");
 			string ds = Environment.MachineName + "\\CKTWHEALTH";
 			using (var con = new DBCon("Provider=System.Data.SqlClient;Data Source=" + ds + ";Pooling=false;Initial Catalog=master;Integrated Security=true", true))
 			{

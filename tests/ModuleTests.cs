@@ -23,14 +23,8 @@ namespace Tests
 
 		public ModuleTests()
 		{
-			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", Path.Combine(dir, "root"));
-			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(root, "bin", "SQLEXPR_GER.exe") + "\" /Q /ACTION=Install /INSTANCENAME=\"CKTWHEALTH\" /SECURITYMODE=SQL /SAPWD=\"geheim\" /ADDCURRENTUSERASSQLADMIN /IACCEPTSQLSERVERLICENSETERMS") { UseShellExecute = false, RedirectStandardOutput = true };
-			psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "reg");
-			using (var p = Process.Start(psi))
-			{
-				p.StandardOutput.ReadToEnd();
-				p.WaitForExit();
-			}
+			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", Path.Combine(dir, "sql"));
+			Instances.Run(Path.Combine(root, "bin"), dir, "SQLEXPR_GER.exe", "/Q /ACTION=Install /INSTANCENAME=\"CKTWHEALTH\" /SECURITYMODE=SQL /SAPWD=\"geheim\" /ADDCURRENTUSERASSQLADMIN /IACCEPTSQLSERVERLICENSETERMS");
 		}
 
 		public void Dispose()
