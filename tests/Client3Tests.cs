@@ -21,7 +21,8 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>The client service with an instance of the SQL Server stand-in (Core, Module; Terminplaner 1.0 installed) connected
-	/// as the StartCenter connects it: its periodic update search and report, and the StartCenter's expert mode.</summary>
+	/// as the StartCenter connects it: its periodic update search and report, the StartCenter's --update (the modules' client
+	/// parts) and --run, and its expert mode.</summary>
 	public class Client3ServiceTests : IDisposable
 	{
 		private static readonly string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", ".."));
@@ -33,8 +34,7 @@ namespace Tests
 		{
 			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", Path.Combine(dir, "sql"));
 			Instances.Run(Path.Combine(root, "bin"), dir, "SQLEXPR_GER.exe", "/Q /ACTION=Install /INSTANCENAME=\"CKTWHEALTH\" /SECURITYMODE=SQL /SAPWD=\"geheim\" /ADDCURRENTUSERASSQLADMIN /IACCEPTSQLSERVERLICENSETERMS");
-			string ds = Environment.MachineName + "\\CKTWHEALTH";
-			using (var con = new DBCon("Provider=System.Data.SqlClient;Data Source=" + ds + ";Pooling=false;Initial Catalog=master;Integrated Security=true", true))
+			using (DBCon con = Connect())
 			{
 				foreach (string pkg in new[] { "Core", "Module" })
 					foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(root, "samples", "packages", pkg, "all.sql")), @"^GO\s*$", RegexOptions.Multiline).Where(b => b.Trim().Length > 0))
@@ -50,7 +50,12 @@ namespace Tests
 			string old = Path.Combine(root, "tests", "Instances", "CKTWHEALTH"); // left by a run that broke off
 			if (Directory.Exists(old))
 				Directory.Delete(old, true);
-			instance = service.Connect(new ConnectData(ConnectType.Integrated, ds, null));
+			instance = service.Connect(new ConnectData(ConnectType.Integrated, Environment.MachineName + "\\CKTWHEALTH", null));
+		}
+
+		private static DBCon Connect()
+		{
+			return new DBCon("Provider=System.Data.SqlClient;Data Source=" + Environment.MachineName + "\\CKTWHEALTH;Pooling=false;Initial Catalog=master;Integrated Security=true", true);
 		}
 
 		public void Dispose()
@@ -108,6 +113,82 @@ namespace Tests
 				}
 		}
 
+		/// <summary>A StartCenter on the test's service with the instances listed, as its start shows it.</summary>
+		private ClientWindow OpenWindow()
+		{
+			var w = new ClientWindow();
+			typeof(ClientWindow).GetProperty("UpdateService", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(w, service);
+			typeof(ClientWindow).GetMethod("RefreshInstances", BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(w, null);
+			return w;
+		}
+
+		/// <summary>Hands a command line to the window as its start and WndProc do.</summary>
+		private static void Command(ClientWindow w, params string[] args)
+		{
+			ArgParser.Parse(args);
+			foreach (string m in new[] { "EnqueueCommands", "ExecuteCommands" })
+				typeof(ClientWindow).GetMethod(m, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(w, null);
+		}
+
+		/// <summary>Puts Terminplaner's client part on the extras share: install.cmd, uninstall.cmd and shortcuts.xml.</summary>
+		private void ShareClientPart(string install, string uninstall, string shortcuts)
+		{
+			string setup = Path.Combine(dir, "extras", "Modules", "e491ca78-9c3f-4ca0-9416-ae71cb4137b1", "setup");
+			Directory.CreateDirectory(setup);
+			File.WriteAllText(Path.Combine(setup, "install.cmd"), install);
+			File.WriteAllText(Path.Combine(setup, "uninstall.cmd"), uninstall);
+			File.WriteAllText(Path.Combine(setup, "shortcuts.xml"), shortcuts);
+			using (DBCon con = Connect())
+				Client2Fixture.Execute(con, "insert into Core.dbo.Config (ID, Value) values ('ExtrasPathUNC', @v)", Path.Combine(dir, "extras"));
+		}
+
+		[Fact]
+		public void UpdateInstallsTheModulesClientPartAndUninstallsARemovedModule()
+		{
+			// commands of the tests' own: the install asks for an undo, the server's uninstall script imports them
+			ShareClientPart("import Tests\nundo eins\n", "import Tests", File.ReadAllText(Path.Combine(root, "samples", "modules", "Terminplaner", "shortcuts.xml")));
+			string log = Path.Combine(dir, "note.log");
+			Environment.SetEnvironmentVariable("CLIENTTEST_LOG", log);
+			string uns = Path.Combine(root, "tests", "Instances", instance, "e491ca789c3f4ca09416ae71cb4137b1.uns");
+			using (ClientWindow w = OpenWindow())
+			{
+				Func<ListViewItem> item = () => w.Controls.Find("shortcutListView", true).OfType<ListView>().Single().Items.Cast<ListViewItem>().FirstOrDefault(i => ((ShortCutInfo)i.Tag).Name == "Terminplaner.Abfrage");
+				Command(w, "--update", instance);
+				Assert.Equal("Terminplaner", item().Group.Header);
+				Assert.True(File.Exists(uns));
+
+				using (DBCon con = Connect())
+					con.ExecuteNonQueryCommand("delete from Module.dbo.Version; delete from Module.dbo.Modul");
+				Command(w, "--update", instance);
+				Assert.Null(item());
+				Assert.Equal("x:eins\n", File.ReadAllText(log));
+				Assert.False(File.Exists(uns));
+			}
+		}
+
+		[Fact]
+		public void RunStartsTheShortcutWithItsArgumentsUnlessItsRunMutexIsHeld()
+		{
+			string prog = Path.Combine(dir, "prog.sh");
+			File.WriteAllText(prog, "#!/bin/sh\necho \"$@\" >> \"$0.log\"\n");
+			Process.Start("chmod", "+x \"" + prog + "\"").WaitForExit();
+			// useshell: Mono's WaitForInputIdle never reports a program idle (README)
+			ShareClientPart("", "", "<shortcuts><shortcut id=\"Prog\" displayname=\"Prog\" group=\"Test\" command=\"" + prog + " eins\" useshell=\"true\" runmutex=\"ClientTestRunMutex\" /></shortcuts>");
+			using (ClientWindow w = OpenWindow())
+			{
+				Command(w, "--run", instance, "Prog", "~-zwei", "drei vier");
+				for (int i = 0; i < 100 && !File.Exists(prog + ".log"); i++)
+					Thread.Sleep(100);
+				Thread.Sleep(200);
+				Assert.Equal("eins --zwei drei vier\n", File.ReadAllText(prog + ".log"));
+
+				using (new Mutex(true, "ClientTestRunMutex")) // the program runs: its mutex stands
+					Command(w, "--run", instance, "Prog");
+				Thread.Sleep(500);
+				Assert.Equal("eins --zwei drei vier\n", File.ReadAllText(prog + ".log"));
+			}
+		}
+
 		[Fact]
 		public void ExpertModeAddsThePUDataBaseShortcut()
 		{
@@ -119,9 +200,8 @@ namespace Tests
 			}
 			try
 			{
-				using (var w = new ClientWindow())
+				using (ClientWindow w = OpenWindow())
 				{
-					typeof(ClientWindow).GetProperty("UpdateService", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(w, service);
 					InstanceInfo info = service.GetInstances().Single();
 					Func<ShortCutInfo> pudb = () => w.Controls.Find("shortcutListView", true).OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => (ShortCutInfo)i.Tag).FirstOrDefault(s => s.Name == "PUDataBase");
 					w.SelectInstance(info, true);
