@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using RaldaRix.Admin.Commands.Backup;
@@ -63,11 +62,8 @@ namespace Tests
 
 		private object Sql(params string[] batches)
 		{
-			object r = null;
 			using (DBCon con = Connect("Admin_Test"))
-				foreach (string b in batches.SelectMany(b => Regex.Split(b, @"^\s*GO\s*$", RegexOptions.Multiline)).Where(b => b.Trim().Length > 0))
-					r = con.ExecuteScalarCommand(b);
-			return r;
+				return Instances.Sql(con, batches);
 		}
 
 		[Fact]

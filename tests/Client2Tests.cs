@@ -3,7 +3,6 @@ using System.Data.Common;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Neo.Lib.Stuff;
@@ -51,8 +50,7 @@ namespace Tests
 			Instances.Run(Path.Combine(Root, "bin"), Dir, "SQLEXPR_GER.exe", "/Q /ACTION=Install /INSTANCENAME=\"CLIENT2\" /SECURITYMODE=SQL /SAPWD=\"geheim\" /ADDCURRENTUSERASSQLADMIN /IACCEPTSQLSERVERLICENSETERMS");
 			using (DBCon con = Connect())
 			{
-				foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(Root, "samples", "packages", "Core", "all.sql")), @"^GO\s*$", RegexOptions.Multiline).Where(b => b.Trim().Length > 0))
-					con.ExecuteNonQueryCommand(batch);
+				Instances.Sql(con, File.ReadAllText(Path.Combine(Root, "samples", "packages", "Core", "all.sql")));
 				Execute(con, "insert into Core.dbo.Config (ID, Value) values ('ExtrasPathUNC', @v)", Path.Combine(Dir, "extras"));
 			}
 

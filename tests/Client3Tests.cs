@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -36,9 +35,7 @@ namespace Tests
 			Instances.Run(Path.Combine(root, "bin"), dir, "SQLEXPR_GER.exe", "/Q /ACTION=Install /INSTANCENAME=\"CKTWHEALTH\" /SECURITYMODE=SQL /SAPWD=\"geheim\" /ADDCURRENTUSERASSQLADMIN /IACCEPTSQLSERVERLICENSETERMS");
 			using (DBCon con = Connect())
 			{
-				foreach (string pkg in new[] { "Core", "Module" })
-					foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(root, "samples", "packages", pkg, "all.sql")), @"^GO\s*$", RegexOptions.Multiline).Where(b => b.Trim().Length > 0))
-						con.ExecuteNonQueryCommand(batch);
+				Instances.Sql(con, new[] { "Core", "Module" }.Select(pkg => File.ReadAllText(Path.Combine(root, "samples", "packages", pkg, "all.sql"))).ToArray());
 				con.ExecuteNonQueryCommand("insert into Module.dbo.Modul (ID, ParentID, Name, Version, ScriptVersion, Active) values ('E491CA78-9C3F-4CA0-9416-AE71CB4137B1', 'E491CA78-9C3F-4CA0-9416-AE71CB4137B1', 'Terminplaner', '1.0.0.0', 1, 1)");
 				con.ExecuteNonQueryCommand("insert into Module.dbo.Version (Id, ModulID, Nummer, ScriptVersion, UpdateStart, UpdateEnde) values (1, 'E491CA78-9C3F-4CA0-9416-AE71CB4137B1', '1.0.0.0', 1, current_timestamp, current_timestamp)");
 				con.ExecuteNonQueryCommand("exec Module.sys.sp_addextendedproperty 'Version', '1.1.0.0'");

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using RaldaRix.Admin.Client;
 using RaldaRix.Admin.Client.Commands;
@@ -35,8 +34,7 @@ namespace Tests
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dir, "home"));
 			Instances.Run(Path.Combine(root, "bin"), dir, "SQLEXPR_GER.exe", "/Q /ACTION=Install /INSTANCENAME=\"CLIENT4\" /SECURITYMODE=SQL /SAPWD=\"geheim\" /IACCEPTSQLSERVERLICENSETERMS");
 			using (var con = new DBCon("Provider=System.Data.SqlClient;Data Source=" + ds + ";Pooling=false;Initial Catalog=master;User ID=sa;Password=geheim", true))
-				foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(root, "samples", "packages", "Core", "all.sql")), @"^GO\s*$", RegexOptions.Multiline).Where(b => b.Trim().Length > 0))
-					con.ExecuteNonQueryCommand(batch);
+				Instances.Sql(con, File.ReadAllText(Path.Combine(root, "samples", "packages", "Core", "all.sql")));
 
 			AppEnv.Init("Client4Test" + Guid.NewGuid().ToString("N"), "1.0", new AppData(new AppDataFiles()));
 			service = new UpdateService(new LogFile(Path.Combine(dir, "ClientSv.log")));

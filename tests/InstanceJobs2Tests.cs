@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using RaldaRix.Admin;
@@ -41,11 +40,8 @@ namespace Tests
 
 		public object Sql(params string[] batches)
 		{
-			object r = null;
 			using (DBCon con = new DBCon("Provider=System.Data.SqlClient;Data Source=" + Environment.MachineName + "\\CKTWHEALTH;Pooling=false;Initial Catalog=master;Integrated Security=true", true))
-				foreach (string b in batches.SelectMany(b => Regex.Split(b, @"^\s*GO\s*$", RegexOptions.Multiline)).Where(b => b.Trim().Length > 0))
-					r = con.ExecuteScalarCommand(b);
-			return r;
+				return Instances.Sql(con, batches);
 		} // func Sql
 	} // class InstanceJobs2Fixture
 

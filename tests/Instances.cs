@@ -1,12 +1,15 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
+using RaldaRix.Core.Data;
 using Xunit;
 
 namespace Tests
 {
-	/// <summary>The end of a test that made services with a registry of its own in dir/reg.</summary>
+	/// <summary>The start and end of a test that makes services with a registry of its own in dir/reg.</summary>
 	internal static class Instances
 	{
 		/// <summary>Stops the services (setup starts the instance's) and deletes dir; a service writes its log when it stops.</summary>
@@ -43,5 +46,14 @@ namespace Tests
 				return p.ExitCode;
 			}
 		} // func Run
+
+		/// <summary>Runs the batches on con, split at their GO lines as the SQL tools do; returns the last one's first value.</summary>
+		public static object Sql(DBCon con, params string[] batches)
+		{
+			object r = null;
+			foreach (string b in batches.SelectMany(b => Regex.Split(b, @"^\s*GO\s*$", RegexOptions.Multiline)).Where(b => b.Trim().Length > 0))
+				r = con.ExecuteScalarCommand(b);
+			return r;
+		} // func Sql
 	} // class Instances
 }

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using RaldaRix.Admin;
 using RaldaRix.Admin.Commands.Module;
@@ -36,10 +35,8 @@ namespace Tests
 			Instances.Run(bin, dir, "SQLEXPR_GER.exe", "/Q /ACTION=Install /INSTANCENAME=CKTWHEALTH /SECURITYMODE=SQL /SAPWD=geheim /ADDCURRENTUSERASSQLADMIN /IACCEPTSQLSERVERLICENSETERMS");
 			string root = Path.Combine(bin, "..", "samples", "packages");
 			using (var con = new DBCon("Provider=System.Data.SqlClient;Data Source=" + Environment.MachineName + "\\CKTWHEALTH;Pooling=false;Initial Catalog=master;Integrated Security=true", true))
-				foreach (string b in new[] { "Core", "Module", "DistributeClients" }.Select(p => File.ReadAllText(Path.Combine(root, p, "all.sql")))
-					.Concat(new[] { "exec sp_configure 'clr enabled', 1; reconfigure", "exec Core.dbo.ConfigSet 'DataPath', '" + Directory.CreateDirectory(Path.Combine(dir, "db")).FullName + "'" })
-					.SelectMany(b => Regex.Split(b, @"^\s*GO\s*$", RegexOptions.Multiline)).Where(b => b.Trim().Length > 0))
-					con.ExecuteScalarCommand(b);
+				Instances.Sql(con, new[] { "Core", "Module", "DistributeClients" }.Select(p => File.ReadAllText(Path.Combine(root, p, "all.sql")))
+					.Concat(new[] { "exec sp_configure 'clr enabled', 1; reconfigure", "exec Core.dbo.ConfigSet 'DataPath', '" + Directory.CreateDirectory(Path.Combine(dir, "db")).FullName + "'" }).ToArray());
 			Instances.Run(bin, dir, "Admin.exe", "--quiet --command module ~ Install " + guid + " --internal --nobackup --search \"" + Path.Combine(bin, "Data") + "\"");
 		}
 

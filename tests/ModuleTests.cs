@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
-using System.Text.RegularExpressions;
 using RaldaRix.Core.Data;
 using RaldaRix.License;
 using Xunit;
@@ -52,8 +51,7 @@ namespace Tests
 		{
 			using (var con = new DBCon("Provider=System.Data.SqlClient;Data Source=" + Environment.MachineName + "\\CKTWHEALTH;Pooling=false;Initial Catalog=master;Integrated Security=true", true))
 			{
-				foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(root, "samples", "packages", "Module", "all.sql")), @"^GO\s*$", RegexOptions.Multiline).Where(b => b.Trim().Length > 0))
-					con.ExecuteNonQueryCommand(batch);
+				Instances.Sql(con, File.ReadAllText(Path.Combine(root, "samples", "packages", "Module", "all.sql")));
 
 				int iLast;
 				int id = UpdateStart(con, out iLast);

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 using RaldaRix.Core.Data;
 using Xunit;
@@ -40,11 +39,8 @@ namespace Tests
 
 		private object Sql(params string[] batches)
 		{
-			object r = null;
 			using (var con = new DBCon("Provider=System.Data.SqlClient;Data Source=" + Environment.MachineName + "\\CKTWHEALTH;Pooling=false;Initial Catalog=master;Integrated Security=true", true))
-				foreach (string b in batches.SelectMany(b => Regex.Split(b, @"^\s*GO\s*$", RegexOptions.Multiline)).Where(b => b.Trim().Length > 0))
-					r = con.ExecuteScalarCommand(b);
-			return r;
+				return Instances.Sql(con, batches);
 		}
 
 		[Fact]

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using RaldaRix.Admin;
@@ -81,11 +80,8 @@ namespace Tests
 
 		private object Sql(params string[] batches)
 		{
-			object r = null;
 			using (DBCon con = Connect())
-				foreach (string b in batches.SelectMany(b => Regex.Split(b, @"^\s*GO\s*$", RegexOptions.Multiline)).Where(b => b.Trim().Length > 0))
-					r = con.ExecuteScalarCommand(b);
-			return r;
+				return Instances.Sql(con, batches);
 		}
 
 		/// <summary>Starts the stand-in on a copy of bin/Web and ticks "Online-Update" with its address in the user's settings.</summary>
