@@ -33,7 +33,7 @@ namespace Tests
 		{
 			Environment.SetEnvironmentVariable("SQLSTANDIN_ROOT", Path.Combine(dir, "sql"));
 			Instances.Run(Path.Combine(root, "bin"), dir, "SQLEXPR_GER.exe", "/Q /ACTION=Install /INSTANCENAME=\"CKTWHEALTH\" /SECURITYMODE=SQL /SAPWD=\"geheim\" /ADDCURRENTUSERASSQLADMIN /IACCEPTSQLSERVERLICENSETERMS");
-			using (DBCon con = Connect())
+			using (DBCon con = Instances.Connect())
 			{
 				Instances.Sql(con, new[] { "Core", "Module" }.Select(pkg => File.ReadAllText(Path.Combine(root, "samples", "packages", pkg, "all.sql"))).ToArray());
 				con.ExecuteNonQueryCommand("insert into Module.dbo.Modul (ID, ParentID, Name, Version, ScriptVersion, Active) values ('E491CA78-9C3F-4CA0-9416-AE71CB4137B1', 'E491CA78-9C3F-4CA0-9416-AE71CB4137B1', 'Terminplaner', '1.0.0.0', 1, 1)");
@@ -48,11 +48,6 @@ namespace Tests
 			if (Directory.Exists(old))
 				Directory.Delete(old, true);
 			instance = service.Connect(new ConnectData(ConnectType.Integrated, Environment.MachineName + "\\CKTWHEALTH", null));
-		}
-
-		private static DBCon Connect()
-		{
-			return new DBCon("Provider=System.Data.SqlClient;Data Source=" + Environment.MachineName + "\\CKTWHEALTH;Pooling=false;Initial Catalog=master;Integrated Security=true", true);
 		}
 
 		public void Dispose()
@@ -135,7 +130,7 @@ namespace Tests
 			File.WriteAllText(Path.Combine(setup, "install.cmd"), install);
 			File.WriteAllText(Path.Combine(setup, "uninstall.cmd"), uninstall);
 			File.WriteAllText(Path.Combine(setup, "shortcuts.xml"), shortcuts);
-			using (DBCon con = Connect())
+			using (DBCon con = Instances.Connect())
 				Client2Fixture.Execute(con, "insert into Core.dbo.Config (ID, Value) values ('ExtrasPathUNC', @v)", Path.Combine(dir, "extras"));
 		}
 
@@ -154,7 +149,7 @@ namespace Tests
 				Assert.Equal("Terminplaner", item().Group.Header);
 				Assert.True(File.Exists(uns));
 
-				using (DBCon con = Connect())
+				using (DBCon con = Instances.Connect())
 					con.ExecuteNonQueryCommand("delete from Module.dbo.Version; delete from Module.dbo.Modul");
 				Command(w, "--update", instance);
 				Assert.Null(item());

@@ -40,7 +40,7 @@ namespace Tests
 
 		public object Sql(params string[] batches)
 		{
-			using (DBCon con = new DBCon("Provider=System.Data.SqlClient;Data Source=" + Environment.MachineName + "\\CKTWHEALTH;Pooling=false;Initial Catalog=master;Integrated Security=true", true))
+			using (DBCon con = Instances.Connect())
 				return Instances.Sql(con, batches);
 		} // func Sql
 	} // class InstanceJobs2Fixture

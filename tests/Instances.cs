@@ -47,6 +47,12 @@ namespace Tests
 			}
 		} // func Run
 
+		/// <summary>The tests' instance CKTWHEALTH of the SQL Server stand-in, reached with the Windows login.</summary>
+		public static DBCon Connect()
+		{
+			return new DBCon("Provider=System.Data.SqlClient;Data Source=" + Environment.MachineName + "\\CKTWHEALTH;Pooling=false;Initial Catalog=master;Integrated Security=true", true);
+		} // func Connect
+
 		/// <summary>Runs the batches on con, split at their GO lines as the SQL tools do; returns the last one's first value.</summary>
 		public static object Sql(DBCon con, params string[] batches)
 		{

@@ -34,7 +34,7 @@ namespace Tests
 			AppEnv.Init("AdminTest" + Guid.NewGuid().ToString("N"), "1.1", new AppData(new AppDataFiles()));
 			Instances.Run(bin, dir, "SQLEXPR_GER.exe", "/Q /ACTION=Install /INSTANCENAME=CKTWHEALTH /SECURITYMODE=SQL /SAPWD=geheim /ADDCURRENTUSERASSQLADMIN /IACCEPTSQLSERVERLICENSETERMS");
 			string root = Path.Combine(bin, "..", "samples", "packages");
-			using (var con = new DBCon("Provider=System.Data.SqlClient;Data Source=" + Environment.MachineName + "\\CKTWHEALTH;Pooling=false;Initial Catalog=master;Integrated Security=true", true))
+			using (DBCon con = Instances.Connect())
 				Instances.Sql(con, new[] { "Core", "Module", "DistributeClients" }.Select(p => File.ReadAllText(Path.Combine(root, p, "all.sql")))
 					.Concat(new[] { "exec sp_configure 'clr enabled', 1; reconfigure", "exec Core.dbo.ConfigSet 'DataPath', '" + Directory.CreateDirectory(Path.Combine(dir, "db")).FullName + "'" }).ToArray());
 			Instances.Run(bin, dir, "Admin.exe", "--quiet --command module ~ Install " + guid + " --internal --nobackup --search \"" + Path.Combine(bin, "Data") + "\"");

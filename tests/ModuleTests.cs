@@ -49,7 +49,7 @@ namespace Tests
 		[Fact]
 		public void UpdatesAreRecordedAndTheRegisteredModuleIsARoot()
 		{
-			using (var con = new DBCon("Provider=System.Data.SqlClient;Data Source=" + Environment.MachineName + "\\CKTWHEALTH;Pooling=false;Initial Catalog=master;Integrated Security=true", true))
+			using (DBCon con = Instances.Connect())
 			{
 				Instances.Sql(con, File.ReadAllText(Path.Combine(root, "samples", "packages", "Module", "all.sql")));
 

@@ -39,7 +39,7 @@ namespace Tests
 
 		private object Sql(params string[] batches)
 		{
-			using (var con = new DBCon("Provider=System.Data.SqlClient;Data Source=" + Environment.MachineName + "\\CKTWHEALTH;Pooling=false;Initial Catalog=master;Integrated Security=true", true))
+			using (DBCon con = Instances.Connect())
 				return Instances.Sql(con, batches);
 		}
 

@@ -73,14 +73,9 @@ namespace Tests
 			}
 		}
 
-		private DBCon Connect()
-		{
-			return new DBCon("Provider=System.Data.SqlClient;Data Source=" + Environment.MachineName + "\\CKTWHEALTH;Pooling=false;Initial Catalog=master;Integrated Security=true", true);
-		}
-
 		private object Sql(params string[] batches)
 		{
-			using (DBCon con = Connect())
+			using (DBCon con = Instances.Connect())
 				return Instances.Sql(con, batches);
 		}
 
@@ -150,7 +145,7 @@ namespace Tests
 		public void AModuleThatNeedsALicenceIsNotLicensedAndAPastedKeyIsRefused()
 		{
 			var host = new Host();
-			using (host.Con = Connect())
+			using (host.Con = Instances.Connect())
 			using (Archive arc = Archive.Open(host, Path.Combine(bin, "Data", "Praxisstatistik.mix"), ArchiveOpenFlag.ReadOnly))
 			{
 				Package pkg = arc.Packages["Praxisstatistik", false];
