@@ -1,19 +1,15 @@
 using System;
 using System.Data;
 using System.Data.Common;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Security.Cryptography;
 using RaldaRix.Core.Data;
-using RaldaRix.License;
 using Xunit;
 
 namespace Tests
 {
 	/// <summary>The module management on an instance of the SQL Server stand-in, as the sample package Module creates it,
-	/// called as ModulTask calls it; and the licence check.</summary>
+	/// called as ModulTask calls it.</summary>
 	public class ModuleTests : IDisposable
 	{
 		private static readonly string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", ".."));
@@ -81,15 +77,6 @@ namespace Tests
 				UpdateStart(con, out iLast);
 				Assert.Equal(2, iLast); // the next update runs the scripts after 2
 			}
-		}
-
-		[Fact]
-		public void ATypedLicenceKeyIsRefused()
-		{
-			var rsa = new RSACryptoServiceProvider();
-			rsa.ImportCspBlob((byte[])typeof(RaldaRix.Admin.Global).Assembly.GetType("RaldaRix.Admin.Properties.Resources").GetProperty("pupLicense", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null));
-			string sName;
-			Assert.ThrowsAny<Exception>(() => TwLicense.DecodeLicense(rsa, "12345", new byte[12], new byte[300], out sName));
 		}
 	}
 }

@@ -99,6 +99,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void DecimalColumnsShowTheirScaleAndATableCreationChangesNoRows()
+		{
+			Runner.RunText("create table a (x int)\ninsert into a values (1)");
+			Runner.RunText("create table kunde (id int, umsatz decimal(10,2))\ninsert into kunde values (1, 1234.5)\ninsert into kunde values (2, 20)\ngo\nselect * from kunde");
+			var grid = (DataGridView)typeof(ConSqlExecQuery).GetField("grdData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Get("lastResult"));
+			Assert.Equal("#,##0.00", grid.Columns[1].CellTemplate.Style.Format);
+			Assert.Equal("[Information] 2 Zeilen betroffen\n", ((RichTextBox)Get("messagesBox")).Text);
+		}
+
+		[Fact]
 		public void StopEndsTheRunningScript()
 		{
 			Task run = Task.Run(() => Runner.RunText("with n(i) as (select 1 union all select i + 1 from n where i < 1000000000) select count(*) from n"));

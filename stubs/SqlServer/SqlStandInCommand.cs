@@ -128,7 +128,15 @@ namespace SqlServerStandIn
 		public override void Close() { r.Close(); }
 		public override bool NextResult() { return r.NextResult() && ++current > 0; }
 		public override bool Read() { return r.Read(); }
-		public override DataTable GetSchemaTable() { return r.GetSchemaTable(); }
+		public override DataTable GetSchemaTable()
+		{
+			// with the declared precision and scale that Batch.Load kept of SQLite's schema (decimal(10,2): 10, 2)
+			DataTable schema = r.GetSchemaTable();
+			foreach (DataRow row in schema.Rows)
+				foreach (DictionaryEntry p in tables[current].Columns[(int)row["ColumnOrdinal"]].ExtendedProperties)
+					row[(string)p.Key] = p.Value;
+			return schema;
+		} // func GetSchemaTable
 		public override IEnumerator GetEnumerator() { return new DbEnumerator(this); }
 		public override string GetName(int ordinal) { return tables[current].Columns[ordinal].Caption; }
 		public override int GetOrdinal(string name) { return r.GetOrdinal(name); }
@@ -340,7 +348,7 @@ namespace SqlServerStandIn
 							if (r.FieldCount > 0)
 								Tables.Add(Load(r));
 							r.Close();
-							if (r.RecordsAffected > 0)
+							if (r.RecordsAffected > 0 && !Regex.IsMatch(sql, @"^\s*(create|drop)\b", RegexOptions.IgnoreCase)) // SQLite's count after DDL is the statement's before
 								Affected += r.RecordsAffected;
 						}
 					}
@@ -383,6 +391,7 @@ namespace SqlServerStandIn
 
 		private static DataTable Load(DbDataReader r)
 		{
+			DataTable schema = r.GetSchemaTable();
 			var rows = new List<object[]>();
 			while (r.Read())
 			{
@@ -405,7 +414,11 @@ namespace SqlServerStandIn
 				string name = r.GetName(i);
 				if (String.IsNullOrEmpty(name) || table.Columns.Contains(name))
 					name = "Column" + (i + 1);
-				table.Columns.Add(name, type).Caption = r.GetName(i); // the reader tells this name, as SQL Server (also twice)
+				DataColumn col = table.Columns.Add(name, type);
+				col.Caption = r.GetName(i); // the reader tells this name, as SQL Server (also twice)
+				foreach (string p in new[] { "NumericPrecision", "NumericScale" })
+					if (type == typeof(decimal) && !(schema.Rows[i][p] is DBNull))
+						col.ExtendedProperties[p] = schema.Rows[i][p];
 			}
 			foreach (object[] v in rows)
 				table.Rows.Add(v.Select((x, i) => x is long && table.Columns[i].DataType == typeof(int) ? (object)Convert.ToInt32(x) : x).ToArray());

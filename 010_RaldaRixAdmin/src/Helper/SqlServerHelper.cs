@@ -146,9 +146,6 @@ namespace RaldaRix.Admin.Helper
 
 				p.WaitForExit();
 				iRet = p.ExitCode;
-				// Linux behält nur die unteren 8 Bit eines Rückgabewerts: der Setup-Ersatz legt den ganzen Wert daneben ab
-				if (File.Exists(info.FileName + ".exitcode"))
-					iRet = Int32.Parse(File.ReadAllText(info.FileName + ".exitcode"));
 				log.WriteLine("Rückgabewert: {0}", iRet);
 				p.Close();
 			}

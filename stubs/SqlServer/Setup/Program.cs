@@ -11,8 +11,7 @@
 //   /Q /ACTION=Upgrade /INSTANCENAME="<name>" /INSTANCEID="<name>" /IACCEPTSQLSERVERLICENSETERMS ...
 //                                           raises the instance to this setup's version
 // Exit codes as setup's: 0 done, 0x84BE0007 no administrative rights, 0x84B40001 request refused (named
-// on the output); as Linux keeps only the low 8 bits of an exit code, a failure also writes the whole code to
-// <this program>.exitcode, where the admin program's SqlServerHelper reads it.
+// on the output).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -70,8 +69,6 @@ static class Program
 	static int Fail(uint code, string message)
 	{
 		Console.WriteLine(message);
-		// a process keeps only the low 8 bits of its exit code on Linux: the whole code beside this program
-		File.WriteAllText(typeof(Program).Assembly.Location + ".exitcode", unchecked((int)code).ToString());
 		return unchecked((int)code);
 	} // func Fail
 
