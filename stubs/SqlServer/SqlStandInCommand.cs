@@ -391,7 +391,7 @@ namespace SqlServerStandIn
 
 		private static DataTable Load(DbDataReader r)
 		{
-			DataTable schema = r.GetSchemaTable();
+			DataTable schema = null; // SQLite's schema table, read only for a decimal column: it costs a query per table
 			var rows = new List<object[]>();
 			while (r.Read())
 			{
@@ -416,9 +416,13 @@ namespace SqlServerStandIn
 					name = "Column" + (i + 1);
 				DataColumn col = table.Columns.Add(name, type);
 				col.Caption = r.GetName(i); // the reader tells this name, as SQL Server (also twice)
-				foreach (string p in new[] { "NumericPrecision", "NumericScale" })
-					if (type == typeof(decimal) && !(schema.Rows[i][p] is DBNull))
-						col.ExtendedProperties[p] = schema.Rows[i][p];
+				if (type == typeof(decimal))
+				{
+					schema = schema ?? r.GetSchemaTable();
+					foreach (string p in new[] { "NumericPrecision", "NumericScale" })
+						if (!(schema.Rows[i][p] is DBNull))
+							col.ExtendedProperties[p] = schema.Rows[i][p];
+				}
 			}
 			foreach (object[] v in rows)
 				table.Rows.Add(v.Select((x, i) => x is long && table.Columns[i].DataType == typeof(int) ? (object)Convert.ToInt32(x) : x).ToArray());
