@@ -52,7 +52,7 @@ namespace Tests
 	public class ClientTests
 	{
 		/// <summary>Runs a module's uninstall script in an UpdateDomain of its own AppDomain, as UpdateService.UpdateModules does.</summary>
-		private static string RunScript(string script, out string uns, out Exception error)
+		private static string RunScript(string script, out string uns, out Exception error, string laterScript = null)
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "clienttest-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
@@ -60,6 +60,12 @@ namespace Tests
 			Environment.SetEnvironmentVariable("ProgramData", dir);
 			uns = Path.Combine(dir, "m.uns");
 			File.WriteAllText(uns, script);
+			IUpdateItem[] items = { new ClientTestItem { Type = UpdateType.Remove, UninstallScript = uns } };
+			if (laterScript != null)
+			{
+				File.WriteAllText(Path.Combine(dir, "later.uns"), laterScript);
+				items = new IUpdateItem[] { items[0], new ClientTestItem { Type = UpdateType.Remove, UninstallScript = Path.Combine(dir, "later.uns") } };
+			}
 
 			AppDomainSetup setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.SetupInformation.ApplicationBase };
 			AppDomain domain = AppDomain.CreateDomain("ClientTest", null, setup);
@@ -67,7 +73,7 @@ namespace Tests
 			try
 			{
 				UpdateDomain ud = (UpdateDomain)domain.CreateInstanceAndUnwrap(typeof(UpdateDomain).Assembly.FullName, typeof(UpdateDomain).FullName);
-				ud.Run(new ClientTestHost(), null, new InstanceInfo("T", dir, NeoXmlNode.FromString("<instance/>")), new IUpdateItem[] { new ClientTestItem { Type = UpdateType.Remove, UninstallScript = uns } });
+				ud.Run(new ClientTestHost(), null, new InstanceInfo("T", dir, NeoXmlNode.FromString("<instance/>")), items);
 				ud.Dispose();
 			}
 			catch (Exception e)
@@ -99,6 +105,12 @@ namespace Tests
 			string uns;
 			Exception error;
 			string log = RunScript("import Tests\nnote eins\nnote fail\n", out uns, out error);
+			Assert.NotNull(error);
+			Assert.Equal("x:eins\nr:eins\nr:fail\n", log);
+			Assert.True(File.Exists(uns));
+
+			// A later module's failing script rolls this one back too, so its script stays for a later attempt.
+			log = RunScript("import Tests\nnote eins\n", out uns, out error, "import Tests\nnote fail\n");
 			Assert.NotNull(error);
 			Assert.Equal("x:eins\nr:eins\nr:fail\n", log);
 			Assert.True(File.Exists(uns));

@@ -239,13 +239,13 @@ namespace RaldaRix.Admin.Client
 				return true;
 			} // func Prepare
 
-			public override void Execute()
+			public override void Commit()
 			{
-				base.Execute();
-				// Deleted only after all uninstall tasks ran; a failure keeps the script for a
-				// later attempt.
+				base.Commit();
+				// Deleted only at commit, after all uninstall tasks ran; a failure keeps the script
+				// for a later attempt.
 				File.Delete(Item.UninstallScript);
-			} // proc Execute
+			} // proc Commit
 		} // class UninstallStep
 
 		#endregion
