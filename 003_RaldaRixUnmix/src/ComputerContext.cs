@@ -99,7 +99,7 @@ namespace RaldaRix.Unmix
 		public override void WriteProperties(KeyValuePair<string, string>[] properties)
 		{
 			foreach (KeyValuePair<string, string> item in properties)
-				Console.WriteLine("X>{0}={1}", item.Key, item.Value.Replace("\n", "\\n").Replace("\r", ""));
+				Console.WriteLine("X>{0}={1}", item.Key, (item.Value ?? String.Empty).Replace("\n", "\\n").Replace("\r", ""));
 		} // proc WriteProperties
 
 		public override void WriteProducts(UmixContextProductItem[] products)
