@@ -64,7 +64,7 @@ namespace RaldaRix.Unmix
 			XElement xName = new XElement("property");
 			xName.Add(new XAttribute("name", sPropertyName));
 			// A null value leaves the element empty instead of throwing.
-			xName.Value = sPropertyValue;
+			xName.Value = sPropertyValue ?? String.Empty;
 			BackupInfo.Add(xName);
 		} // proc AddProperty
 
