@@ -92,7 +92,8 @@ namespace RaldaRix.Unmix
 		protected void AddBackupInfo(ISourceItem item)
 		{
 			using (Stream src = item.OpenStream())
-				AddBackupInfo(src);
+				if (src != null)
+					AddBackupInfo(src);
 		} // proc AddBackupInfo
 
 		protected void AddBackupInfo(Stream src)
