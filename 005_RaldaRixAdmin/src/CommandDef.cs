@@ -103,6 +103,12 @@ namespace RaldaRix.Admin
 								if (oParam.PropertyType == typeof(String))
 									oParam.SetValue(cmd, null);
 							}
+							else if (oParam.IsArray)
+							{
+								Array oSingle = Array.CreateInstance(oParam.PropertyType, 1);
+								oSingle.SetValue(ConvertArg(oParam, sArgs[iArgCount]), 0);
+								oParam.SetValue(cmd, oSingle);
+							}
 							else
 								oParam.SetValue(cmd, ConvertArg(oParam, sArgs[iArgCount]));
 							oParam = null;
