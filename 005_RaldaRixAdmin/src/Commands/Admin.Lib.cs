@@ -239,12 +239,16 @@ namespace RaldaRix.Admin.Commands
 
       // args for Admin.Client.exe
       string pArgs;
+      string pSecret = null;
       switch (this.Command)
       {
         case AdminClientCommand.Add:
           // The password is passed on the command line only in encrypted form.
           if (instance.LoginType == LoginType.UserPassword)
-            pArgs = "--add " + instance.DataSource + " Password " + Strs.EncryptString(instance.Password);
+          {
+            pSecret = Strs.EncryptString(instance.Password);
+            pArgs = "--add " + instance.DataSource + " Password " + pSecret;
+          }
           else
             pArgs = "--add " + instance.DataSource;
           break;
@@ -276,7 +280,7 @@ namespace RaldaRix.Admin.Commands
       }
 
       // start admin.client
-      Log.WriteLine("Append Instance to Client: {0} {1}", this.ProcessName, pArgs);
+      Log.WriteLine("Append Instance to Client: {0} {1}", this.ProcessName, String.IsNullOrEmpty(pSecret) ? pArgs : pArgs.Replace(pSecret, "***"));
       Process.Start(this.ProcessName, pArgs).Dispose();
     }
 
@@ -694,9 +698,9 @@ namespace Raldarix.Admin
           snap.ResetPeriodSeconds = rs;
       }
 
-      // Actions: parse the "RESTART -- Delay = X milliseconds" style entries
+      // Actions: parse the "<ACTION> -- Delay = X milliseconds" style entries
       // We'll build a canonical "restart/<time>/none/0/none/0" like actions expected by sc.exe.
-      var actionMatches = Regex.Matches(qf, @"RESTART\s*--\s*Delay\s*=\s*(\d+)\s*milliseconds", RegexOptions.IgnoreCase);
+      var actionMatches = Regex.Matches(qf, @"(RESTART|REBOOT|RUN\s+PROCESS|NONE)\s*--\s*Delay\s*=\s*(\d+)\s*milliseconds", RegexOptions.IgnoreCase);
 
       // If none found, keep failure actions invalid/untouched later.
       if (actionMatches != null && actionMatches.Count > 0)
@@ -705,7 +709,9 @@ namespace Raldarix.Admin
         var parts = new List<string>();
         for (int i = 0; i < actionMatches.Count && i < 3; i++)
         {
-          var delayText = actionMatches[i].Groups[1].Value;
+          var kindText = actionMatches[i].Groups[1].Value.ToUpperInvariant();
+          string scKind = kindText == "REBOOT" ? "reboot" : kindText.StartsWith("RUN") ? "run" : kindText == "NONE" ? "none" : "restart";
+          var delayText = actionMatches[i].Groups[2].Value;
           int delayVal;
           // One unparsable delay discards every parsed action, so recovery is never restored with
           // only part of its entries.
@@ -715,7 +721,7 @@ namespace Raldarix.Admin
             parts.Clear();
             break;
           }
-          parts.Add("restart/" + delayVal);
+          parts.Add(scKind + "/" + delayVal);
         }
 
         // If we successfully created 1..3 parts, make them canonical to 6 values (three actions).
