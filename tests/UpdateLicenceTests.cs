@@ -80,7 +80,7 @@ namespace Tests
 		}
 
 		/// <summary>Starts the stand-in on a copy of bin/Web and ticks "Online-Update" with its address in the user's settings.</summary>
-		private string OnlineUpdate()
+		private string OnlineUpdate(string sourcesEnd = "")
 		{
 			string folder = Path.Combine(dir, "web");
 			foreach (string f in Directory.GetFiles(Path.Combine(bin, "Web"), "*", SearchOption.AllDirectories).Where(f => Path.GetFileName(f) != "installs.log"))
@@ -100,7 +100,7 @@ namespace Tests
 			XDocument x = File.Exists(file) ? XDocument.Load(file) : new XDocument(new XElement("appdata"));
 			x.Root.AddFirst(new XElement("section", new XAttribute("name", "Update"),
 				new XElement("value", new XAttribute("name", "WebAccess"), new XAttribute("type", "System.Boolean"), "True"),
-				new XElement("value", new XAttribute("name", "WebSources"), address),
+				new XElement("value", new XAttribute("name", "WebSources"), address + sourcesEnd),
 				new XElement("value", new XAttribute("name", "WebserviceAddress"), address)));
 			Directory.CreateDirectory(Path.GetDirectoryName(file));
 			x.Save(file);
@@ -122,7 +122,7 @@ namespace Tests
 		[Fact]
 		public void TheNewestPackageOfANameWinsOverAllSources()
 		{
-			OnlineUpdate(); // Terminplaner 1.1 on the web, 1.0 in the search folder
+			OnlineUpdate(";"); // Terminplaner 1.1 on the web, 1.0 in the search folder; the list of sources ends in its separator
 			Run("Admin.exe", "--quiet --command module ~ Install " + terminplaner + " --internal --nobackup --search \"" + Path.Combine(bin, "Data") + "\"");
 			Assert.Equal("1.1.0.0", Sql("select Version from Module.dbo.Modul where Name = 'Terminplaner'"));
 		}

@@ -127,7 +127,7 @@ namespace RaldaRix.Admin.Commands
 				if (!string.IsNullOrEmpty(strProxy))
 					Log.WriteLine("-- Verwendung eines Proxy: " + strProxy);
 
-				string[] sources = AppEnv.Data.Values.GetString("Update\\WebSources").Split(';');
+				string[] sources = AppEnv.Data.Values.GetString("Update\\WebSources").Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 				using (ProgressBarProxy bar = CreateProgressBar("Suche Internetquellen..."))
 				{
 					// mit web repository arbeiten
@@ -192,7 +192,7 @@ namespace RaldaRix.Admin.Commands
 							CollectWebFileSystem(progressBar, source + kv.Key, proxy);
 						}
 					}
-					catch (WebException)
+					catch (Exception e) when (e is WebException || e is IndexOutOfRangeException)
 					{
 						try
 						{
