@@ -36,8 +36,8 @@ namespace RaldaRix.Admin
 					oCon.AddParameter(cmd, "@bData", DbType.Binary, bBuf.Length, ParameterDirection.Input, bBuf);
 					DbParameter param = oCon.AddParameter(cmd, "@iLength", DbType.Int32, 0, ParameterDirection.Input, null);
 
-					// If the source stream ends early, Read returns 0, iPosition stops growing and
-					// the loop keeps sending empty chunks without end. A length of 0 sends no
+					// If the source stream ends early, Read returns 0 and the upload is cancelled
+					// through the error path. A length of 0 sends no
 					// chunk and goes straight to FileStoreEnd.
 					while (iPosition < iLength)
 					{
@@ -47,7 +47,9 @@ namespace RaldaRix.Admin
 						// buffer size by Math.Min. Each chunk is sent with its real byte count in
 						// @iLength, since the @bData buffer is always 4096 bytes and a short last
 						// read leaves old bytes behind it.
-						param.Value = iLength2 = src.Read(bBuf, 0, Math.Min(bBuf.Length, (int)(iLength - iPosition)));
+						param.Value = iLength2 = src.Read(bBuf, 0, (int)Math.Min(bBuf.Length, iLength - iPosition));
+						if (iLength2 == 0)
+							throw new EndOfStreamException();
 						iPosition += iLength2;
 						if (oBar != null && iProgressLength > 0)
 							oBar.Position = iProgressStart + (int)(iPosition * iProgressLength / iLength);
