@@ -106,6 +106,15 @@ namespace Tests
 		}
 
 		[Fact]
+		public void APortAfterTheMachineNameMeansItsDefaultInstance()
+		{
+			string machine, name;
+			ServerInstance.SplitDataSourceName("srv,1433", out machine, out name);
+			Assert.Equal("srv", machine);
+			Assert.Equal("MSSQLServer", name);
+		}
+
+		[Fact]
 		public void FreePortSearchSkipsAPortInUse()
 		{
 			var used = new TcpListener(IPAddress.Any, 0);

@@ -331,6 +331,8 @@ namespace RaldaRix.Admin.Instance
 			if ((iInitialized & ServerReadState.Service) != 0)
 				return;
 
+			lCanConnect = true;
+
 			if (IsLocal)
 				ReadLocalService();
 			else
@@ -343,6 +345,8 @@ namespace RaldaRix.Admin.Instance
 		{
 			if (scService == null || scService.ServiceName != ServiceName)
 				scService = FindService(ServiceController.GetServices(), ServiceName);
+			else
+				scService.Refresh();
 
 			if (scService == null)
 			{
@@ -790,9 +794,9 @@ namespace RaldaRix.Admin.Instance
 
 		public static void SplitDataSourceName(string sDataSource, out string sMachineName, out string sName)
 		{
-			// A comma before any backslash means the text after it is a port, and it becomes the
-			// instance name; for example "srv,1433" gives the name "1433".
-			int iIndex = sDataSource.IndexOfAny(new char[] { '\\', ',' });
+			// A port after the machine name without a backslash means the default instance; for
+			// example "srv,1433" gives the machine "srv" and the name "MSSQLServer".
+			int iIndex = sDataSource.IndexOf('\\');
 			if (iIndex >= 0)
 			{
 				sMachineName = sDataSource.Substring(0, iIndex);
@@ -806,6 +810,8 @@ namespace RaldaRix.Admin.Instance
 			{
 				// With no separator the default instance is meant.
 				sMachineName = sDataSource;
+				if ((iIndex = sMachineName.IndexOf(',')) >= 0)
+					sMachineName = sMachineName.Substring(0, iIndex);
 				sName = "MSSQLServer";
 			} // else
 		} // proc SplitDataSourceName
