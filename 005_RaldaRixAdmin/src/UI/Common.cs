@@ -174,13 +174,14 @@ namespace RaldaRix.Admin.UI
                 else
                     previous.Next = next;
 
+                oRemoveTask.Next = null;
                 DisposeTask(oRemoveTask);
             }
         } // proc RemoveTask
 
         /// <summary>
         /// Data source names are matched without regard to case. Entries are stored under the
-        /// instance's own DataSource, which may differ from the string that was requested.
+        /// data source string that was requested.
         /// </summary>
         private Dictionary<string, RaldaRix.Admin.Instance.ServerInstance> oInstanceCache = new Dictionary<string, RaldaRix.Admin.Instance.ServerInstance>(Core.Stuff.Strs.IgnoreCaseEqualityComparer);
 
@@ -209,7 +210,7 @@ namespace RaldaRix.Admin.UI
                 else
                 {
                     oInstance = new RaldaRix.Admin.Instance.ServerInstance(sp, sDataSource, null, iFlags);
-                    oInstanceCache[oInstance.DataSource] = oInstance;
+                    oInstanceCache[sDataSource] = oInstance;
                 }
 
                 // The ensure checks apply only to instances that are not new. They throw when a
