@@ -361,7 +361,7 @@ namespace CkScriptGeneratorUtils
                 // kundenNummer
                 w.WriteElementString("kundenNummer", KundenNummer.ToString());
                 // content
-                ASCIIEncoding encoding = new ASCIIEncoding();
+                Encoding encoding = Encoding.Default;
                 w.WriteElementString("content64", Convert.ToBase64String(encoding.GetBytes(Content.ToString())));
                 // /script
                 w.WriteEndElement();
