@@ -869,7 +869,7 @@ namespace LanvoTro.PUDataBase
           this.snippetsToolStripMenuItem.DropDownItems.Add(item);
       }
 
-      if (Connected)
+      if (Connected && !InExecution)
       {
         ToolStripMenuItem itemScripts = new ToolStripMenuItem("Datenbank-Scripts");
 
