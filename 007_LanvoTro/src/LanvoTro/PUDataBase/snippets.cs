@@ -33,9 +33,8 @@ namespace LanvoTro.PUDataBase
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(snippets));
-                // The text is turned into bytes with the system ANSI code page before parsing.
-                Byte[] data = Encoding.Default.GetBytes(content);
-                using (MemoryStream stream = new MemoryStream(data))
+                // The text is read directly as characters, so no byte encoding is involved in parsing.
+                using (StringReader stream = new StringReader(content))
                 {
                     snippets = (snippets)serializer.Deserialize(stream);
                 }
