@@ -77,9 +77,11 @@ namespace RaldaRix.Admin.Commands.Backup
           {
             using (var cmd = si.Connection.CreateCommand("select value from module.sys.extended_properties where class = 0 and name = 'Version'"))
             {
-              // ExecuteScalar returns null when the property is missing, and the Version
-              // constructor then throws.
-              verOldModuleVersion = new Version((string)cmd.ExecuteScalar());
+              // ExecuteScalar returns null when the property is missing; the version
+              // then stays at 0.0.0.0.
+              string sModuleVersion = cmd.ExecuteScalar() as string;
+              if (sModuleVersion != null)
+                verOldModuleVersion = new Version(sModuleVersion);
             }
 
             using (var cmd = si.Connection.CreateCommand("select value from core.sys.extended_properties where class = 0 and name = 'Version'"))
