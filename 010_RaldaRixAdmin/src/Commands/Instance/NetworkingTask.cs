@@ -154,9 +154,9 @@ namespace RaldaRix.Admin.Commands.Instance
 						// Start value 2 sets the browser service to start automatically, 3 to
 						// start on demand.
 						if (lSqlBrowser.Value)
-							rk.SetValue("Start", 2, RegistryValueKind.DWord);
+							rk?.SetValue("Start", 2, RegistryValueKind.DWord);
 						else
-							rk.SetValue("Start", 3, RegistryValueKind.DWord);
+							rk?.SetValue("Start", 3, RegistryValueKind.DWord);
 					}
 				}
 
