@@ -75,17 +75,23 @@ namespace RaldaRix.Admin.Commands.Instance
 
         // A non-empty data folder is not a hard stop: the user may confirm installing there, with
         // No as the default button.
-        if (!CheckDirectory(this, di, false, true, false)
-          && ZENVEVO.Controls.PUMessageBox.Show(this, String.Format(Properties.Resources.AskReallyInstallInExistingDirectory, di.FullName),
+        if (!CheckDirectory(this, di, false, true, false))
+        {
+          if (!di.Exists || ZENVEVO.Controls.PUMessageBox.Show(this, String.Format(Properties.Resources.AskReallyInstallInExistingDirectory, di.FullName),
             Properties.Resources.Frage, MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) == DialogResult.No
-        )
-          return false;
+          )
+            return false;
+          DirectoryUtils.AllowNetworkService(di.FullName);
+        }
 
-        if (!CheckDirectory(this, log, false, true, false)
-          && ZENVEVO.Controls.PUMessageBox.Show(this, String.Format(Properties.Resources.AskReallyInstallInExistingDirectory, log.FullName),
+        if (!CheckDirectory(this, log, false, true, false))
+        {
+          if (!log.Exists || ZENVEVO.Controls.PUMessageBox.Show(this, String.Format(Properties.Resources.AskReallyInstallInExistingDirectory, log.FullName),
             Properties.Resources.Frage, MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) == DialogResult.No
-        )
-          return false;
+          )
+            return false;
+          DirectoryUtils.AllowNetworkService(log.FullName);
+        }
 
         // The backup folder may already contain files.
         if (!CheckDirectory(this, backup, false, false))
