@@ -115,7 +115,14 @@ namespace RaldaRix.Admin.Commands.Instance
 		/// </summary>
 		private CheckDirectoryReturn CheckDirectory(DirectoryInfo di)
 		{
-			return CheckDirectory(new DriveInfo(di.Root.FullName));
+			try
+			{
+				return CheckDirectory(new DriveInfo(di.Root.FullName));
+			}
+			catch (Exception) // z.B. Netzwerkpfade, die kein Laufwerk haben
+			{
+				return CheckDirectoryReturn.NotFixed;
+			}
 		} // func CheckDirectory
 
 		#endregion
