@@ -76,7 +76,7 @@ namespace RaldaRix.Admin.Helper
 
             // The last match in the string wins. If nothing matches, the result stays empty, and
             // callers treat that as "no version".
-            foreach(Match match in Regex.Matches(version, @"(.*?)(\d+.\d+.\d+.\d+)(.*?)")) 
+            foreach(Match match in Regex.Matches(version, @"(.*?)(\d+\.\d+\.\d+\.\d+)(.*?)")) 
             {
                 var version4Member = match.Groups[2].Value.Split('.');
 
