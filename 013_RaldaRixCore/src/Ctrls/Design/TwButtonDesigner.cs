@@ -50,29 +50,29 @@ namespace RaldaRix.Core.Ctrls.Design
 			// macht einen aus dem Button einen Ok-Button
 			public void MakeOkButton()
 			{
-				oCtrl.DialogResult = DialogResult.OK;
-				oCtrl.Text = "OK";
+				GetProperty("DialogResult").SetValue(oCtrl, DialogResult.OK);
+				GetProperty("Text").SetValue(oCtrl, "OK");
 				Form f = oCtrl.FindForm();
 				if (f != null)
 				{
-					f.AcceptButton = oCtrl;
+					TypeDescriptor.GetProperties(f)["AcceptButton"].SetValue(f, oCtrl);
 					if (Object.Equals(f.CancelButton, oCtrl)) // Was der User vieleicht nicht wollte
-						f.CancelButton = null;
+						TypeDescriptor.GetProperties(f)["CancelButton"].SetValue(f, null);
 				}
 			} // proc MakeOkButton
 
 			// Macht aus dem Button einen Abbruch-Button
 			public void MakeCancelButton()
 			{
-				oCtrl.DialogResult = DialogResult.Cancel;
-				oCtrl.Text = "Abbrechen";
+				GetProperty("DialogResult").SetValue(oCtrl, DialogResult.Cancel);
+				GetProperty("Text").SetValue(oCtrl, "Abbrechen");
 				// War der Button bisher der Ok-Button, dann wird dieser auf null gesetzt
 				Form f = oCtrl.FindForm();
 				if (f != null)
 				{
-					f.CancelButton = oCtrl;
+					TypeDescriptor.GetProperties(f)["CancelButton"].SetValue(f, oCtrl);
 					if (Object.Equals(f.AcceptButton, oCtrl)) // Was der User vieleicht nicht wollte
-						f.AcceptButton = null;
+						TypeDescriptor.GetProperties(f)["AcceptButton"].SetValue(f, null);
 				}
 			} // proc MakeCancelButton
 
