@@ -137,6 +137,8 @@ namespace RaldaRix.Core.Ctrls
 			if (disposing && log != null)
 			{
 				Application.Idle -= evIdle;
+				log.ClearText -= evClearText;
+				log.WriteText -= evWriteText;
 			}
 
 			base.Dispose(disposing);
@@ -176,6 +178,7 @@ namespace RaldaRix.Core.Ctrls
 						{
 							iStart = i + 1;
 							lClear = true;
+							break;
 						}
 					}
 
