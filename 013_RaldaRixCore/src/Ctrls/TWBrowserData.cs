@@ -65,7 +65,8 @@ namespace RaldaRix.Core.Ctrls
         lDisposing = true;
       // The worker loops in Execute, ReadData and AddRows poll IsDisposing, so this join can
       // return.
-      thread.Join();
+      if (thread != null)
+        thread.Join();
       thread = null;
       Procs.FreeAndNil(ref evHeaderReaded);
     } // proc Dispose
@@ -122,7 +123,9 @@ namespace RaldaRix.Core.Ctrls
             StdDias.ShowException(e, oOwner, e.Message);
           };
           evHeaderReaded.Set();
-          oOwner.Invoke(a);
+          IAsyncResult ar = oOwner.BeginInvoke(a);
+          while (!ar.IsCompleted && !IsDisposing)
+            Thread.Sleep(10);
         }
         else
         {
