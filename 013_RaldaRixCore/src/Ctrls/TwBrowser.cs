@@ -605,6 +605,8 @@ namespace RaldaRix.Core.Ctrls
       if (keyData == (Keys.F | Keys.Control))
       {
         FilterVisible = true;
+        if (grdData.Columns.Count == 0)
+          return true;
 
         // find focused control
         int focusIndex = 0;
@@ -634,7 +636,7 @@ namespace RaldaRix.Core.Ctrls
         } while (iPtr != iStart);
 
         // focus control
-        if(iPtr >=0)
+        if(iPtr >=0 && IsFilterControl(iPtr))
           ((TwBrowserColumnFilterHeaderCell)grdData.Columns[iPtr].HeaderCell).FilterControl.Focus();
 
         return true;
@@ -1716,6 +1718,7 @@ namespace RaldaRix.Core.Ctrls
     /// </summary>
     private void SetVirtualData(DataView dvVirtualData)
     {
+      RefreshStop();
       grdData.DataSource = null;
       dtData = null;
       dvData = dvVirtualData;
