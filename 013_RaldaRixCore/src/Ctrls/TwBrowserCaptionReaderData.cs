@@ -159,7 +159,7 @@ namespace RaldaRix.Core.Ctrls
     {
 
       // setze Parameter
-      if (iColHdrTxt != -1)
+      if (iColHdrTxt != -1 && !r.IsDBNull(iColHdrTxt))
         col.HeaderText = r.GetString(iColHdrTxt).Trim();
       if (iColFormat != -1 && !r.IsDBNull(iColFormat))
         col.DefaultCellStyle.Format = r.GetString(iColFormat).Trim();
