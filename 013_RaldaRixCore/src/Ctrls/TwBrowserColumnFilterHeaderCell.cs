@@ -353,9 +353,8 @@ namespace RaldaRix.Core.Ctrls
 				int iMonth = dtNow.Month;
 				int iYear = dtNow.Year;
 				// Start of the next quarter. For example, month 5 gives ((5+2)/3)*3+1 = 7, so July
-				// 1. Months 10 to 12 roll over to October of the next year, which is not the next
-				// quarter.
-				DateTime dtQuarterNext = iMonth >= 10 ? new DateTime(iYear + 1, 10, 1) : new DateTime(iYear, ((iMonth + 2) / 3) * 3 + 1, 1);
+				// 1. Months 10 to 12 roll over to January of the next year.
+				DateTime dtQuarterNext = iMonth >= 10 ? new DateTime(iYear + 1, 1, 1) : new DateTime(iYear, ((iMonth + 2) / 3) * 3 + 1, 1);
 				DateTime dtQuarter = new DateTime(iYear, ((iMonth - 1) / 3) * 3 + 1, 1);
 				// Start of the previous quarter. For example, month 5 gives ((5-4)/3)*3+1 = 1, so
 				// January 1. Months 1 to 3 go to October of the previous year.
@@ -1080,7 +1079,7 @@ namespace RaldaRix.Core.Ctrls
 			private string ReparseNumber(string sFilter, int iStart, int iEnd, ReparseOperant iOperant)
 			{
 				if (iOperant == ReparseOperant.Normal)
-					return sFilter.Substring(iStart, iEnd - iStart);
+					return sFilter.Substring(iStart, iEnd - iStart).Replace('.', Procs.NumberDecimalSep);
 				else
 					throw new NotSupportedException();
 			} // proc ReparseNumber
@@ -1409,6 +1408,12 @@ namespace RaldaRix.Core.Ctrls
 		{
 			base.OnDataGridViewChanged();
 
+			if (oDataSourceGrid != null)
+			{
+				oDataSourceGrid.DataSourceChanged -= new EventHandler(DataGridView_DataSourceChanged);
+				oDataSourceGrid = null;
+			}
+
 			if (Browser == null)
 				oFilterPanel.Parent = null;
 			else
@@ -1431,6 +1436,7 @@ namespace RaldaRix.Core.Ctrls
 
 				UpdateBackgroundColor(false);
 				DataGridView.DataSourceChanged += new EventHandler(DataGridView_DataSourceChanged);
+				oDataSourceGrid = DataGridView;
 			}
 		} // proc OnDataGridViewChanged
 		#endregion
@@ -1657,6 +1663,7 @@ namespace RaldaRix.Core.Ctrls
 		private VisualStyleRenderer renderer;
 		private TwGridColumnFilterPanel oFilterPanel;
 		private ITwBrowserFilterControl oFilterCtrl;
+		private DataGridView oDataSourceGrid;
 	} // class TwBrowserColumnFilterHeaderCell
 
 	#endregion
