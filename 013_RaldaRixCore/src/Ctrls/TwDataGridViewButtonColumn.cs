@@ -100,15 +100,17 @@ namespace RaldaRix.Core.Ctrls
 		#region -- OnMouseXXX -------------------------------------------------------
 
 		/// <summary>
-		/// pt is relative to the cell; the cell's display position is added so it can be compared
-		/// with GetContentBounds.
+		/// pt is relative to the cell; the cell's display position is added to it and to
+		/// GetContentBounds so both are compared in grid coordinates.
 		/// </summary>
 		private bool PointInButton(int rowIndex, Point pt)
 		{
 			Rectangle rectangle1 = DataGridView.GetCellDisplayRectangle(ColumnIndex, rowIndex, false);
 			pt.X += rectangle1.Left;
 			pt.Y += rectangle1.Top;
-			return GetContentBounds(rowIndex).Contains(pt);
+			Rectangle rectangle2 = GetContentBounds(rowIndex);
+			rectangle2.Offset(rectangle1.Location);
+			return rectangle2.Contains(pt);
 		} // func PointInButton
 
 		/// <summary>
