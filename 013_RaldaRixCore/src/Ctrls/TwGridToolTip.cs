@@ -63,13 +63,14 @@ namespace RaldaRix.Core.Ctrls
 		#region -- Show -------------------------------------------------------------
 
 		/// <summary>
-		/// Each call creates a new ToolTip in tt; only the ToolTip held when Dispose runs is
-		/// released.
+		/// Each call creates a new ToolTip in tt and releases the previous one; the ToolTip
+		/// held when Dispose runs is released there.
 		/// </summary>
 		public void Show(Point ptLocation)
 		{
 			Point pt = ptLocation;
 
+			Stuff.Procs.FreeAndNil(ref tt);
 			tt = new ToolTip();
 			// A derived class can move pt or change the tooltip settings, and returning false
 			// stops the tooltip from showing.
