@@ -330,7 +330,22 @@
 				else if (iFoundCount == 1) // Ein Key -> normale Kurztaste
 				{
 					TypeConverter converter = TypeDescriptor.GetConverter(typeof(Keys));
-					iKey |= (Keys)converter.ConvertFromString(null, culture, sComponents[iFoundIndex]);
+					object oKey;
+					try
+					{
+						oKey = converter.ConvertFromString(null, culture, sComponents[iFoundIndex]);
+					}
+					catch (FormatException)
+					{
+						return false;
+					}
+					catch (ArgumentException)
+					{
+						return false;
+					}
+					if (oKey == null)
+						return false;
+					iKey |= (Keys)oKey;
 					return true;
 				}
 				else
