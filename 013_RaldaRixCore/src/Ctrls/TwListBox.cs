@@ -259,7 +259,7 @@ namespace RaldaRix.Core.Ctrls
 			{
 				IKeyValueItem2 kviItem = SelectedItem as IKeyValueItem2;
 				// Returns an empty string when the item does not implement IKeyValueItem2.
-				return kviItem != null ? kviItem.ShortValue.Trim() : "";
+				return kviItem != null && kviItem.ShortValue != null ? kviItem.ShortValue.Trim() : "";
 			}
 		}
 		#endregion
