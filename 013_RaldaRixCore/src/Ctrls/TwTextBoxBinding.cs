@@ -144,11 +144,14 @@
 				if (BindingManagerBase.Position != -1 && lControlFocused) // Nachgeführt?
 				{
 					// Text aus Text generieren um den Text umzuformatieren
-					ConvertEventArgs e = new ConvertEventArgs(Control.Text, cevent.Value.GetType()); // Text umgewandelt
-					OnParse(e); // Wert aus Text
-					// This needs a non-null parsed value; a NullValue of null here would throw.
-					if (e.Value.Equals(cevent.Value)) // Wurde Wert umgewandelt, dann passt es
-						cevent.Value = Control.Text;
+					if (cevent.Value != null)
+					{
+						ConvertEventArgs e = new ConvertEventArgs(Control.Text, cevent.Value.GetType()); // Text umgewandelt
+						OnParse(e); // Wert aus Text
+						// A parsed value of null is compared safely and does not match.
+						if (Equals(e.Value, cevent.Value)) // Wurde Wert umgewandelt, dann passt es
+							cevent.Value = Control.Text;
+					}
 				}
 				else
 				{
