@@ -111,7 +111,8 @@ namespace RaldaRix.Core.PPS2000
 
 		private void cmdOK_Click(object sender, EventArgs e)
 		{
-			ApplyToConnection();
+			if (!ApplyToConnection())
+				return;
 			try
 			{
 				// DialogResult is set only if Connect returns. On an exception the dialog stays
