@@ -331,7 +331,7 @@ namespace RaldaRix.Core.Print
             if (search == null)
             {
                 IServiceProvider serviceProvider = oPreviewControl as IServiceProvider;
-                return serviceProvider.GetService(typeof(T)) as T;
+                return serviceProvider == null ? null : serviceProvider.GetService(typeof(T)) as T;
             }
 
             return search;
@@ -360,8 +360,8 @@ namespace RaldaRix.Core.Print
             notifaction = GetPreviewService<IReportNotification>();
             search = GetPreviewService<IPrintSearch>();
 
-            // Refresh touches the toolbar items, so the toolbar must already have been created
-            // when a preview control is set.
+            // Refresh touches the toolbar items, so it does nothing while the toolbar has not
+            // been created.
             Refresh();
         } // proc AttachPreviewControl
 
@@ -497,12 +497,12 @@ namespace RaldaRix.Core.Print
             // document edge.
             if (e.KeyCode == Keys.PageUp && cmdPageNext.Enabled)
             {
-                CommandExec(e.Shift ? cmdPageFirst : cmdPageNext, EventArgs.Empty);
+                CommandExec(e.Shift ? cmdPageLast : cmdPageNext, EventArgs.Empty);
                 e.Handled = true;
             }
             else if (e.KeyCode == Keys.PageDown && cmdPagePrev.Enabled)
             {
-                CommandExec(e.Shift ? cmdPageLast : cmdPagePrev, EventArgs.Empty);
+                CommandExec(e.Shift ? cmdPageFirst : cmdPagePrev, EventArgs.Empty);
                 e.Handled = true;
             }
         } // proc txtPageCur_KeyUp
@@ -583,6 +583,9 @@ namespace RaldaRix.Core.Print
 
         public void Refresh()
         {
+            if (txtPageCur == null)
+                return;
+
             UpdatePageNumber();
             UpdateButtons();
         } // proc Refresh
@@ -637,7 +640,7 @@ namespace RaldaRix.Core.Print
             else if (sender == cmdPageNext)
                 navigator.CurrentPage++;
             else if (sender == cmdPageLast)
-                navigator.CurrentPage = navigator.PageCount;
+                navigator.CurrentPage = navigator.PageCount - 1;
             else if (sender == cmdZoomMinus)
                 oZooming.ZoomToPrevious();
             else if (sender == cmdZoomPlus)
