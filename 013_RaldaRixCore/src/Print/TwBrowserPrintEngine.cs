@@ -383,7 +383,7 @@ namespace RaldaRix.Core.Print
 					Font fntGridCell = oCol.DefaultCellStyle.Font == null ? grdData.DefaultCellStyle.Font : oCol.DefaultCellStyle.Font;
 					float fForExactPrint = g.MeasureString("xxx", fntData).Width / g.MeasureString("xxx", fntGridCell).Width;
 
-					fColumnWidth = viewer.ColumnLayOut[oCol.Name].Width * fForExactPrint * fRowsWidthResolution * fForExactPrint * fRowsWidthResolution;
+					fColumnWidth = viewer.ColumnLayOut[oCol.Name].Width * fForExactPrint * fRowsWidthResolution;
 
 					// column only fits on page divided by half.
 					if(fColumnWidth > rcRowsBounds.Width * 0.5F)
