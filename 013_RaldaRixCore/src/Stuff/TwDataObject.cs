@@ -203,8 +203,20 @@ namespace RaldaRix.Core.Stuff
 				: base(oOwner)
 			{
 				this.format = format;
+				if (format.ptd != IntPtr.Zero)
+					this.format.ptd = CopyTargetDevice(format.ptd);
 				this.medium.tymed = TYMED.TYMED_NULL;
 			} // ctor
+
+			private static IntPtr CopyTargetDevice(IntPtr ptd)
+			{
+				int iSize = Marshal.ReadInt32(ptd);
+				byte[] bData = new byte[iSize];
+				Marshal.Copy(ptd, bData, 0, iSize);
+				IntPtr ptdRes = Marshal.AllocCoTaskMem(iSize);
+				Marshal.Copy(bData, 0, ptdRes, iSize);
+				return ptdRes;
+			} // func CopyTargetDevice
 
 			#endregion
 
@@ -218,8 +230,8 @@ namespace RaldaRix.Core.Stuff
 			{
 				ReleaseData();
 
-				// The ptd block comes from the FORMATETC passed to SetData and is freed here, so
-				// that caller must not free it as well.
+				// The ptd block is this item's own copy of the one passed to SetData and is freed
+				// here; the caller keeps and frees its original.
 				if (format.ptd != IntPtr.Zero)
 				{
 					Marshal.FreeCoTaskMem(format.ptd);
