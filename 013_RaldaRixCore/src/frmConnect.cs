@@ -588,14 +588,19 @@ namespace RaldaRix.Core
 				if (lCurrent) // wenn wir hier nicht canceln, dann kommt die verbindung ganz gut
 				{
 					// Datensatz speichern
+					bool lPasswordCleared = false;
+					string sPassword = null;
 					if (csbHost != null)
 					{
 						// Blanking the password before the entry is stored keeps it out of the
-						// remembered connection string unless the user asked to save it; this also
-						// clears it on the live builder, so the final Connect uses the same
-						// cleared value.
+						// remembered connection string unless the user asked to save it; the
+						// entered value is put back on the live builder before the final Connect.
 						if (!csbHost.SavePassword)
+						{
+							sPassword = csbHost.Password;
 							csbHost.Password = "";
+							lPasswordCleared = true;
+						}
 						if (oData != null)
 							oData.Add(con.Provider, csbHost.DataSource, con.ConnectionStringObject.ConnectionString);
 					} // if
@@ -609,6 +614,9 @@ namespace RaldaRix.Core
 						oData.OnChanged();
 					} // if
 	
+					if (lPasswordCleared)
+						csbHost.Password = sPassword;
+
 					// wir testeten schon einmal, somit ist die gefahr eines fehlers gering
 					try
 					{
