@@ -129,7 +129,7 @@ namespace RaldaRix.Core.Ctrls
 			{
 				// Returns an empty string, never null, when the selected item has no short value.
 				IKeyValueItem2 kv2 = SelectedItem as IKeyValueItem2;
-				if (kv2 != null)
+				if (kv2 != null && kv2.ShortValue != null)
 					return kv2.ShortValue.Trim();
 				else
 					return "";
