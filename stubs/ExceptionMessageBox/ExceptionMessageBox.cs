@@ -1,5 +1,5 @@
 // Stand-in for ExceptionMessageBox of Microsoft.ExceptionMessageBox.dll (SQL Server client tools),
-// with the members that 002_Start calls: a small dialog with the message and, under it, the
+// with the members that Start calls: a small dialog with the message and, under it, the
 // messages of the inner exceptions.
 using System;
 using System.Drawing;

@@ -1,5 +1,5 @@
 // Replacement for the mail library Mail.dll by Limilabs (namespaces Limilabs.Mail, Limilabs.Mail.Headers,
-// Limilabs.Client and Limilabs.Client.SMTP), with the members that 010's ConfigurationDialog calls; it hands on to
+// Limilabs.Client and Limilabs.Client.SMTP), with the members that Admin's ConfigurationDialog calls; it hands on to
 // System.Net.Mail. MailBuilder.Create makes the mail; Smtp keeps the server, the security and the login that Connect,
 // ConnectSSL and UseBestLogin give, and SendMessage sends through SmtpClient. Unlike the library, System.Net.Mail
 // connects at the send and secures the connection with STARTTLS, also after ConnectSSL (it has no implicit TLS).

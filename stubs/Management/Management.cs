@@ -1,5 +1,5 @@
 // Stand-in for System.Management (WMI) with the framework's assembly identity (Mono's own throws
-// NotImplementedException), with the classes and members that 005 calls: WQL queries (`SELECT <properties>|* FROM
+// NotImplementedException), with the classes and members that Admin.Lib calls: WQL queries (`SELECT <properties>|* FROM
 // <class> [WHERE <property> = '<text>' [AND ...]]`) on this machine's two kinds of objects that the code asks for:
 // - root\cimv2 Win32_Service (Name, DisplayName, State, StartMode, ProcessId) from the System.ServiceProcess stand-in's
 //   store (ServiceStore.cs);

@@ -1,5 +1,5 @@
 // Replacement for the COM interop assembly of the Windows Firewall API (Interop.NetFwTypeLib of FirewallAPI.dll /
-// hnetcfg.dll), with the interfaces and enum values that 010's NetworkingTask uses, so that it compiles. Nothing here
+// hnetcfg.dll), with the interfaces and enum values that Admin's NetworkingTask uses, so that it compiles. Nothing here
 // implements them: the code gets the firewall objects from COM (Type.GetTypeFromProgID / GetTypeFromCLSID and
 // Activator.CreateInstance), which Mono cannot activate ("Unmanaged activation is not supported"), so the firewall
 // step ends in that exception here.

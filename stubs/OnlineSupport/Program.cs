@@ -1,4 +1,4 @@
-// Stand-in for OnlineSupport.exe, the outside remote-support program that OnlineSupportHelper (009) starts from
+// Stand-in for OnlineSupport.exe, the outside remote-support program that OnlineSupportHelper (PU.Controls) starts from
 // beside the admin program or the client, else from the PATH. It opens no remote session: it says (window and
 // standard output) that it was started, by which program and with which arguments, and ends when it is closed.
 using System;

@@ -1,7 +1,7 @@
 // Stand-in for the editor control of ScintillaNET 2.x (namespace ScintillaNet), which no registry serves, with
-// the members that 007_LanvoTro (PUDataBase) calls. The text is edited in a Windows Forms RichTextBox instead of
+// the members that PUDataBase (PUDataBase) calls. The text is edited in a Windows Forms RichTextBox instead of
 // the native SciLexer.dll: the margins (left of the text) show the line numbers; ConfigurationManager.Language is kept, but the
-// replacement colours no syntax. The helper objects derive from 007's TopLevelHelper as in the wrapper.
+// replacement colours no syntax. The helper objects derive from PUDataBase's TopLevelHelper as in the wrapper.
 using System;
 using System.Collections.Generic;
 using System.Drawing;

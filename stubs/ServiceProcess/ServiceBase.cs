@@ -1,5 +1,5 @@
 // Stand-in for ServiceBase of System.ServiceProcess (the framework's assembly identity; see ServiceController.cs), for
-// the service host that 004 lacks. ServiceController.Start runs the service's program; its Run waits until the
+// the service host that Admin.ClientSv lacks. ServiceController.Start runs the service's program; its Run waits until the
 // service's state names this process as the one starting, calls OnStart, reports the service running, waits until a
 // Stop asks it to stop (state StopPending, or the service deleted), calls OnStop, reports it stopped and returns.
 // Started by hand (not by ServiceController.Start), Run says so and returns, as on Windows.

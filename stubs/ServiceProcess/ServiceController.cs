@@ -1,6 +1,6 @@
 // Stand-in for ServiceController, ServiceControllerStatus and TimeoutException of System.ServiceProcess (an assembly of
 // the framework's name and identity: Mono's own ServiceController throws NotImplementedException), with the members that
-// 005, 008 and 010 call. The services are those of ServiceStore (registry keys, state files). Start runs the program of
+// Admin.Lib, Admin.Client and Admin call. The services are those of ServiceStore (registry keys, state files). Start runs the program of
 // the service's ImagePath as a process without standard streams, whose ServiceBase.Run reports it running; a service
 // whose ImagePath names no program here (such as an instance of the SQL Server stand-in) runs without a process. Stop
 // asks the process to stop (ServiceBase.Run sees it); a service whose process has ended counts as stopped.

@@ -1,4 +1,4 @@
-// Stand-in for the update web service (api/Update/v1/..., the server of 011's Client): a local
+// Stand-in for the update web service (api/Update/v1/..., the server of Onlinedienste.Update.v1.Client): a local
 // HTTP server, bound to 127.0.0.1, that answers from a folder of files. GET returns the folder's
 // files (the web file system: the "arcs" catalogue and the archives); POST api/Update/v1/<call>
 // answers from catalogue.xml (the products: guid, name, core, noLicenseCheck, parent) and the

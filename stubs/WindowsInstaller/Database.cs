@@ -1,5 +1,5 @@
 // Stand-in for Database of the Windows Installer classes (Microsoft.Deployment.WindowsInstaller.dll),
-// with the members that 002_Start and the msiexec stand-in call. A package here is a text file with
+// with the members that Start and the msiexec stand-in call. A package here is a text file with
 // one `Name=Value` line per row of its Property table, its only table.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for ProductInstallation of the Windows Installer classes (Microsoft.Deployment.WindowsInstaller.dll),
-// with the members that 002_Start calls. The installed products are read from the registry, from the
+// with the members that Start calls. The installed products are read from the registry, from the
 // uninstall entries that an install writes (the msiexec stand-in writes them, flagged WindowsInstaller=1).
 using System;
 using System.Collections.Generic;

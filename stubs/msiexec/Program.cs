@@ -1,4 +1,4 @@
-// Stand-in for msiexec, the Windows Installer program, for the one call that 002_Start makes:
+// Stand-in for msiexec, the Windows Installer program, for the one call that Start makes:
 // `msiexec /i "<package>" /qb` records the package's product (ProductCode, ProductName and
 // ProductVersion of its Property table) as installed, in the uninstall entry of the registry
 // where ProductInstallation.AllProducts finds it. The admin program's setup call adds properties:

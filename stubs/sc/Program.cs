@@ -1,4 +1,4 @@
-// Stand-in for sc.exe, the Windows service control program, for the calls that 005 makes and those that register a
+// Stand-in for sc.exe, the Windows service control program, for the calls that Admin.Lib makes and those that register a
 // service: `create <name> binPath= <path> [DisplayName= <text>] [start= auto|demand|disabled] [depend= <a/b>]
 // [obj= <account>]`, `config <name> <same options>`, `delete`, `start`, `stop`, `query`, `failure <name> reset= <s>
 // actions= <action/delay/...>`, `failureflag <name> 0|1`, `qfailure`, `qfailureflag`. It writes the service keys and

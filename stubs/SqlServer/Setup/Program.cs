@@ -1,5 +1,5 @@
 // Stand-in for SQL Server Express setup, both the package SQLEXPR_GER.EXE and the SQL\setup.exe it
-// unpacks, with the arguments that the admin program passes (010 Helper/SqlServerHelper.cs):
+// unpacks, with the arguments that the admin program passes (Admin's Helper/SqlServerHelper.cs):
 //   /q /x:"<folder>"                        unpacks: copies itself to <folder>\setup.exe
 //   /Q /ACTION=Install /INSTANCENAME="<name>" /SECURITYMODE=SQL /SAPWD="<password>" /SQLSVCACCOUNT="<account>"
 //      /SQLSVCStartuptype="Automatic" [/ADDCURRENTUSERASSQLADMIN] /IACCEPTSQLSERVERLICENSETERMS ...

@@ -12,7 +12,7 @@ namespace RaldaRix.Core.Ctrls
 		Text = 0,
 		/// <summary>Ganze Zahl ohne Vorzeichen.</summary>
 		Integer = 1,
-		/// <summary>Alte Schreibweise von Integer (010 NetworkingPanel), derselbe Wert.</summary>
+		/// <summary>Alte Schreibweise von Integer (NetworkingPanel in Admin), derselbe Wert.</summary>
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		INTEGER = Integer,
 		/// <summary>Gleitkommazahl ohne Vorzeichen.</summary>
@@ -75,7 +75,7 @@ namespace RaldaRix.Core.Ctrls
 		Never = 0,
 		/// <summary>Der Auswahlbalken bleibt immer sichtbar, auch ohne Fokus.</summary>
 		Allways = 1,
-		/// <summary>Andere Schreibweise von Allways (010 RestorePanel), derselbe Wert.</summary>
+		/// <summary>Andere Schreibweise von Allways (RestorePanel in Admin), derselbe Wert.</summary>
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		Always = Allways
 	} // enum TwGridShowSelectionType

@@ -2,7 +2,7 @@ namespace ZENVEVO.Controls.Properties {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>
-    // Public, since the programs (008, 010) draw the banner of this assembly.
+    // Public, since the programs (Admin.Client, Admin) draw the banner of this assembly.
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]

@@ -7,7 +7,7 @@ namespace RaldaRix.Core
 	#region -- class NativeMethods ----------------------------------------------------
 
 	/// <summary>
-	/// Win32 constants and structures. Public, because Admin.Client (008) uses WM_COPYDATA and
+	/// Win32 constants and structures. Public, because Admin.Client uses WM_COPYDATA and
 	/// COPYDATASTRUCT for its single-instance handshake.
 	/// </summary>
 	public static class NativeMethods
@@ -109,7 +109,7 @@ namespace RaldaRix.Core
 
 	/// <summary>
 	/// user32/kernel32 calls with side effects on other windows or processes. Public, because
-	/// Admin.Client (008) activates and finds windows through them.
+	/// Admin.Client activates and finds windows through them.
 	/// </summary>
 	public static class UnsafeNativeMethods
 	{
