@@ -37,8 +37,8 @@ namespace RaldaRix.Admin
 					DbParameter param = oCon.AddParameter(cmd, "@iLength", DbType.Int32, 0, ParameterDirection.Input, null);
 
 					// If the source stream ends early, Read returns 0 and the upload is cancelled
-					// through the error path. A length of 0 sends no
-					// chunk and goes straight to FileStoreEnd.
+					// through the error path. A length of 0 sends no chunk and goes straight to
+					// FileStoreEnd.
 					while (iPosition < iLength)
 					{
 						// Reads at most one buffer and never past the announced length, so a
