@@ -87,7 +87,7 @@ namespace Tests
 		}
 	}
 
-	/// <summary>The client's jobs 5 (disconnect, reconnect) and 6 (settings) through the service over remoting, and the
+	/// <summary>The client's disconnect, reconnect and settings through the service over remoting, and the
 	/// rules of the scripts and the shortcut list.</summary>
 	[Collection("AppEnv")]
 	public class Client2Tests : IClassFixture<Client2Fixture>

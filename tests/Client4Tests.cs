@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Tests
 {
-	/// <summary>The client's job 2: connecting an instance of the SQL Server stand-in (sa password only, no Windows login)
+	/// <summary>Connecting an instance of the SQL Server stand-in (sa password only, no Windows login)
 	/// through the StartCenter's AddInstance and the service over loopback.</summary>
 	[Collection("AppEnv")]
 	public class Client4ConnectTests : IDisposable

@@ -45,7 +45,7 @@ namespace Tests
 		} // func Sql
 	} // class InstanceJobs2Fixture
 
-	/// <summary>Instance jobs 4, 5, 7, 8, 9 and 12 of issue 9: child programs in quiet mode, the pages in this process through CommandLoop.</summary>
+	/// <summary>Networking, SQL Server upgrade, properties, an interrupted action, database repair and the last error: child programs in quiet mode, the pages in this process through CommandLoop.</summary>
 	[Collection("AppEnv")]
 	public class InstanceJobs2Tests : IClassFixture<InstanceJobs2Fixture>, IDisposable
 	{

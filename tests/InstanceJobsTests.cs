@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Tests
 {
-	/// <summary>The instance jobs of the admin program (issue 9).</summary>
+	/// <summary>The instance jobs of the admin program.</summary>
 	public class InstanceJobsTests
 	{
 		private static readonly string bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin"));
@@ -39,7 +39,7 @@ namespace Tests
 		[Fact]
 		public void InstcheckInstallsTheSystemModules()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "inst9" + Guid.NewGuid().ToString("N"));
+			string dir = Path.Combine(Path.GetTempPath(), "instcheck" + Guid.NewGuid().ToString("N"));
 			try
 			{
 				Assert.Equal(0, Run(dir, "SQLEXPR_GER.exe", "/Q /ACTION=Install /INSTANCENAME=\"CKTWHEALTH\" /SECURITYMODE=SQL /SAPWD=\"\" /ADDCURRENTUSERASSQLADMIN /IACCEPTSQLSERVERLICENSETERMS"));

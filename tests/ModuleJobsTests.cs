@@ -75,7 +75,7 @@ namespace Tests
 		} // func Modules
 	} // class ModuleJobsInstance
 
-	/// <summary>The module wizard, `module ... --internal` and the archive commands (issue 10, jobs 1, 2, 6) on one instance;
+	/// <summary>The module wizard, `module ... --internal` and the archive commands on one instance;
 	/// each test leaves the instance with its system modules only.</summary>
 	[Collection("AppEnv")]
 	public class ModuleJobsTests : IClassFixture<ModuleJobsInstance>, IDisposable
