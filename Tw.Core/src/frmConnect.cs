@@ -452,7 +452,7 @@ namespace RaldaRix.Core
 			// one; duplicates, compared case-insensitively against string items only, are skipped.
 			int iPos = cbbDataSource.Items.Count - 1;
 
-			WaitCursor oLastCursor = new WaitCursor();
+			WaitCursor oWait = new WaitCursor();
 			try
 			{
 				foreach (DataRow dr in con.GetDataSources().Rows)
@@ -464,7 +464,7 @@ namespace RaldaRix.Core
 			}
 			finally
 			{
-				oLastCursor.Dispose();
+				oWait.Dispose();
 			}
 
 			// Clearing the selection lets the user pick the search entry again to repeat the

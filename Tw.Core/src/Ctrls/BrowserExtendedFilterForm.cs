@@ -153,13 +153,13 @@ namespace RaldaRix.Core.Ctrls
 				// In date mode a condition counts only when its picker's checkbox is ticked. The
 				// pickers start unticked.
 				if (dtpValue1.Checked)
-					sb.Append(cbbOp1.SelectedKeyValue).Append(((DateTime)dtpValue1.Value).ToShortDateString());
+					sb.Append(cbbOp1.SelectedKeyValue).Append(dtpValue1.Value.ToShortDateString());
 
 				if ((sb.Length > 0) && dtpValue2.Checked)
 					sb.Append(rdbAnd.Checked ? '&' : '|');
 
 				if (dtpValue2.Checked)
-					sb.Append(cbbOp2.SelectedKeyValue).Append(((DateTime)dtpValue2.Value).ToShortDateString());
+					sb.Append(cbbOp2.SelectedKeyValue).Append(dtpValue2.Value.ToShortDateString());
 			}
 			else
 			{

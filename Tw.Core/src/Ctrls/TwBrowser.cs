@@ -843,37 +843,37 @@ namespace RaldaRix.Core.Ctrls
             }
             else
             { // Ende
-              string sBindingName = sFormat.Substring(fieldStart, i - fieldStart);
-              string sBindingFormat;
+              string sBindingFormat = sFormat.Substring(fieldStart, i - fieldStart);
+              string sBindingName;
 
               // With no ',' or ':' the whole field is the column name and the value goes in as
               // plain {0}.
               if (fieldStart == fmtStart)
               {
-                sBindingFormat = sBindingName;
-                sBindingName = "{0}";
+                sBindingName = sBindingFormat;
+                sBindingFormat = "{0}";
               }
               else
               {
-                sBindingFormat = sBindingName.Substring(0, fmtStart - fieldStart);
-                sBindingName = "{0" + sBindingName.Substring(sBindingFormat.Length) + "}";
+                sBindingName = sBindingFormat.Substring(0, fmtStart - fieldStart);
+                sBindingFormat = "{0" + sBindingFormat.Substring(sBindingName.Length) + "}";
               }
 
               // A field named "0" stays as a {0} placeholder for the cell value in the later
               // String.Format.
-              if (sBindingFormat == "0")
+              if (sBindingName == "0")
               {
-                sb.Append(sBindingName);
+                sb.Append(sBindingFormat);
               }
-              else if (row.Row.Table.Columns.IndexOf(sBindingFormat) != -1)
+              else if (row.Row.Table.Columns.IndexOf(sBindingName) != -1)
               {
-                sb.AppendFormat(sBindingName, Convert.ToString(row[sBindingFormat]).Trim());
+                sb.AppendFormat(sBindingFormat, Convert.ToString(row[sBindingName]).Trim());
               }
               else
               {
                 // An unknown column name is written as >>name<< so the mistake can be seen in the
                 // cell.
-                sb.Append(">>").Append(sBindingFormat).Append("<<");
+                sb.Append(">>").Append(sBindingName).Append("<<");
               }
 
               state = 0;
@@ -1978,12 +1978,11 @@ namespace RaldaRix.Core.Ctrls
     /// </summary>
     private void SetStyleDefinition(string sNewStyle, DataGridViewCellStyle oInherited, DataGridViewCellStyle oCellStyle)
     {
-      string values = sNewStyle;
       int pos;
       string sValueKey;
       string sValueValue;
 
-      foreach (string singleValue in values.Split(';'))
+      foreach (string singleValue in sNewStyle.Split(';'))
       {
         pos = singleValue.IndexOf('=');
         if (pos > 0)

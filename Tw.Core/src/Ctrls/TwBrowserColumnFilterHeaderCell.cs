@@ -99,12 +99,12 @@ namespace RaldaRix.Core.Ctrls
 				None = 0x0000,
 
 				Greater = 0x0001,
-				GreaterThan = 0x0002,
+				GreaterOrEqual = 0x0002,
 				Lower = 0x0003,
-				LowerThan = 0x0004,
+				LowerOrEqual = 0x0004,
 				Unequal = 0x0005,
 				Equal = 0x0006,
-				OperatorMask = Greater | GreaterThan | Lower | LowerThan | Unequal | Equal,
+				OperatorMask = Greater | GreaterOrEqual | Lower | LowerOrEqual | Unequal | Equal,
 
 				Or = 0x0008,
 				And = 0x0010,
@@ -479,13 +479,13 @@ namespace RaldaRix.Core.Ctrls
 						case ParseOperator.Greater:
 							sb.Append('>');
 							break;
-						case ParseOperator.GreaterThan:
+						case ParseOperator.GreaterOrEqual:
 							sb.Append(">=");
 							break;
 						case ParseOperator.Lower:
 							sb.Append('<');
 							break;
-						case ParseOperator.LowerThan:
+						case ParseOperator.LowerOrEqual:
 							sb.Append("<=");
 							break;
 					}
@@ -578,7 +578,7 @@ namespace RaldaRix.Core.Ctrls
 						case 10:
 							if (c == '=')
 							{
-								iCurrentOperator = (iCurrentOperator & ~ParseOperator.OperatorMask) | ParseOperator.LowerThan;
+								iCurrentOperator = (iCurrentOperator & ~ParseOperator.OperatorMask) | ParseOperator.LowerOrEqual;
 								i++;
 								state = 1;
 							}
@@ -594,7 +594,7 @@ namespace RaldaRix.Core.Ctrls
 						case 11:
 							if (c == '=')
 							{
-								iCurrentOperator = (iCurrentOperator & ~ParseOperator.OperatorMask) | ParseOperator.GreaterThan;
+								iCurrentOperator = (iCurrentOperator & ~ParseOperator.OperatorMask) | ParseOperator.GreaterOrEqual;
 								i++;
 								state = 1;
 							}
@@ -676,7 +676,7 @@ namespace RaldaRix.Core.Ctrls
 				const int FIRSTDATE = 22;
 				const int END = 30;
 				const int ENDAN = 31;
-				const int ENDNOT = 32;
+				const int ENDAND = 32;
 				const int ENDOR = 33;
 				const int ERROR = -1;
 
@@ -814,12 +814,12 @@ namespace RaldaRix.Core.Ctrls
 							if (c == 'N' || c == 'n')
 							{
 								i++;
-								state = ENDNOT;
+								state = ENDAND;
 							}
 							else
 								throw new ArgumentException("Logischen Operator erwartet.");
 							break;
-						case ENDNOT:
+						case ENDAND:
 							if (c == 'D' || c == 'd')
 							{
 								sb.Append('&');
@@ -1059,11 +1059,11 @@ namespace RaldaRix.Core.Ctrls
 							sFormat = "{0} <> {1}";
 						else if (iCurrentOperator == ParseOperator.Lower)
 							sFormat = "{0} < {1}";
-						else if (iCurrentOperator == ParseOperator.LowerThan)
+						else if (iCurrentOperator == ParseOperator.LowerOrEqual)
 							sFormat = "{0} <= {1}";
 						else if (iCurrentOperator == ParseOperator.Greater)
 							sFormat = "{0} > {1}";
-						else if (iCurrentOperator == ParseOperator.GreaterThan)
+						else if (iCurrentOperator == ParseOperator.GreaterOrEqual)
 							sFormat = "{0} >= {1}";
 						else
 							return string.Empty;
@@ -1155,11 +1155,11 @@ namespace RaldaRix.Core.Ctrls
 							return string.Format(CultureInfo.InvariantCulture.DateTimeFormat, "({0} < #{1}# OR {0} >= #{2}#)", Header.DataPropertyName, dt, dt.AddDays(1));
 						else if (iCurrentOperator == ParseOperator.Lower)
 							return string.Format(CultureInfo.InvariantCulture.DateTimeFormat, "{0} < #{1}#", Header.DataPropertyName, dt);
-						else if (iCurrentOperator == ParseOperator.LowerThan)
+						else if (iCurrentOperator == ParseOperator.LowerOrEqual)
 							return string.Format(CultureInfo.InvariantCulture.DateTimeFormat, "{0} < #{1}#", Header.DataPropertyName, dt.AddDays(1));
 						else if (iCurrentOperator == ParseOperator.Greater)
 							return string.Format(CultureInfo.InvariantCulture.DateTimeFormat, "{0} >= #{1}#", Header.DataPropertyName, dt.AddDays(1));
-						else if (iCurrentOperator == ParseOperator.GreaterThan)
+						else if (iCurrentOperator == ParseOperator.GreaterOrEqual)
 							return string.Format(CultureInfo.InvariantCulture.DateTimeFormat, "{0} >= #{1}#", Header.DataPropertyName, dt);
 						else
 							return string.Empty;
@@ -1505,14 +1505,14 @@ namespace RaldaRix.Core.Ctrls
 		internal void ParseFilterExpression()
 		{
 			int iStart;
-			int iEnd;
+			int iLength;
 			string sFilter;
 
 			sFilter = FilterString;
 			// The header only reads back a block that starts with "( " plus the column name. These
 			// are the blocks UpdateFilterString writes.
-			if (TwBrowser.GetFilterPosition(sFilter, "( " + DataPropertyName, out iStart, out iEnd))
-				oFilterCtrl.FilterExpression = sFilter.Substring(iStart + 2, iEnd - 3);
+			if (TwBrowser.GetFilterPosition(sFilter, "( " + DataPropertyName, out iStart, out iLength))
+				oFilterCtrl.FilterExpression = sFilter.Substring(iStart + 2, iLength - 3);
 		} // proc ParseFilterExpression
 		#endregion
 

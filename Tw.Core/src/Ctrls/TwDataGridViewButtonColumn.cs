@@ -105,12 +105,12 @@ namespace RaldaRix.Core.Ctrls
 		/// </summary>
 		private bool PointInButton(int rowIndex, Point pt)
 		{
-			Rectangle rectangle1 = DataGridView.GetCellDisplayRectangle(ColumnIndex, rowIndex, false);
-			pt.X += rectangle1.Left;
-			pt.Y += rectangle1.Top;
-			Rectangle rectangle2 = GetContentBounds(rowIndex);
-			rectangle2.Offset(rectangle1.Location);
-			return rectangle2.Contains(pt);
+			Rectangle rcCell = DataGridView.GetCellDisplayRectangle(ColumnIndex, rowIndex, false);
+			pt.X += rcCell.Left;
+			pt.Y += rcCell.Top;
+			Rectangle rcButton = GetContentBounds(rowIndex);
+			rcButton.Offset(rcCell.Location);
+			return rcButton.Contains(pt);
 		} // func PointInButton
 
 		/// <summary>

@@ -139,8 +139,7 @@ namespace RaldaRix.Core.Ctrls
 				// The measurement reuses the same format and the reduced rc, so the measured width
 				// matches the text as drawn.
 				format.SetMeasurableCharacterRanges(charRanges);
-				Region[] charRegion = new Region[1];
-				charRegion = g.MeasureCharacterRanges(sText, fnt, rc, format);
+				Region[] charRegion = g.MeasureCharacterRanges(sText, fnt, rc, format);
 				int iTextWidth;
 				if (charRegion.Length == 0)
 					iTextWidth = 0;

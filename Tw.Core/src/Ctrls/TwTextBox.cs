@@ -197,13 +197,13 @@ namespace RaldaRix.Core.Ctrls
 		{
 			String sText = Text;
 			Boolean lFound = false;
-			Int32 i, i2 = -1;
+			Int32 i, iLastDecimalPoint = -1;
 
 			// Runs only with two or more decimal separators. The first one that is either the last
 			// separator or the one just typed before the caret is kept; the others are dropped and
 			// the caret moves left once per drop before it. With ',' as separator, "1,23,4" and
 			// caret 5 give "123,4" and caret 4.
-			if (sText.IndexOf(Procs.NumberDecimalSep) != (i2 = sText.LastIndexOf(Procs.NumberDecimalSep)))
+			if (sText.IndexOf(Procs.NumberDecimalSep) != (iLastDecimalPoint = sText.LastIndexOf(Procs.NumberDecimalSep)))
 			{
 				StringBuilder sb = new StringBuilder();
 				Int32 iRemove = 0;
@@ -212,7 +212,7 @@ namespace RaldaRix.Core.Ctrls
 					Char c = sText[i];
 					if (c == Procs.NumberDecimalSep)
 					{
-						if (!lFound && (i2 == i || i == SelectionStart - 1))
+						if (!lFound && (iLastDecimalPoint == i || i == SelectionStart - 1))
 						{
 							sb.Append(c);
 							lFound = true;
@@ -224,9 +224,9 @@ namespace RaldaRix.Core.Ctrls
 						sb.Append(c);
 				}
 
-				Int32 i3 = SelectionStart - iRemove;
+				Int32 iNewCursor = SelectionStart - iRemove;
 				Text = sb.ToString();
-				SelectionStart = i3;
+				SelectionStart = iNewCursor;
 			}
 		} // proc CheckFloatValue
 
@@ -268,9 +268,9 @@ namespace RaldaRix.Core.Ctrls
 					sb.Insert(0, '-');
 				}
 
-				Int32 i2 = SelectionStart - iRemove;
+				Int32 iNewCursor = SelectionStart - iRemove;
 				Text = sb.ToString();
-				SelectionStart = i2;
+				SelectionStart = iNewCursor;
 			}
 		} // proc CheckMinus
 
@@ -378,9 +378,9 @@ namespace RaldaRix.Core.Ctrls
 			{
 				// Empty or unparseable text yields 0, so 0 cannot be told apart from invalid
 				// input.
-				int lRet;
-				if (Int32.TryParse(Text, System.Globalization.NumberStyles.Number, null, out lRet))
-					return lRet;
+				int iRet;
+				if (Int32.TryParse(Text, System.Globalization.NumberStyles.Number, null, out iRet))
+					return iRet;
 				else
 					return 0;
 			}

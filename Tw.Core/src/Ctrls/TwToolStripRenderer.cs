@@ -496,11 +496,11 @@ namespace RaldaRix.Core.Ctrls
 
 			lock (rendererCache)
 			{
-				foreach (TwToolStripType frm in rendererCache.Keys)
+				foreach (TwToolStripType iTyp in rendererCache.Keys)
 				{
-					ToolStripRenderer r = rendererCache[frm];
+					ToolStripRenderer r = rendererCache[iTyp];
 					if (r == oInstance || r.GetType() == oInstance.GetType())
-						return frm; // returnt wird der Key!
+						return iTyp; // returnt wird der Key!
 				}
 			}
 

@@ -16,8 +16,8 @@ namespace RaldaRix.Core.Data
 	{
 		private int iCachedPosition = -1;
 
-		private TwBindingConvertEventHandler bu = null;
-		private TwBindingConvertEventHandler bv = null;
+		private TwBindingConvertEventHandler evBindingFormat = null;
+		private TwBindingConvertEventHandler evBindingParse = null;
 		private ListChangedEventHandler evListChanged = null;
 		private EventHandler evPositionChanged = null;
 
@@ -26,17 +26,17 @@ namespace RaldaRix.Core.Data
 		public event TwBindingConvertEventHandler BindingFormat
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { bu += value; }
+			add { evBindingFormat += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { bu -= value; }
+			remove { evBindingFormat -= value; }
 		}
 
 		public event TwBindingConvertEventHandler BindingParse
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { bv += value; }
+			add { evBindingParse += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { bv -= value; }
+			remove { evBindingParse -= value; }
 		}
 
 		public void BeginSecurePosition()
@@ -84,14 +84,14 @@ namespace RaldaRix.Core.Data
 
 		protected internal virtual void OnBindingParse(TwBindingConvertEventArgs e)
 		{
-			if (bv != null)
-				bv(this, e);
+			if (evBindingParse != null)
+				evBindingParse(this, e);
 		}
 
 		protected internal virtual void OnBindingFormat(TwBindingConvertEventArgs e)
 		{
-			if (bu != null)
-				bu(this, e);
+			if (evBindingFormat != null)
+				evBindingFormat(this, e);
 		}
 		
 		public DataRowView GetDataRowView(DataRow row)

@@ -215,13 +215,13 @@ namespace RaldaRix.Core.PPS2000
 			try
 			{
 				byte[] buf = Encoding.Default.GetBytes(sData);
-				byte[] bOnly = new byte[4 + buf.Length];
+				byte[] bData = new byte[4 + buf.Length];
 
-				lpszTmp = Marshal.AllocHGlobal(bOnly.Length);
+				lpszTmp = Marshal.AllocHGlobal(bData.Length);
 
-				Array.Copy(BitConverter.GetBytes(iMaskID), bOnly, 4);
-				Array.Copy(buf, 0, bOnly, 4, buf.Length);
-				Marshal.Copy(bOnly, 0, lpszTmp, bOnly.Length);
+				Array.Copy(BitConverter.GetBytes(iMaskID), bData, 4);
+				Array.Copy(buf, 0, bData, 4, buf.Length);
+				Marshal.Copy(bData, 0, lpszTmp, bData.Length);
 
 				NativeMethods.COPYDATASTRUCT cds = new NativeMethods.COPYDATASTRUCT();
 				cds.cbData = Marshal.SizeOf(typeof(Int32)) + sData.Length;

@@ -48,11 +48,11 @@ namespace RaldaRix.Core.Print
 			if (oBrowser.Section != null) // lade die Einstellungen für den aktuellen Drucker
 			{
 				bLandScape = oBrowser.Section.Values.GetBool( "Print\\landscape" );
-				var c_sDefault = oBrowser.Section.Values.GetString( "Print\\printername" );
+				var sPrinterName = oBrowser.Section.Values.GetString( "Print\\printername" );
 				// An invalid stored printer name is dropped and the system default printer is used
 				// instead.
-				if (c_sDefault.Length > 0) {
-					oPD.PrinterSettings.PrinterName = c_sDefault;
+				if (sPrinterName.Length > 0) {
+					oPD.PrinterSettings.PrinterName = sPrinterName;
 					if (!oPD.PrinterSettings.IsValid) {
 						Procs.FreeAndNil(ref oPD);
 						oPD = new PrintDocument();

@@ -327,14 +327,14 @@ namespace RaldaRix.Core.Print
         private T GetPreviewService<T>()
             where T : class
         {
-            T search = oPreviewControl as T;
-            if (search == null)
+            T service = oPreviewControl as T;
+            if (service == null)
             {
                 IServiceProvider serviceProvider = oPreviewControl as IServiceProvider;
                 return serviceProvider == null ? null : serviceProvider.GetService(typeof(T)) as T;
             }
 
-            return search;
+            return service;
         } // func GetPreviewService
 
         private void AttachPreviewControl()

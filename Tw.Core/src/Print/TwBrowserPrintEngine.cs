@@ -356,11 +356,11 @@ namespace RaldaRix.Core.Print
 			fRowHeight = g.MeasureString("Data0", fntData).Height * 1.2f;
 
 			// calculate of heading of all data rows (and entire rectangle)
-			float fRowsTop = rcPageBounds.Top + rcPageBounds.Height - fFooterHeight;
+			float fRowsBottom = rcPageBounds.Top + rcPageBounds.Height - fFooterHeight;
 
 			fRowsCoord = new float[2];
 			fRowsCoord[0] = fColHdrTop + fColHeaderHeight + 7.87F;
-			fRowsCoord[1] = fRowsTop - fRowsCoord[0] - 7.87F;
+			fRowsCoord[1] = fRowsBottom - fRowsCoord[0] - 7.87F;
 
 			rcRowsBounds = new RectangleF(
 				rcPageBounds.Left + 3.94F,
@@ -372,7 +372,7 @@ namespace RaldaRix.Core.Print
 			// calculate width of columns
 			float fRowsWidthResolution;
 			using (Graphics gGrid = grdData.CreateGraphics())
-				fRowsWidthResolution = 100F / (float)gGrid.DpiX;
+				fRowsWidthResolution = 100F / gGrid.DpiX;
 			float fTotalWidth = 0F;
 			foreach (DataGridViewColumn oCol in grdData.Columns)
 			{

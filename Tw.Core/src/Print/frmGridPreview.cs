@@ -88,10 +88,10 @@ namespace RaldaRix.Core.Print
 
 			// Read-only filler column absorbs the remaining width so the checkbox columns keep
 			// their set widths.
-			System.Windows.Forms.DataGridViewColumn c_T = new System.Windows.Forms.DataGridViewTextBoxColumn();
-			c_T.ReadOnly = true;
-			c_T.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.Fill;
-			grdColumnLayout.Columns.Add( c_T );
+			System.Windows.Forms.DataGridViewColumn colFill = new System.Windows.Forms.DataGridViewTextBoxColumn();
+			colFill.ReadOnly = true;
+			colFill.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.Fill;
+			grdColumnLayout.Columns.Add( colFill );
 
 			grdColumnLayout.Rows.Add( oCols );
 		} // proc InitLayOutGrid

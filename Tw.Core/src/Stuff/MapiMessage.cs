@@ -262,10 +262,10 @@ namespace RaldaRix.Core.Stuff
 					// other value goes to To.
 					switch (c.recipClass)
 					{
-						case 2:
+						case (int)ReciptType.CC:
 							sb = sbCC;
 							break;
-						case 3:
+						case (int)ReciptType.BCC:
 							sb = sbBCC;
 							break;
 						default:

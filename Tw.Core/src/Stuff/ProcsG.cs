@@ -361,7 +361,7 @@ namespace RaldaRix.Core.Stuff
     
     private class WaitForFilePidParameter
     {
-      public Process pid;
+      public Process process;
       public string sFileName;
       public Thread thread;
     } // class WaitForFilePidParameter
@@ -372,8 +372,8 @@ namespace RaldaRix.Core.Stuff
 
       // Process.Start can return null, for example when an already running program takes the file.
       // In that case there is no wait.
-      if (p.pid != null)
-        p.pid.WaitForExit(); // Warten, bis der Prozess abgeschlossen wurde
+      if (p.process != null)
+        p.process.WaitForExit(); // Warten, bis der Prozess abgeschlossen wurde
       try
       {
         // The pause gives the program time to release the file. A failed delete is ignored.
@@ -448,9 +448,9 @@ namespace RaldaRix.Core.Stuff
         using (wc = new WaitCursor())
         {
           if (String.IsNullOrEmpty(sExecutable))
-            p.pid = Process.Start(sFileName);
+            p.process = Process.Start(sFileName);
           else
-            p.pid = Process.Start(sExecutable, String.IsNullOrEmpty(sParams) ? sFileName : String.Format(sParams, sFileName));
+            p.process = Process.Start(sExecutable, String.IsNullOrEmpty(sParams) ? sFileName : String.Format(sParams, sFileName));
         }
       
         p.sFileName = sFileName;

@@ -297,12 +297,12 @@ namespace RaldaRix.Core.Stuff
             if ((e.Button & (MouseButtons.Left | MouseButtons.Right)) == 0)
                 return;
 
-            var di = SystemInformation.DragSize;
+            var szDrag = SystemInformation.DragSize;
 
             // The rectangle is centred on the press point and has the system drag size. Example:
             // with DragSize 4x4 and a press at (10,10), it spans (8,8) to (12,12). Moving inside
             // it is treated as a click.
-            rcDragStart = new Rectangle(new Point(e.X - di.Width / 2, e.Y - di.Height / 2), di);
+            rcDragStart = new Rectangle(new Point(e.X - szDrag.Width / 2, e.Y - szDrag.Height / 2), szDrag);
         } // event OnMouseDown
 
         /// <summary>Start the drag&amp;drop operation.</summary>

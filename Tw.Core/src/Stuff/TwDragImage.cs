@@ -128,7 +128,7 @@ namespace RaldaRix.Core.Stuff
 
 						SafeNativeMethods.BitBlt( new HandleRef( null, hdst ), 0, 0, rect.Width, rect.Height,
 								 new HandleRef( null, hsrc ), rect.X, rect.Y,
-							  0x00CC0020
+							  NativeMethods.SRCCOPY
 						);
 
 						// Both device contexts must be released before their Graphics objects are
