@@ -27,18 +27,18 @@ namespace RaldaRix.Admin.Commands
 			oCheckCommand.UseLocalSystem = this.lUseLocalSystem;
 			//If there is a local product mix file previously installed, than skip the 
 			//installation step.
-			var hasProductMixFile = GetAvailableProductMixFilesCount();
+			var hasProductMixFile = HasAvailableProductMixFile();
 			// Without a usable mix file the check is asked to do its own install step; with one,
 			// that step is skipped and the mix file is used instead.
-			var sNewModuleAdditionalPath = oCheckCommand.Check(!hasProductMixFile);
-			if (String.IsNullOrEmpty(sNewModuleAdditionalPath))  // Alles ok
+			var sDataSource = oCheckCommand.Check(!hasProductMixFile);
+			if (String.IsNullOrEmpty(sDataSource))  // Alles ok
 			{
 				return;
 			}
 
 			if (hasProductMixFile)
 			{
-				new ModulCommand(sNewModuleAdditionalPath, true).Run();
+				new ModulCommand(sDataSource, true).Run();
 				return;
 			}
 
@@ -54,13 +54,13 @@ namespace RaldaRix.Admin.Commands
 		/// </summary>
 		/// <returns>true, if we found at least one product mix file, which is not
 		/// the lanvotro Product mix</returns>
-		private bool GetAvailableProductMixFilesCount()
+		private bool HasAvailableProductMixFile()
 		{
 			// Configured search paths are tried before removable media, and the first hit stops
 			// the search.
 			foreach (string searchPath in Global.SearchPaths)
 			{
-				if (GetAvailableProductMixFilesCountForPath(searchPath))
+				if (HasAvailableProductMixFileInPath(searchPath))
 				{
 					return true;
 				}
@@ -76,12 +76,12 @@ namespace RaldaRix.Admin.Commands
 				{
 					if (drive.DriveType == DriveType.Removable || drive.DriveType == DriveType.CDRom)
 					{
-						if (GetAvailableProductMixFilesCountForPath(drive.RootDirectory.FullName))
+						if (HasAvailableProductMixFileInPath(drive.RootDirectory.FullName))
 						{
 							return true;
 						}
 						//It is possible, that we have a mount point.
-						if (GetAvailableProductMixFilesCountForPath(Path.Combine(drive.RootDirectory.FullName, "Data")))
+						if (HasAvailableProductMixFileInPath(Path.Combine(drive.RootDirectory.FullName, "Data")))
 						{
 							return true;
 						}
@@ -96,7 +96,7 @@ namespace RaldaRix.Admin.Commands
 		/// in the list below. Missing folders, unreadable archives and any other error count as no
 		/// match.
 		/// </summary>
-		private bool GetAvailableProductMixFilesCountForPath(String searchPath)
+		private bool HasAvailableProductMixFileInPath(String searchPath)
 		{
 			try
 			{

@@ -98,7 +98,7 @@ namespace RaldaRix.Admin.Commands
 				else
 				{
 					foreach( PackageItem pi in CurrentPackage.Items.Where( i => i.Content && i.Type.Equals( "zusa", StringComparison.CurrentCultureIgnoreCase ) ) )
-						this.zusatzList.Items.Add( pi as PackageItem );
+						this.zusatzList.Items.Add( pi );
 				}
 			}
             this.Invalidate( ProductIconRectangle );
@@ -135,21 +135,20 @@ namespace RaldaRix.Admin.Commands
 
 			// Icon berechnen
 			int iSpace = ((e.Bounds.Height) / 2) - 8;
-			Rectangle rc1 = new Rectangle( iSpace + e.Bounds.Left, iSpace + e.Bounds.Top, 16, 16 );
+			Rectangle rcIcon = new Rectangle( iSpace + e.Bounds.Left, iSpace + e.Bounds.Top, 16, 16 );
 
-            Icon icon = Core.Stuff.ProcsG.IconFromExtension( sExtension );
-            gr.DrawIcon( icon, rc1 );
+            gr.DrawIcon( Core.Stuff.ProcsG.IconFromExtension( sExtension ), rcIcon );
 			// Textbereich bereitstellen
-			Rectangle rc2 = e.Bounds;
+			Rectangle rcText = e.Bounds;
 
 			// Text schreiben
 			using( StringFormat stfSub = new StringFormat( StringFormatFlags.NoWrap ) )
 			{
 				stfSub.Alignment = StringAlignment.Near;
 				stfSub.LineAlignment = StringAlignment.Center;
-				rc2.X += iSpace * 2 + 16;
+				rcText.X += iSpace * 2 + 16;
 
-                gr.DrawString( sFileNameOnly, this.zusatzList.Font, lHot ? SystemBrushes.HighlightText : SystemBrushes.WindowText, rc2, stfSub );
+                gr.DrawString( sFileNameOnly, this.zusatzList.Font, lHot ? SystemBrushes.HighlightText : SystemBrushes.WindowText, rcText, stfSub );
 			}
 		} // event lstPkgZusa_DrawItem.
 

@@ -198,17 +198,17 @@ namespace RaldaRix.Admin.Helper
                 if(scripts != null) 
                 {
                     var bootstrapmin = scripts.SingleOrDefault(s => s.Attributes.Contains("src") && s.Attributes["src"].Value.Contains(@"js/bootstrap.min.js"));
-                    var releasenotes = scripts.SingleOrDefault(s => s.Attributes.Contains("src") && s.Attributes["src"].Value.Contains(@"js/jquery.js"));
-                    var jquery = scripts.SingleOrDefault(s => s.Attributes.Contains("src") && s.Attributes["src"].Value.Contains(@"js/releasenotes.js"));
+                    var jquery = scripts.SingleOrDefault(s => s.Attributes.Contains("src") && s.Attributes["src"].Value.Contains(@"js/jquery.js"));
+                    var releasenotes = scripts.SingleOrDefault(s => s.Attributes.Contains("src") && s.Attributes["src"].Value.Contains(@"js/releasenotes.js"));
 
                     if(bootstrapmin != null)
                         bootstrapmin.Attributes["src"].Value = new Uri(Path.Combine(SourcePath, @"js/bootstrap.min.js")).AbsoluteUri;
 
-                    if(releasenotes != null)
-                        releasenotes.Attributes["src"].Value = new Uri(Path.Combine(SourcePath, @"js/jquery.js")).AbsoluteUri;
-
                     if(jquery != null)
-                        jquery.Attributes["src"].Value = new Uri(Path.Combine(SourcePath, @"js/releasenotes.js")).AbsoluteUri;
+                        jquery.Attributes["src"].Value = new Uri(Path.Combine(SourcePath, @"js/jquery.js")).AbsoluteUri;
+
+                    if(releasenotes != null)
+                        releasenotes.Attributes["src"].Value = new Uri(Path.Combine(SourcePath, @"js/releasenotes.js")).AbsoluteUri;
                 }
 
                 if(navbarBrand != null) 

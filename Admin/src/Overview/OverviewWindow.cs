@@ -322,7 +322,7 @@ namespace RaldaRix.Admin.Overview
 		void AddItems(InstanceState state, CommandView parentCommand, int indent)
 		{
 			indent++;
-			IEnumerable<CommandView> commands = from cv in state.Cast<CommandView>() where cv.Parent == parentCommand select cv;
+			IEnumerable<CommandView> commands = from cv in state where cv.Parent == parentCommand select cv;
 			foreach (CommandView command in commands)
 			{
 				var item = new ListViewItem();
@@ -436,10 +436,10 @@ namespace RaldaRix.Admin.Overview
 
 		public static void RemoveLocalConnection(string dataSource)
 		{
-			string machine, localMachine;
-			ServerInstance.SplitDataSourceName(dataSource, out localMachine, out machine);
+			string machine, instanceName;
+			ServerInstance.SplitDataSourceName(dataSource, out machine, out instanceName);
 
-			AppEnv.Data.Sections[machine + "@LocInst"].Clear();
+			AppEnv.Data.Sections[instanceName + "@LocInst"].Clear();
 		}
 
 		#endregion
@@ -454,14 +454,12 @@ namespace RaldaRix.Admin.Overview
 			{
 				var command = e.Item.Tag as CommandView;
 
-				var boundsIndent = e.Bounds;
-
-				var boundsIcon = new Rectangle(boundsIndent.Left + 16 + e.Item.IndentCount * 16, e.Bounds.Top, 16, 16);
+				var boundsIcon = new Rectangle(e.Bounds.Left + 16 + e.Item.IndentCount * 16, e.Bounds.Top, 16, 16);
 
 				if (command.Image != null)
 				{
 					// Icon
-					graph.DrawImage((Image)command.Image, boundsIcon.Left, e.Bounds.Top + (e.Bounds.Bottom - e.Bounds.Top - 16) / 2, 16, 16);
+					graph.DrawImage(command.Image, boundsIcon.Left, e.Bounds.Top + (e.Bounds.Bottom - e.Bounds.Top - 16) / 2, 16, 16);
 
 					boundsIcon = new Rectangle(boundsIcon.Left + 16 + 3, boundsIcon.Top, e.Header.Width - boundsIcon.Left, e.Bounds.Height);
 				}
@@ -474,15 +472,15 @@ namespace RaldaRix.Admin.Overview
 			{
 				var command = e.Item.Tag as CommandView;
 
-				var boundsIcon = new Rectangle(e.Bounds.Left, e.Bounds.Top, e.Bounds.Width - 16, e.Bounds.Height);
+				var boundsAction = new Rectangle(e.Bounds.Left, e.Bounds.Top, e.Bounds.Width - 16, e.Bounds.Height);
 
 				if (command.Action != null)
 				{
 					// Unterstreichung
 					if (command.Action.Equals(GetActionAtPoint(this.shortcutListView.PointToClient(Control.MousePosition))))
-						graph.DrawString(e.SubItem.Text, ActionFont, CommandHotBrush, boundsIcon, ActionFormat);
+						graph.DrawString(e.SubItem.Text, ActionFont, CommandHotBrush, boundsAction, ActionFormat);
 					else
-						graph.DrawString(e.SubItem.Text, shortcutListView.Font, CommandBrush, boundsIcon, ActionFormat);
+						graph.DrawString(e.SubItem.Text, shortcutListView.Font, CommandBrush, boundsAction, ActionFormat);
 				}
 			}
 		} // event lvw_DrawSubItem

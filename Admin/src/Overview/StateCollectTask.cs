@@ -60,7 +60,7 @@ namespace RaldaRix.Admin.Overview
 		{
 			// The standard instance is found by this fixed name. When no registry key exists for
 			// it, it is added as a new instance, which the overview shows as not installed.
-			const string standardName = "CKTWHEALTH";
+			const string standardName = Global.StdInstanceName;
 
 			string standardKey = ServerInstance.LocalInstanceRegKey( standardName );
 
@@ -438,8 +438,7 @@ namespace RaldaRix.Admin.Overview
 						text += " (Version " + read.GetString(0) + ")";
 				}
 
-				CommandView systemModule1 = new CommandView(installedSystemModules, text, null, CommandView.ProductGroup, Color.Black, bitmap);
-				commands.Add(systemModule1);
+				commands.Add(new CommandView(installedSystemModules, text, null, CommandView.ProductGroup, Color.Black, bitmap));
 			}
 		} // proc AddSystemModuleLine
 
@@ -480,15 +479,15 @@ namespace RaldaRix.Admin.Overview
 			// Cron
 			CommandView cvCronJobRoot;
 			// The service is searched among the services of the local machine.
-			ServiceController oTask = ServerInstance.FindService( System.ServiceProcess.ServiceController.GetServices(), "DorleNo_Cron" );
-			if(oTask == null)
+			ServiceController oCronService = ServerInstance.FindService( System.ServiceProcess.ServiceController.GetServices(), "DorleNo_Cron" );
+			if(oCronService == null)
 			{
 				cvCronJobRoot = new CommandView( null, Resources.ServiceForAdministrativeTasksNotInstalled,
 					null,
 					CommandView.CronJobGroup,
 					Color.Maroon, Resources.imgError );
 			}
-			else if(oTask.Status == ServiceControllerStatus.Running)
+			else if(oCronService.Status == ServiceControllerStatus.Running)
 			{
 				cvCronJobRoot = new CommandView( null, Resources.ServiceForAdministrativeTasksRunning,
 					CommandView.CreateAction( Resources.Restart, new ServiceCommand( "@DorleNo_Cron", ServiceOperation.Restart ) ),
@@ -576,7 +575,7 @@ namespace RaldaRix.Admin.Overview
 			DatabaseStateCollection databaseStateCollection = instance.GetDatabaseStates();
 
 			// Is there something to handling?
-			IEnumerable<DatabaseState> problematicDatabases = databaseStateCollection.Cast< DatabaseState >().Where( s => s.State != DatabaseState.DatabaseStates.Online );
+			IEnumerable<DatabaseState> problematicDatabases = databaseStateCollection.Where( s => s.State != DatabaseState.DatabaseStates.Online );
 
 			// Show them in user or expert mode
 			if(Global.IsExpertMode)
@@ -609,7 +608,7 @@ namespace RaldaRix.Admin.Overview
 			DatabaseStateCollection databaseStateCollection = instance.GetDatabaseStates();
 
 			// Is there something to handling?
-			var problematicDatabases = databaseStateCollection.Cast< DatabaseState >().Where( s => s.State != DatabaseState.DatabaseStates.Online );
+			var problematicDatabases = databaseStateCollection.Where( s => s.State != DatabaseState.DatabaseStates.Online );
 
 			// False -> no problematic databases
 			return problematicDatabases.Count() > 0;

@@ -276,12 +276,12 @@ namespace RaldaRix.Admin.Commands.Backup
 									{
 										task.Log.WriteLine("-- Verbindung zur Datenbank {0} trennen", sDBName);
                                         // Datenbank auf single_user setzen und rollback immediate -> alle Verbindungen werden geschlossen, und user kann anderer anmelden
-                                        using (DbCommand dbccom1 = oCon.CreateCommand(String.Format("ALTER DATABASE [{0}] SET SINGLE_USER WITH ROLLBACK IMMEDIATE", sDBName.Replace("]", "]]")))) {
-                                            dbccom1.ExecuteNonQuery();
+                                        using (DbCommand dbcSingleUser = oCon.CreateCommand(String.Format("ALTER DATABASE [{0}] SET SINGLE_USER WITH ROLLBACK IMMEDIATE", sDBName.Replace("]", "]]")))) {
+                                            dbcSingleUser.ExecuteNonQuery();
                                         }
                                         //Datenbank wieder auf multi_user setzen.
-                                        using (DbCommand dbccom2 = oCon.CreateCommand(String.Format("ALTER DATABASE [{0}] SET MULTI_USER", sDBName.Replace("]", "]]")))) {
-                                            dbccom2.ExecuteNonQuery();
+                                        using (DbCommand dbcMultiUser = oCon.CreateCommand(String.Format("ALTER DATABASE [{0}] SET MULTI_USER", sDBName.Replace("]", "]]")))) {
+                                            dbcMultiUser.ExecuteNonQuery();
                                         }
 									}
 								}

@@ -31,7 +31,7 @@ namespace RaldaRix.Admin.Commands.Instance
 		{
 			// create instance, wenn InstanceName = null oder none
 			if (String.IsNullOrEmpty(sInstanceName) && !Global.IsExpertMode || sInstanceName == "~")
-				InstanceName = "CKTWHEALTH";
+				InstanceName = Global.StdInstanceName;
 			
 			string sDataSource;
 

@@ -47,10 +47,10 @@ namespace RaldaRix.Admin.Commands.Instance
 				throw new WizardException( "Es können nur lokale Instanzen überprüft werden." );
 
 			// ist der CronDienst vorhanden
-			ServiceController con = ServiceController.GetServices().FirstOrDefault( oCur => oCur.ServiceName == "DorleNo_Cron" );
+			ServiceController cronService = ServiceController.GetServices().FirstOrDefault( oCur => oCur.ServiceName == "DorleNo_Cron" );
 			// If the cron service is missing, the current setup is fetched and its Cron feature
 			// installed first.
-			if (con == null)
+			if (cronService == null)
 			{
 				// hole die aktuelle Version
 				CollectPackagesTask c = Wizard.FindTask<CollectPackagesTask>();
@@ -122,7 +122,7 @@ namespace RaldaRix.Admin.Commands.Instance
 				sBackupPath = GetMasterPath( 2 );
 		} // proc CheckPaths
 
-		private bool CheckDirectory( DriveInfo drive )
+		private bool CheckDrive( DriveInfo drive )
 		{
 			try
 			{
@@ -135,13 +135,13 @@ namespace RaldaRix.Admin.Commands.Instance
 			{
 				return false;
 			}
-		} // func CheckDirectory
+		} // func CheckDrive
 
 		private string GetStdPath( DirectoryInfo di )
 		{
 			// Without a qualifying drive the base folder falls back to drive C.
 			if (di == null)
-				return Path.Combine( "C:\\", "LanvoTro" );
+				return Path.Combine( "C:\\", SystemPathPanelEasy.csStdDataName );
 
 			string sPath = di.Root.FullName;
 
@@ -151,26 +151,24 @@ namespace RaldaRix.Admin.Commands.Instance
 				string sDataPath = CoreDB.GetConfigStr( oInst.Connection, "DataPath" );
 				if (!String.IsNullOrEmpty( sDataPath ))
 				{
-					DirectoryInfo d = new DirectoryInfo( sDataPath );
-					sPath = d.Parent.FullName;
-					return sPath;
+					return new DirectoryInfo( sDataPath ).Parent.FullName;
 				}
 			}
 
-			return Path.Combine( sPath, "LanvoTro" );
+			return Path.Combine( sPath, SystemPathPanelEasy.csStdDataName );
 		} // func GetStdPath
 
 		private string GetMasterPath( int iType )
 		{
 			// such den Laufwerk das meiste Platz hat
-			long lFree = 0;
+			long iFree = 0;
 			DirectoryInfo di = null;
 			// The qualifying drive with the most free space wins.
 			foreach (DriveInfo drive in DriveInfo.GetDrives())
 			{
-				if (CheckDirectory( drive ) && lFree < drive.AvailableFreeSpace)
+				if (CheckDrive( drive ) && iFree < drive.AvailableFreeSpace)
 				{
-					lFree = drive.AvailableFreeSpace;
+					iFree = drive.AvailableFreeSpace;
 					di = drive.RootDirectory;
 				}
 			}

@@ -31,7 +31,7 @@ namespace RaldaRix.Admin.Commands.Instance
 
       // An empty name or "~" falls back to the fixed default instance name.
       if (String.IsNullOrEmpty(this.sInstanceName) || this.sInstanceName == "~")
-        this.sInstanceName = "CKTWHEALTH";
+        this.sInstanceName = Global.StdInstanceName;
     } // ctor
 
 		#endregion
@@ -168,8 +168,8 @@ namespace RaldaRix.Admin.Commands.Instance
     {
 			if (!isQuiet)
 			{
-				const string alhpabet = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ_";
-				const string alhpabetComplete = alhpabet + "0123456789";
+				const string alphabet = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ_";
+				const string alphabetComplete = alphabet + "0123456789";
 
 				if (String.IsNullOrEmpty(sCheckInstanceName))
 					throw new WizardException("Der Instanzname wurde nicht angegeben. Bitte geben Sie einen Namen an.");
@@ -181,12 +181,12 @@ namespace RaldaRix.Admin.Commands.Instance
 					throw new WizardException("Der Instanzname ist reserviert. Bitte geben Sie einen anderen Namen an.");
 
 				// The first letter must be in a-zA-Z or underscore
-				if (alhpabet.IndexOf(sCheckInstanceName[0]) == -1)
+				if (alphabet.IndexOf(sCheckInstanceName[0]) == -1)
 					throw new WizardException("Der Instanzname enthält ungültige Zeichen.");
 
 				for (int i = 1; i < sCheckInstanceName.Length; i++)
 				{
-					if (alhpabetComplete.IndexOf(sCheckInstanceName[i]) == -1)
+					if (alphabetComplete.IndexOf(sCheckInstanceName[i]) == -1)
 						throw new WizardException("Der Instanzname enthält ungültige Zeichen.");
 				}
 

@@ -95,7 +95,7 @@ namespace RaldaRix.Admin.Commands.Instance
         throw new WizardException(Properties.Resources.NoSQLPackage);
 
       // Ist das Package von der version her korrekt
-      if ((Version)package.Version <= oldVersion)
+      if (package.Version <= oldVersion)
         throw new ArgumentException($"Es wurde geeignetes Aktualisierungspaket gefunden (max {package.Version}).", DataSource);
 
       // update package

@@ -55,11 +55,11 @@ namespace RaldaRix.Admin.Commands.Instance
 
 			foreach (DriveInfo drive in DriveInfo.GetDrives())
 			{
-				if (CheckDirectory(drive) == CheckDirectoryReturn.Ok)
+				if (CheckDrive(drive) == CheckDirectoryReturn.Ok)
 				{
 					// Percentage uses integer division, so the {0:N1} format always shows ".0";
 					// e.g. 30 GB free of 100 GB gives "30.0%". Only reached for drives that passed
-					// CheckDirectory, so TotalSize is not zero here.
+					// CheckDrive, so TotalSize is not zero here.
 					lstDrives.Items.Add(new ListViewItem(new string[] { drive.Name, drive.VolumeLabel, Tools.FormatFileSize(drive.AvailableFreeSpace), Tools.FormatFileSize(drive.TotalSize), String.Format("{0:N1}%", drive.AvailableFreeSpace * 100 / drive.TotalSize), drive.DriveFormat }));
 					// Preselects the qualifying drive with the most free space; on a tie the
 					// earlier drive in enumeration order wins.
@@ -92,7 +92,7 @@ namespace RaldaRix.Admin.Commands.Instance
 
 		#region -- Check --------------------------------------------------------------
 
-		private CheckDirectoryReturn CheckDirectory(DriveInfo drive)
+		private CheckDirectoryReturn CheckDrive(DriveInfo drive)
 		{
 			try
 			{
@@ -108,7 +108,7 @@ namespace RaldaRix.Admin.Commands.Instance
 			{
 				return CheckDirectoryReturn.NotFixed;
 			}
-		} // func CheckDirectory
+		} // func CheckDrive
 
 		/// <summary>
 		/// Checks the drive that holds the directory, so the directory itself need not exist yet.
@@ -117,7 +117,7 @@ namespace RaldaRix.Admin.Commands.Instance
 		{
 			try
 			{
-				return CheckDirectory(new DriveInfo(di.Root.FullName));
+				return CheckDrive(new DriveInfo(di.Root.FullName));
 			}
 			catch (Exception) // z.B. Netzwerkpfade, die kein Laufwerk haben
 			{
@@ -131,12 +131,12 @@ namespace RaldaRix.Admin.Commands.Instance
 
 		public override bool Accept()
 		{
-			DirectoryInfo dataDi;
+			DirectoryInfo diBase;
 			// DirectoryInfo throws for empty text or illegal path characters; that is reported
 			// instead of reaching the drive check.
 			try
 			{
-				dataDi = new DirectoryInfo(txtDataDir.Text);
+				diBase = new DirectoryInfo(txtDataDir.Text);
 			}
 			catch (Exception)
 			{
@@ -145,7 +145,7 @@ namespace RaldaRix.Admin.Commands.Instance
 			}
 
 			// Ok falls through to the path checks below.
-			switch(CheckDirectory(dataDi))
+			switch(CheckDirectory(diBase))
 			{
 				case CheckDirectoryReturn.NotEnoughSpace:
 					PUMessageBox.ShowMessage(this, "Auf dem angegebenen Laufwerk ist nicht genügend Speicher frei.");
@@ -157,9 +157,9 @@ namespace RaldaRix.Admin.Commands.Instance
 
 			try
 			{
-				DirectoryInfo diData = new DirectoryInfo(Path.Combine(dataDi.FullName, "Data"));
-				DirectoryInfo diLog = new DirectoryInfo(Path.Combine(dataDi.FullName, "Log"));
-				DirectoryInfo diBackup = new DirectoryInfo(Path.Combine(dataDi.FullName, "Backup"));
+				DirectoryInfo diData = new DirectoryInfo(Path.Combine(diBase.FullName, "Data"));
+				DirectoryInfo diLog = new DirectoryInfo(Path.Combine(diBase.FullName, "Log"));
+				DirectoryInfo diBackup = new DirectoryInfo(Path.Combine(diBase.FullName, "Backup"));
 
 				// Data and Log are checked with the same flags; Backup differs in the last flag,
 				// whose meaning lives in SystemPathPanel.

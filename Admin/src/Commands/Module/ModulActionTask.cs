@@ -108,11 +108,11 @@ namespace RaldaRix.Admin.Commands.Module
 			Wizard.InsertTask(this, (Task)ci.Invoke(new object[] { sDataSource, guidModulID, sParams }));
 		} // proc Init
 
-		private Assembly LoadAsmFromDB(DBCon oCon, string sClass)
+		private Assembly LoadAsmFromDB(DBCon oCon, string sAssemblyFile)
 		{
 			// Looks up the name without its extension, while callers look it up with the
 			// extension.
-			Assembly ret = Procs.FindLoadedAssembly(Path.GetFileNameWithoutExtension(sClass));
+			Assembly ret = Procs.FindLoadedAssembly(Path.GetFileNameWithoutExtension(sAssemblyFile));
 			if (ret != null)
 				return ret;
 
@@ -121,7 +121,7 @@ namespace RaldaRix.Admin.Commands.Module
 			{
 				oCon.AddParameter(cmd, "@guidModulID", System.Data.DbType.Guid, 0, System.Data.ParameterDirection.Input, guidModulID);
 				oCon.AddParameter(cmd, "@sSection", System.Data.DbType.String, 20, System.Data.ParameterDirection.Input, "tasks");
-				oCon.AddParameter(cmd, "@sName", System.Data.DbType.String, 256, System.Data.ParameterDirection.Input, sClass);
+				oCon.AddParameter(cmd, "@sName", System.Data.DbType.String, 256, System.Data.ParameterDirection.Input, sAssemblyFile);
 				// The stored file path for the "tasks" section comes back through this output
 				// parameter.
 				var parm = oCon.AddParameter(cmd, "@sFullPath", System.Data.DbType.String, 1024, System.Data.ParameterDirection.InputOutput, null);

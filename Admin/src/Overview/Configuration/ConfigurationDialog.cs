@@ -430,10 +430,8 @@ namespace RaldaRix.Admin.Overview.Configuration
 				var property = propertiesListView.SelectedItems[0].Tag as ExtendedProperty;
 				if(property != null)
 				{
-					var newName = property.Name;
-					var newValue = property.Value;
 					// The dialog edits a copy, so cancelling leaves the real property unchanged.
-					var tmpProperty = new ExtendedProperty(property.DataBase, newName, newValue);
+					var tmpProperty = new ExtendedProperty(property.DataBase, property.Name, property.Value);
 					using(var dlg = new ExtendedPropertyDialog(tmpProperty, ExtendedPropertyDialog.Modus.Change, ExtendedProperties))
 					{
 						if(dlg.ShowDialog(this) == DialogResult.OK)
@@ -465,7 +463,7 @@ namespace RaldaRix.Admin.Overview.Configuration
 					if(dlg.ShowDialog(this) == DialogResult.OK)
 					{
 						// Sind die Daten als Löschinformation vorhanden?
-						var obsoledProperties = from p in ExtendedProperties.Cast<ExtendedProperty>()
+						var obsoledProperties = from p in ExtendedProperties
 												where p.DataBase.Equals(tmpProperty.DataBase, StringComparison.CurrentCultureIgnoreCase)
 													&& p.Name.Equals(tmpProperty.Name, StringComparison.CurrentCultureIgnoreCase)
 													&& p.Delete

@@ -128,8 +128,7 @@ namespace RaldaRix.Admin.Overview.Configuration
                 {
                     while (dr.Read())
                     {
-                        var db = dr.GetString(0);
-                        DataBases.Add(db);
+                        DataBases.Add(dr.GetString(0));
                     }
                 }
 
@@ -139,8 +138,7 @@ namespace RaldaRix.Admin.Overview.Configuration
                     {
                         while (dr.Read())
                         {
-                            var property = new ExtendedProperty(db, dr.GetString(0), dr.GetString(1));
-                            Add(property);
+                            Add(new ExtendedProperty(db, dr.GetString(0), dr.GetString(1)));
                         }
                     }
 
@@ -168,7 +166,7 @@ namespace RaldaRix.Admin.Overview.Configuration
                     // Database names match here ignoring case, while the indexer matches exactly,
                     // so a property whose database differs only in case is saved but not found by
                     // the indexer.
-                    foreach (var property in this.Cast<ExtendedProperty>().Where(p => p.DataBase.Equals(database, StringComparison.CurrentCultureIgnoreCase)))
+                    foreach (var property in this.Where(p => p.DataBase.Equals(database, StringComparison.CurrentCultureIgnoreCase)))
                     {
                         var exists = false;
                         // The existence check runs per property, so each saved property costs one
