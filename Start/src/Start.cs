@@ -68,9 +68,7 @@ namespace Start
 				// check ob Administrator
 				if (!IsAdministrator())
 				{
-                    Exception notAdministrator = new Exception("Sie benötigen zum Start dieses Programms administrative Rechte.   ", new Exception("Starten Sie dieses Programm als Administrator."));
-					
-					throw notAdministrator;
+					throw new Exception("Sie benötigen zum Start dieses Programms administrative Rechte.   ", new Exception("Starten Sie dieses Programm als Administrator."));
 				}
 				// "~" is the search used when the launcher is not given exactly one argument;
 				// extra arguments are ignored.
@@ -84,9 +82,7 @@ namespace Start
 				if (!File.Exists(lanvoTroFileName))
 				{
 
-				    Exception noLanvoTro = new Exception("Das Programm \"lanvotro Administrator\" wurde auf Ihrem Computer nicht gefunden.", new Exception("Sie können dieses Update nur an Ihrem Server installieren."));
-					
-					throw noLanvoTro;
+					throw new Exception("Das Programm \"lanvotro Administrator\" wurde auf Ihrem Computer nicht gefunden.", new Exception("Sie können dieses Update nur an Ihrem Server installieren."));
 				}
 				// check if MSI von lanvotro Administrator aktuell
 				string setupFileName = Path.Combine(Application.StartupPath, "Admin\\Setup.msi");
@@ -178,9 +174,9 @@ namespace Start
 				{
 					// Falls back to the 32-bit registry view, where a 32-bit install writes its
 					// keys on 64-bit Windows.
-					using (RegistryKey key2 = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\RaldaRix\Admin.Server", false))
+					using (RegistryKey wow64Key = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\RaldaRix\Admin.Server", false))
 					{
-						value = key2 == null ? null : key2.GetValue("Location");
+						value = wow64Key == null ? null : wow64Key.GetValue("Location");
 					}
 				}
 			}
