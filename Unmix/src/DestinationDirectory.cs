@@ -39,8 +39,8 @@ namespace RaldaRix.Unmix
 			if (!fi.Directory.Exists)
 				fi.Directory.Create();
 
-			using (FileStream dstMemory = fi.Create())
-				Program.CopySourceItem(src, iLength, dstMemory);
+			using (FileStream dst = fi.Create())
+				Program.CopySourceItem(src, iLength, dst);
 			// The timestamp is applied after the stream is closed, because writing through the
 			// stream would change it again.
 			fi.LastWriteTimeUtc = dtStamp;

@@ -61,11 +61,11 @@ namespace RaldaRix.Unmix
 			if (sPropertyName == null)
 				return;
 
-			XElement xName = new XElement("property");
-			xName.Add(new XAttribute("name", sPropertyName));
+			XElement xProperty = new XElement("property");
+			xProperty.Add(new XAttribute("name", sPropertyName));
 			// A null value leaves the element empty instead of throwing.
-			xName.Value = sPropertyValue ?? String.Empty;
-			BackupInfo.Add(xName);
+			xProperty.Value = sPropertyValue ?? String.Empty;
+			BackupInfo.Add(xProperty);
 		} // proc AddProperty
 
 		protected void AddProductInfo(Guid guidProductId, string sName, bool lInvisible, string sLizenz, Version version, int iScriptVersion)
