@@ -63,7 +63,7 @@ namespace RaldaRix.Admin
 			{
 				// "~" is shorthand for the named instance on the local machine.
 				if (value == "~")
-					sDataSource = Environment.MachineName + "\\CKTWHEALTH";
+					sDataSource = Environment.MachineName + "\\" + Global.StdInstanceName;
 				else
 					sDataSource = value;
 			}

@@ -30,7 +30,7 @@ namespace RaldaRix.Admin
 				{
 					long iPosition = 0;  // Temporärer Positionszeiger
 
-					int iLength2;
+					int iRead;
 					byte[] bBuf = new byte[4096];
 					oCon.AddParameter(cmd, "@sFileName", DbType.String, 4000, ParameterDirection.Input, sDestFileName);
 					oCon.AddParameter(cmd, "@bData", DbType.Binary, bBuf.Length, ParameterDirection.Input, bBuf);
@@ -47,10 +47,10 @@ namespace RaldaRix.Admin
 						// buffer size by Math.Min. Each chunk is sent with its real byte count in
 						// @iLength, since the @bData buffer is always 4096 bytes and a short last
 						// read leaves old bytes behind it.
-						param.Value = iLength2 = src.Read(bBuf, 0, (int)Math.Min(bBuf.Length, iLength - iPosition));
-						if (iLength2 == 0)
+						param.Value = iRead = src.Read(bBuf, 0, (int)Math.Min(bBuf.Length, iLength - iPosition));
+						if (iRead == 0)
 							throw new EndOfStreamException();
-						iPosition += iLength2;
+						iPosition += iRead;
 						if (oBar != null && iProgressLength > 0)
 							oBar.Position = iProgressStart + (int)(iPosition * iProgressLength / iLength);
 						cmd.ExecuteNonQuery();
@@ -244,11 +244,10 @@ namespace RaldaRix.Admin
 			    using (DbCommand cmd = oCon.CreateCommand("select count(*) from sys.databases where name = @Name;"))
 			    {
 			        oCon.AddParameter(cmd, "@Name", DbType.String, 0, ParameterDirection.Input, databaseName);
-                    var o = cmd.ExecuteScalar();
 
 			        // A count of 0 maps to false and any other count to true. Errors also give
 			        // false, so a failed query cannot be told apart from a missing database.
-			        return Convert.ToBoolean(o);
+			        return Convert.ToBoolean(cmd.ExecuteScalar());
 			    }
 			}
 			catch (Exception)

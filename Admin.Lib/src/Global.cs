@@ -358,20 +358,20 @@ namespace RaldaRix.Admin
 			Procs.FreeAndNil(ref oArc);
 		} // proc Done
 
-		private static bool IsNewAdminVersion(string versionToCompare, out Version newVersion)
+		private static bool IsNewAdminVersion(string versionToCompare, out Version currentVersion)
 		{
 			AssemblyFileVersionAttribute afvAttribute = (AssemblyFileVersionAttribute)Attribute.GetCustomAttribute(typeof(Global).Assembly, typeof(AssemblyFileVersionAttribute));
-			newVersion = new Version(afvAttribute.Version);
-			return (newVersion < new Version(versionToCompare));
+			currentVersion = new Version(afvAttribute.Version);
+			return (currentVersion < new Version(versionToCompare));
 		} //proc IsNewAdminVersion
 
 		private static void CopySetupDirectory(IServiceProvider sp, List<SetupItem> oItems)
 		{
 			// Altes Verzeichnis löschen
-			DirectoryInfo prog = CK.Admin.Utils.LanvoTroHelper.GetSetupDirectory();
+			DirectoryInfo diSetup = CK.Admin.Utils.LanvoTroHelper.GetSetupDirectory();
 			// The old setup folder is removed completely, so no files from an earlier copy remain.
-			if(prog.Exists)
-				prog.Delete(true);
+			if(diSetup.Exists)
+				diSetup.Delete(true);
 
 			// Berechne die Gesamtgröße der Dateien
 			int iSize = oItems.Sum(oCur => (int)oCur.Size);
@@ -381,7 +381,7 @@ namespace RaldaRix.Admin
 			{
 				// Copy-Routine
 				System.Action<SetupItem> copyItem = (SetupItem oCur) => {
-					FileInfo fi = new FileInfo(Path.Combine(prog.FullName, oCur.Name));
+					FileInfo fi = new FileInfo(Path.Combine(diSetup.FullName, oCur.Name));
 					if (!fi.Directory.Exists) fi.Directory.Create();
 					using (FileStream dst = fi.Create())
 					{
@@ -395,31 +395,31 @@ namespace RaldaRix.Admin
 
 		public static void CheckForNewVersion(CollectPackagesTask oTask, bool lForceCopy)
 		{
-			Package packadoc=oTask.FindByProductID(CoreDB.guidModule); // Lanvotro modul
-			if (packadoc == null)
+			Package pkgModule=oTask.FindByProductID(CoreDB.guidModule); // Lanvotro modul
+			if (pkgModule == null)
 			{
 				oTask.Log.WriteLine("Keine lanvotro Mix-Dateien vorhanden.");
 				return;
 			}
 
 			Version oldVersion = new Version();
-			bool lNewVersion = IsNewAdminVersion(packadoc.Version.ToString(), out oldVersion);
+			bool lNewVersion = IsNewAdminVersion(pkgModule.Version.ToString(), out oldVersion);
 			oTask.Log.WriteLine("Alte lanvotro-Version: {0}", oldVersion);
-			oTask.Log.WriteLine("Neue lanvotro-Version: {0}", packadoc.Version.ToString());
+			oTask.Log.WriteLine("Neue lanvotro-Version: {0}", pkgModule.Version.ToString());
 			oTask.Log.WriteLine("Neue Version installieren: {0}", lNewVersion);
 
 			// Kopiere die Setup-Daten
 			if (lForceCopy || lNewVersion)
 			{
 				// Erstelle die Setup-Informationen
-				List<SetupItem> items = new List<SetupItem>(from a in packadoc.Items where a.Content && a.Type=="setup" select (SetupItem)new ArcSetupItem(a));
+				List<SetupItem> items = new List<SetupItem>(from a in pkgModule.Items where a.Content && a.Type=="setup" select (SetupItem)new ArcSetupItem(a));
 				CopySetupDirectory(oTask.ServiceProvider, items);
 			}
 
 			// The installer is started only for a newer version. A forced copy alone does not
 			// start it.
 			if (lNewVersion)
-				AskAndInvokeSetup(packadoc.Version.ToString());
+				AskAndInvokeSetup(pkgModule.Version.ToString());
 		} // proc CheckForNewVersion
 
 		public static void CheckForNewVersion(IServiceProvider sp, DBCon oCon, bool lForceCopy)
@@ -502,14 +502,14 @@ namespace RaldaRix.Admin
 		/// </summary>
 		private static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
 		{
-			AssemblyName tn = new AssemblyName(args.Name);
+			AssemblyName requested = new AssemblyName(args.Name);
 			Assembly tempAssem = null;
 			foreach (Assembly assem in AppDomain.CurrentDomain.GetAssemblies())
 			{
-				if (assem.FullName == tn.FullName)
+				if (assem.FullName == requested.FullName)
 					return assem;
 
-				if (assem.GetName().Name == tn.Name)
+				if (assem.GetName().Name == requested.Name)
 					tempAssem = assem;
 			}
 
@@ -519,7 +519,7 @@ namespace RaldaRix.Admin
 			// Versuch es über die angegebenen Ressource-Pfade
 			foreach (string sDir in lstResolveDirs)
 			{
-				string sPath=Path.Combine(sDir, tn.Name + ".dll");
+				string sPath=Path.Combine(sDir, requested.Name + ".dll");
 				if (File.Exists(sPath))
 					return Assembly.LoadFile(sPath);
 			}

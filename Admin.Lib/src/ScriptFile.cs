@@ -24,17 +24,17 @@ namespace RaldaRix.Admin
 			this.length = (int)file.SizeUnpacked;
 			this.tr = new StreamReader(src = file.OpenRead(), System.Text.Encoding.Unicode, true, 1024 * 1024);
 
-			string lc = Path.GetFileNameWithoutExtension(file.ID);
+			string sName = Path.GetFileNameWithoutExtension(file.ID);
 
 			// "all" sorts first as version 0 and "unins" before it as -1; any other name must
 			// parse as an integer.
-			if (lc == "all")
+			if (sName == "all")
 				this.version = 0;
-			else if (lc == "unins")
+			else if (sName == "unins")
 				this.version = -1;
 			else
 			{
-				if (!Int32.TryParse(lc, out version))
+				if (!Int32.TryParse(sName, out version))
 					throw new InternalException("Script hat ungültige Version.");
 			}
 		} // ctor

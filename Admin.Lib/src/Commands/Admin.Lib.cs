@@ -357,9 +357,8 @@ namespace Raldarix.Admin
 
     public ServiceController GetService()
     {
-      var scArr = ServiceController.GetServices();
       // Names are matched without regard to case.
-      return scArr.FirstOrDefault(s => s.ServiceName.Equals(this.ServiceName, StringComparison.InvariantCultureIgnoreCase));
+      return ServiceController.GetServices().FirstOrDefault(s => s.ServiceName.Equals(this.ServiceName, StringComparison.InvariantCultureIgnoreCase));
     }
 
     /// <summary>
@@ -810,8 +809,7 @@ namespace Raldarix.Admin
       var serviceInstaller = new ServiceInstaller();
 
       // No special parameters needed for uninstall
-      var ctx = new InstallContext("", null);
-      serviceInstaller.Context = ctx;
+      serviceInstaller.Context = new InstallContext("", null);
       serviceInstaller.ServiceName = ServiceName;
 
       // Uninstall is given a null saved state, because nothing from InstallService is kept.

@@ -270,13 +270,13 @@ namespace RaldaRix.Admin.Commands
 
 							// A failure anywhere in this block, not only a web error, falls back
 							// to the generic core release list.
-							bool installedFlag = Utils.Webservice.WebserviceHelper.ModulInstalled(this.Instance.Connection, CoreDB.guidIvoris.ToString("D"));
+							bool ivorisInstalled = Utils.Webservice.WebserviceHelper.ModulInstalled(this.Instance.Connection, CoreDB.guidIvoris.ToString("D"));
 
 							bool distributeClientModulInstalled = Utils.Webservice.WebserviceHelper.ModulInstalled(this.Instance.Connection, CoreDB.guidDistributeClients.ToString("D"));
 
 							String customerID = String.Empty;
 							String licenseHolder = String.Empty;
-							if (installedFlag)
+							if (ivorisInstalled)
 							{
 								Utils.Webservice.WebserviceHelper.GetInstanceLicense(this.Instance.Connection, CoreDB.guidIvoris, ref customerID, ref licenseHolder);
 							}
@@ -286,7 +286,7 @@ namespace RaldaRix.Admin.Commands
 								CollectWebserviceForDC(this.Instance.Connection, customerID);
 							CollectWebserviceForMSSQL(this.Instance.Connection, customerID);
 
-							CollectWebserviceProducts(this.Instance.Connection, installedFlag, customerID, licenseHolder);
+							CollectWebserviceProducts(this.Instance.Connection, ivorisInstalled, customerID, licenseHolder);
 
 							Onlinedienste.Update.v1.Model.GetUpdateResultCollection getReleaseCollection;
 							if (UpdateOnly)
@@ -355,7 +355,7 @@ namespace RaldaRix.Admin.Commands
 
 
 
-		private void CollectWebserviceProducts(DBCon connection, bool installedFlag, string customerID, string licenseHolder)
+		private void CollectWebserviceProducts(DBCon connection, bool ivorisInstalled, string customerID, string licenseHolder)
 		{
 			// Modules whose parent is the core product are skipped, because the core product's own
 			// query below already returns them as child products.
@@ -374,7 +374,7 @@ namespace RaldaRix.Admin.Commands
 
 				// Without a core licence, each module's own licence data is read into local copies
 				// so the next module starts again from the shared values.
-				if (!installedFlag)
+				if (!ivorisInstalled)
 					Utils.Webservice.WebserviceHelper.GetInstanceLicense(connection, new Guid(strID), ref strCustomerID, ref strLicenseHolder);
 				
 				Log.WriteLine("Suche nach Update für: " + strID);
@@ -465,7 +465,7 @@ namespace RaldaRix.Admin.Commands
 				Onlinedienste.Update.v1.Model.GetUpdateResult updateResult = null;
 				try
 				{
-					updateResult = Onlinedienste.Update.v1.Client.Client.GetAutomatedUpdate("{00000000-0000-0000-0000-000000000000}", versionFromMSSQL.ToString(), pvLizenzData, Utils.Webservice.WebserviceHelper.WebserviceUser, Utils.Webservice.WebserviceHelper.WebservicePassword);
+					updateResult = Onlinedienste.Update.v1.Client.Client.GetAutomatedUpdate("{00000000-0000-0000-0000-000000000000}", versionFromMSSQL, pvLizenzData, Utils.Webservice.WebserviceHelper.WebserviceUser, Utils.Webservice.WebserviceHelper.WebservicePassword);
 				}
 				catch (System.Net.WebException e)
 				{

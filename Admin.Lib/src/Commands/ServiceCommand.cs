@@ -72,7 +72,7 @@ namespace RaldaRix.Admin.Commands
 			set
 			{
 				if (value == "~")
-					sDataSource = Environment.MachineName + "\\" + "CKTWHEALTH";
+					sDataSource = Environment.MachineName + "\\" + Global.StdInstanceName;
 				else
 					sDataSource = value;
 			} // set

@@ -432,14 +432,14 @@ namespace RaldaRix.Admin.Instance
 
 			#region -- lFileStreamSqlLevel --
 
-			int iFileStreamLevel = -1;
+			int iWmiFileStreamLevel = -1;
 			int iSqlFileStreamLevel = -1;
 
 			// aktuell eingestellten Wert auslesen
 			if (IsLocal)
-				iFileStreamLevel = GetFileStreamLevel();
+				iWmiFileStreamLevel = GetFileStreamLevel();
 			else
-				iFileStreamLevel = Int32.MaxValue;
+				iWmiFileStreamLevel = Int32.MaxValue;
 
 			if (IsConnected)
 			{
@@ -459,7 +459,7 @@ namespace RaldaRix.Admin.Instance
 
 			// Takes the higher of the WMI and server values; for example WMI 0 and server 1 gives
 			// 1, and WMI -1 with no connection gives -1.
-			this.iFileStreamLevel = Math.Max(iFileStreamLevel, iSqlFileStreamLevel);
+			this.iFileStreamLevel = Math.Max(iWmiFileStreamLevel, iSqlFileStreamLevel);
 			
 
 			#endregion
@@ -604,16 +604,16 @@ namespace RaldaRix.Admin.Instance
 		{
 			get
 			{
-				string CreateConnStr = @"Provider=System.Data.SqlClient;Data Source={0};Application Name=" + AppName + ";MultipleActiveResultSets=true;Pooling=false;Initial Catalog=master;";
+				string sConnStrBase = @"Provider=System.Data.SqlClient;Data Source={0};Application Name=" + AppName + ";MultipleActiveResultSets=true;Pooling=false;Initial Catalog=master;";
 
 				// A missing password falls back to Integrated Security whatever login type is
 				// stored; Password never returns null, because it turns a missing value into "".
 				if (Password == null || LoginType == LoginType.Integrated)
-					return String.Format(CreateConnStr + @"Integrated Security=true", sDataSource);
+					return String.Format(sConnStrBase + @"Integrated Security=true", sDataSource);
 				else if(LoginType==LoginType.StdPassword)
-					return String.Format(CreateConnStr + @"Integrated Security=false;User ID=sa;Password={1}", sDataSource, StdPassword);
+					return String.Format(sConnStrBase + @"Integrated Security=false;User ID=sa;Password={1}", sDataSource, StdPassword);
 				else
-					return String.Format(CreateConnStr + @"Integrated Security=false;User ID=sa;Password={1}", sDataSource, this.Password);
+					return String.Format(sConnStrBase + @"Integrated Security=false;User ID=sa;Password={1}", sDataSource, this.Password);
 			} // get
 		} // prop ConnectionString
 
@@ -1063,8 +1063,7 @@ namespace RaldaRix.Admin.Instance
 				// Only the first match is used; with no match the result is -1.
 				foreach (ManagementObject inst in instInfoCollection)
 				{
-					int accessLevel = Convert.ToInt32(inst["AccessLevel"]);
-					return accessLevel;
+					return Convert.ToInt32(inst["AccessLevel"]);
 				}
 			}
 			catch
@@ -1254,29 +1253,29 @@ namespace RaldaRix.Admin.Instance
 		/// <summary>Wird verwendet um Benutzernamen und Passwort anzugeben um eine Verbindung zu einem Server herzustellen.</summary>
 		private class InstPasswordDialog : IWizardShowDialog
 		{
-			ServerInstance oState;
+			ServerInstance oInstance;
 
-			public InstPasswordDialog(ServerInstance oState)
+			public InstPasswordDialog(ServerInstance oInstance)
 			{
-				this.oState = oState;
+				this.oInstance = oInstance;
 			} // ctor
 
 			public DialogResult ShowDialog(IWin32Window oOwner)
 			{
 				using (InstPasswordWindow dlg = new InstPasswordWindow())
 				{
-					dlg.SetData(String.Format("Verbinden mit {0}", oState.DataSource));
-					dlg.LoginType = oState.LoginType;
+					dlg.SetData(String.Format("Verbinden mit {0}", oInstance.DataSource));
+					dlg.LoginType = oInstance.LoginType;
 					
 					if (dlg.ShowDialog(oOwner) == DialogResult.OK)
 					{
-						oState.LoginType = dlg.LoginType;
-						oState.Password = dlg.Password;
+						oInstance.LoginType = dlg.LoginType;
+						oInstance.Password = dlg.Password;
 
 						// Stored encrypted in the instance section only when the user chose to
 						// keep it; otherwise it lasts only for this object.
 						if (dlg.PersistPassword)
-							oState.PersistPassword = oState.Password;
+							oInstance.PersistPassword = oInstance.Password;
 
 						return DialogResult.OK;
 					}

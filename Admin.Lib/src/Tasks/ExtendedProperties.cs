@@ -63,9 +63,9 @@ namespace RaldaRix.Admin.Tasks
 			get
 			{
 				// Matching here is case-sensitive, unlike the case-insensitive match in Save.
-				var ew = this.Cast<ExtendedProperty>().Where(e => e.DataBase.Equals(database) && e.Name.Equals(name));
-				if (ew.Count() == 1)
-					return ew.ElementAt(0);
+				var matches = this.Where(e => e.DataBase.Equals(database) && e.Name.Equals(name));
+				if (matches.Count() == 1)
+					return matches.ElementAt(0);
 
 				var ep = new ExtendedProperty(database, name, String.Empty);
 				Add(ep);
@@ -144,7 +144,7 @@ namespace RaldaRix.Admin.Tasks
 			{
 				foreach (var database in DataBases)
 				{
-					var eps = this.Cast<ExtendedProperty>().Where(p => p.DataBase.Equals(database, StringComparison.CurrentCultureIgnoreCase));
+					var eps = this.Where(p => p.DataBase.Equals(database, StringComparison.CurrentCultureIgnoreCase));
 
 					foreach (var ep in eps)
 					{

@@ -25,8 +25,8 @@ namespace RaldaRix.Admin.Tasks
 		{
 		}
 
-		public SystemModuleInstallTask( string sataSource, Guid guidProductID, ISystemModulesConfig systemModulesConfig, LicenseManager lm) :
-			base(sataSource, guidProductID, lm)
+		public SystemModuleInstallTask( string dataSource, Guid guidProductID, ISystemModulesConfig systemModulesConfig, LicenseManager lm) :
+			base(dataSource, guidProductID, lm)
 		{
 			SystemModulesConfig = systemModulesConfig;
 		}
@@ -40,9 +40,9 @@ namespace RaldaRix.Admin.Tasks
 
 		private void FindExtender()
 		{
-			foreach (PackageItem pi in PkgRemote.Items.Cast<PackageItem>().Where(p => p.Type == "tasks"))
+			foreach (PackageItem pi in PkgRemote.Items.Where(p => p.Type == "tasks"))
 			{
-				var ass = Assembly.Load(pi.Data.ReadToArray());
+				Assembly.Load(pi.Data.ReadToArray());
 
 				foreach (CollectedType ct in CollectedType.CollectClasses(typeof(InstallExtenderAttribute)))
 				{

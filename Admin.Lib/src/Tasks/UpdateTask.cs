@@ -25,9 +25,9 @@ namespace RaldaRix.Admin.Tasks
 
 		private void FindExtender()
 		{
-			foreach (PackageItem pi in PkgRemote.Items.Cast<PackageItem>().Where(p => p.Type == "tasks"))
+			foreach (PackageItem pi in PkgRemote.Items.Where(p => p.Type == "tasks"))
 			{
-				var ass = Assembly.Load(pi.Data.ReadToArray());
+				Assembly.Load(pi.Data.ReadToArray());
 				IEnumerable<CollectedType> collectedTypes = CollectedType.CollectClasses(typeof(UpdateExtenderAttribute));
 				foreach (CollectedType ct in collectedTypes)
 				{

@@ -93,8 +93,8 @@ namespace RaldaRix.Admin.Tasks
 			{
 				Log.WriteLine("Stop {0}*", name);
 
-				ServiceObjectCollection myServiceService = ServiceObjectCollection.FromServicesLike(name);
-				foreach (ServiceObject service in myServiceService)
+				ServiceObjectCollection services = ServiceObjectCollection.FromServicesLike(name);
+				foreach (ServiceObject service in services)
 				{
 					var controller = service.ServiceController;
 					controller.Refresh();
@@ -273,8 +273,8 @@ namespace RaldaRix.Admin.Tasks
 			{
 				Log.WriteLine("LockServicesAgainstStart {0}*", nameLike);
 
-				var myServiceService = ServiceObjectCollection.FromServicesLike(nameLike);
-				foreach (ServiceObject service in myServiceService)
+				var services = ServiceObjectCollection.FromServicesLike(nameLike);
+				foreach (ServiceObject service in services)
 				{
 					var serviceName = service.ServiceName;
 					var originalStartMode = GetStartMode(serviceName);
