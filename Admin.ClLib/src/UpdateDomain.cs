@@ -155,7 +155,7 @@ namespace RaldaRix.Admin.Client
 					{
 						Neo.Lib.Stuff.NeoXmlNode xRoot = Neo.Lib.Stuff.NeoXmlNode.FromStream(src);
 						if (xRoot.Name == "shortcuts")
-							Item.ShortCuts = ShortCutInfo.ReadShortCuts((string)null, xRoot);
+							Item.ShortCuts = ShortCutInfo.ReadShortCuts(null, xRoot);
 					}
 				}
 
