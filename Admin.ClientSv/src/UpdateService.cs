@@ -726,9 +726,7 @@ namespace RaldaRix.Admin.Client
 
 		private DirectoryInfo GetInstancePath(string sInstanceName)
 		{
-			DirectoryInfo diInst = new DirectoryInfo(Path.Combine(BaseDirectory.FullName, sInstanceName));
-
-			return diInst;
+			return new DirectoryInfo(Path.Combine(BaseDirectory.FullName, sInstanceName));
 		} // func GetInstancePath
 
 		private InstanceInfo LoadInstance(DirectoryInfo diInstance)
@@ -913,15 +911,15 @@ namespace RaldaRix.Admin.Client
 			foreach (NeoXmlNode xmlNode in xml.Find("module"))
 				ShortCutInfo.ReadShortCuts(instancePath.FullName, xmlNode, l);
 
-			IEnumerable<ShortCutInfo> iEnumerable = l.Cast<ShortCutInfo>().Where(i => !string.IsNullOrEmpty(i.VisibleSqlCommand));
+			IEnumerable<ShortCutInfo> conditionalItems = l.Where(i => !string.IsNullOrEmpty(i.VisibleSqlCommand));
 
-			if (iEnumerable.Count() > 0)
+			if (conditionalItems.Count() > 0)
 			{
 				try
 				{
 					using (DBCon con = CreateConnection(instance.ConData))
 					{
-						foreach (var item in iEnumerable)
+						foreach (var item in conditionalItems)
 						{
 							using (DbCommand cmd = con.CreateCommand(item.VisibleSqlCommand))
 							{
@@ -1071,8 +1069,7 @@ namespace RaldaRix.Admin.Client
 
 		private DateTime? GetPastDays(int dayDiff)
 		{
-			DateTime oNow = DateTime.Now;
-			return oNow.AddDays(-dayDiff).AddHours(-1);
+			return DateTime.Now.AddDays(-dayDiff).AddHours(-1);
 		} // func GetPastDays
 
 		/// <param name="oCon"></param>
@@ -1164,7 +1161,7 @@ namespace RaldaRix.Admin.Client
 		/// <returns></returns>
 		public string Reconnect(InstanceInfo instanceInfo)
 		{
-			Dictionary<string, string> cti = new Dictionary<string, string>();
+			Dictionary<string, string> connectionValues = new Dictionary<string, string>();
 
 			string configPath = Path.Combine(Path.Combine(this.BaseDirectory.FullName, instanceInfo.Name), "config.xml");
 
@@ -1178,7 +1175,7 @@ namespace RaldaRix.Admin.Client
 				{
 					foreach (XmlNode node in connection.ChildNodes)
 					{
-						cti.Add(node.Name, node.InnerText);
+						connectionValues.Add(node.Name, node.InnerText);
 					}
 				}
 			}
@@ -1196,7 +1193,7 @@ namespace RaldaRix.Admin.Client
 				var connection = doc.SelectSingleNode("instance/connection");
 				if (connection != null)
 				{
-					foreach (var addAttribut in cti)
+					foreach (var addAttribut in connectionValues)
 					{
 						if (connection.SelectSingleNode(addAttribut.Key) == null)
 						{
@@ -1345,7 +1342,7 @@ namespace RaldaRix.Admin.Client
 			}
 
 			// DistributeClients
-			Guid guidDistId = new Guid("3DE74ADF-3B11-4A77-A0E0-1C2132DD7E35");
+			Guid guidDistId = CoreDB.guidDistributeClients;
 			if (CoreDB.ExistsDatabase(oCon, "DistributeClients"))
 			{
 				Version version = GetDistributeClientsVersion(oCon);
@@ -1426,12 +1423,12 @@ namespace RaldaRix.Admin.Client
 			{
 				bool lUpdateError = false;
 
-				UpdateDomain oProgress = (UpdateDomain)domain.CreateInstanceAndUnwrap(typeof(UpdateDomain).Assembly.FullName, typeof(UpdateDomain).FullName);
+				UpdateDomain oUpdateDomain = (UpdateDomain)domain.CreateInstanceAndUnwrap(typeof(UpdateDomain).Assembly.FullName, typeof(UpdateDomain).FullName);
 				try
 				{
 					// do update
 					LogFile.LogMsg(LogMsgType.Information, "[{0}] Execute Update", oInst.Name);
-					oProgress.Run(new UpdateHost(this, xmlConfig), sConnectionString, oInst, oUpdates.Cast<IUpdateItem>().ToArray());
+					oUpdateDomain.Run(new UpdateHost(this, xmlConfig), sConnectionString, oInst, oUpdates.Cast<IUpdateItem>().ToArray());
 					try
 					{
 						File.Delete(Path.Combine(oInst.BaseDirectory, "last.err"));
@@ -1449,7 +1446,7 @@ namespace RaldaRix.Admin.Client
 				}
 				finally
 				{
-					oProgress.Dispose();
+					oUpdateDomain.Dispose();
 				}
 
 				// do config
@@ -1516,15 +1513,15 @@ namespace RaldaRix.Admin.Client
 						// gibt es das nicht, dann Suche am ALTEN Orte nach dem Setup
 						const string sFileName = "setup.msi";
 						string sExtrasPath = null;
-						string sOldModulUNC = Path.Combine(CoreDB.GetConfigStr(oCon, "ExtrasPathUNC"), $"Modules\\{CoreDB.guidModule.ToString("D")}");
-						if (Directory.Exists(sOldModulUNC))
+						string sNewModulUNC = Path.Combine(CoreDB.GetConfigStr(oCon, "ExtrasPathUNC"), $"Modules\\{CoreDB.guidModule.ToString("D")}");
+						if (Directory.Exists(sNewModulUNC))
 						{
-							LogFile.LogMsg(LogMsgType.Information, $"New junction directory exists: {sOldModulUNC}");
-							sExtrasPath = Path.Combine(sOldModulUNC, "setup");
+							LogFile.LogMsg(LogMsgType.Information, $"New junction directory exists: {sNewModulUNC}");
+							sExtrasPath = Path.Combine(sNewModulUNC, "setup");
 						}
 						else
 						{
-							LogFile.LogMsg(LogMsgType.Information, $"Use old shared directory over FileLoad, new junction does not exists: {sOldModulUNC}");
+							LogFile.LogMsg(LogMsgType.Information, $"Use old shared directory over FileLoad, new junction does not exists: {sNewModulUNC}");
 							sExtrasPath = ProductDB.ModulExtraPath(oCon, CoreDB.guidModule, "setup");
 						}
 						// Lade Setup-Datei in das lokale Verzeichnis
