@@ -56,9 +56,9 @@ namespace RaldaRix.Admin.Client
 
 			imgError.Image = StdRes.imgError32s;
 
-			System.Reflection.AssemblyFileVersionAttribute creator = (System.Reflection.AssemblyFileVersionAttribute)Attribute.GetCustomAttribute(typeof(ClientWindow).Assembly, typeof(System.Reflection.AssemblyFileVersionAttribute));
-			if (creator != null)
-				ProgramVersion = new Version(creator.Version);
+			System.Reflection.AssemblyFileVersionAttribute fileVersion = (System.Reflection.AssemblyFileVersionAttribute)Attribute.GetCustomAttribute(typeof(ClientWindow).Assembly, typeof(System.Reflection.AssemblyFileVersionAttribute));
+			if (fileVersion != null)
+				ProgramVersion = new Version(fileVersion.Version);
 			else
 				ProgramVersion = new Version();
 
@@ -256,21 +256,21 @@ namespace RaldaRix.Admin.Client
 		/// <returns>false, wenn nicht gesetzt oder nicht angegeben.</returns>
 		private bool GUISettingsDisabled()
 		{
-			bool GUISettingsDisabled = false;
+			bool lDisabled = false;
 			try
 			{
 				using (RegistryKey key = Registry.LocalMachine.OpenSubKey(StateRegKey))
 				{
 					if (key != null)
 						if (key.GetValue("GUISettingsDisabled") != null)
-							bool.TryParse(key.GetValue("GUISettingsDisabled").ToString(), out GUISettingsDisabled);
+							bool.TryParse(key.GetValue("GUISettingsDisabled").ToString(), out lDisabled);
 				}
 			}
 			catch (Exception)
 			{
 				// Kein Wert für den Defaultwert wurde gesetzt, also wird auch keiner verwendet.
 			}
-			return GUISettingsDisabled;
+			return lDisabled;
 		}
 
 		/// <summary>
@@ -373,7 +373,7 @@ namespace RaldaRix.Admin.Client
 						System.ServiceProcess.ServiceController SC = new System.ServiceProcess.ServiceController("Tw_Admin_Client");
 						if (SC != null && SC.Status != System.ServiceProcess.ServiceControllerStatus.Running)
 							SC.Start();
-						iTryStartService = 32;
+						iTryStartService = ciTryStartServiceInit;
 					}
 					catch (System.ComponentModel.Win32Exception Ex)
 					{
@@ -1042,9 +1042,9 @@ namespace RaldaRix.Admin.Client
 					notify.BalloonTipIcon = ToolTipIcon.Info;
 
 					StringBuilder sb = new StringBuilder("\r\n");
-					foreach (ShortCutInfo layoutUpdateInfo in updates)
+					foreach (ShortCutInfo updateInfo in updates)
 					{
-						var lstUpdates = layoutUpdateInfo.Param as List<KeyValuePair<string, string>>;
+						var lstUpdates = updateInfo.Param as List<KeyValuePair<string, string>>;
 						foreach (KeyValuePair<string, string> pair in lstUpdates)
 						{
 							sb.Append(pair.Key + " (" + pair.Value + ")\r\n");
@@ -1598,10 +1598,7 @@ namespace RaldaRix.Admin.Client
 
 					// Starte die zugehörige Applikation
 					case ShortCutType.ServiceProgram:
-						string file;
-
-						file = Path.Combine(Application.StartupPath, shortCut.Command);
-						Process.Start(file).Dispose();
+						Process.Start(Path.Combine(Application.StartupPath, shortCut.Command)).Dispose();
 						break;
 
 					default:

@@ -54,11 +54,11 @@ namespace RaldaRix.Admin.Client
         {
             var args = Environment.GetCommandLineArgs();
             var sb = new StringBuilder();
-            foreach (string exp in args)
+            foreach (string sArg in args)
             {
                 // Each argument, including the executable path in slot zero, is NUL-terminated,
                 // e.g. "a.exe","-x" becomes "a.exe\0-x\0".
-                sb.Append(exp).Append('\0');
+                sb.Append(sArg).Append('\0');
             } // foreach args
             return sb.ToString();
         } // func GetFormatedArguments
@@ -75,15 +75,15 @@ namespace RaldaRix.Admin.Client
             }
 
             // get process id for both process and connect threads
-            IntPtr hwndForePID = UnsafeNativeMethods.GetWindowThreadProcessId(hwndFore, IntPtr.Zero);
-            IntPtr hwndNewPID = UnsafeNativeMethods.GetWindowThreadProcessId(hwndNew, IntPtr.Zero);
+            IntPtr idForeThread = UnsafeNativeMethods.GetWindowThreadProcessId(hwndFore, IntPtr.Zero);
+            IntPtr idNewThread = UnsafeNativeMethods.GetWindowThreadProcessId(hwndNew, IntPtr.Zero);
             // Attaching input threads lets this process move foreground focus to another process's
             // window; the attachment is undone right after.
-            if (hwndForePID != hwndNewPID)
+            if (idForeThread != idNewThread)
             {
-                UnsafeNativeMethods.AttachThreadInput(hwndForePID, hwndNewPID, (IntPtr)1);
+                UnsafeNativeMethods.AttachThreadInput(idForeThread, idNewThread, (IntPtr)1);
                 UnsafeNativeMethods.SetForegroundWindow(hwndNew);
-                UnsafeNativeMethods.AttachThreadInput(hwndForePID, hwndNewPID, (IntPtr)0);
+                UnsafeNativeMethods.AttachThreadInput(idForeThread, idNewThread, (IntPtr)0);
             }
             else
             {
