@@ -361,8 +361,7 @@ namespace CkScriptGeneratorUtils
                 // kundenNummer
                 w.WriteElementString("kundenNummer", KundenNummer.ToString());
                 // content
-                Encoding encoding = Encoding.Default;
-                w.WriteElementString("content64", Convert.ToBase64String(encoding.GetBytes(Content.ToString())));
+                w.WriteElementString("content64", Convert.ToBase64String(Encoding.Default.GetBytes(Content.ToString())));
                 // /script
                 w.WriteEndElement();
 

@@ -21,7 +21,7 @@ namespace LanvoTro.PUDataBase
 			Icon=Properties.Resources.pu_database;
 
 			foreach(string str in History)
-				commandListView.Items.Add(str);
+				commandListBox.Items.Add(str);
 
 			Format=new StringFormat(StringFormat.GenericDefault);
 			Format.Alignment=StringAlignment.Near;
@@ -36,7 +36,7 @@ namespace LanvoTro.PUDataBase
 		private void SetElements()
 		{
 			// OK stays disabled until a command is selected.
-			okButton.Enabled=commandListView.SelectedItems.Count>0;
+			okButton.Enabled=commandListBox.SelectedItems.Count>0;
 		} // proc SetElements
 
 		private CommandHistoryData History { get; set; }
@@ -44,23 +44,23 @@ namespace LanvoTro.PUDataBase
 		public string Command { get; set; }
 		private StringFormat Format { get; set; }
 
-		private void commandListView_DoubleClick(object sender,EventArgs e)
+		private void commandListBox_DoubleClick(object sender,EventArgs e)
 		{
-			if (commandListView.SelectedItems.Count>0)
+			if (commandListBox.SelectedItems.Count>0)
 			{
 				DialogResult=DialogResult.OK;
 				Close();
 			}
-		} // event commandListView_DoubleClick
+		} // event commandListBox_DoubleClick
 
-		private void commandListView_SelectedIndexChanged(object sender,EventArgs e)
+		private void commandListBox_SelectedIndexChanged(object sender,EventArgs e)
 		{
-			if (commandListView.SelectedItems.Count>0)
-				Command=commandListView.SelectedItems[0].ToString();
+			if (commandListBox.SelectedItems.Count>0)
+				Command=commandListBox.SelectedItems[0].ToString();
 			else
 				Command=String.Empty;
 			SetElements();
-		} // event commandListView_SelectedIndexChanged
+		} // event commandListBox_SelectedIndexChanged
 
 		/// <summary>
 		/// Owner draw with a gray separator line under each item. The height is reduced by 1 so the
@@ -70,14 +70,14 @@ namespace LanvoTro.PUDataBase
 		{
 			Graphics g=e.Graphics;
 			e.DrawBackground();
-			if (e.Index>=0 && e.Index<commandListView.Items.Count)
+			if (e.Index>=0 && e.Index<commandListBox.Items.Count)
 			{
 				// Items are added as strings in the constructor; any other item type gives null
 				// text here.
-				string sText=commandListView.Items[e.Index] as string;
+				string sText=commandListBox.Items[e.Index] as string;
 				Rectangle oBounds=e.Bounds;
 				oBounds.Height-=1;
-				g.DrawString(sText,commandListView.Font,
+				g.DrawString(sText,commandListBox.Font,
 					(e.State & DrawItemState.Selected)!=0 ? SystemBrushes.HighlightText : SystemBrushes.WindowText,
 					oBounds,
 					Format

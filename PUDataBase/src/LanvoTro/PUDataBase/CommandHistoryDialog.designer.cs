@@ -28,28 +28,28 @@ namespace LanvoTro.PUDataBase
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.commandListView = new System.Windows.Forms.ListBox();
+			this.commandListBox = new System.Windows.Forms.ListBox();
 			this.cancelButton = new System.Windows.Forms.Button();
 			this.okButton = new System.Windows.Forms.Button();
 			this.SuspendLayout();
 			// 
-			// commandListView
+			// commandListBox
 			//
-			this.commandListView.Anchor=((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+			this.commandListBox.Anchor=((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
             | System.Windows.Forms.AnchorStyles.Left)
             | System.Windows.Forms.AnchorStyles.Right)));
-			this.commandListView.DrawMode=System.Windows.Forms.DrawMode.OwnerDrawFixed;
-			this.commandListView.Font=new System.Drawing.Font("Courier New",8.25F,System.Drawing.FontStyle.Regular,System.Drawing.GraphicsUnit.Point,((byte)(0)));
-			this.commandListView.FormattingEnabled=true;
-			this.commandListView.IntegralHeight=false;
-			this.commandListView.ItemHeight=70;
-			this.commandListView.Location=new System.Drawing.Point(15,10);
-			this.commandListView.Name="commandListView";
-			this.commandListView.Size=new System.Drawing.Size(825,314);
-			this.commandListView.TabIndex=0;
-			this.commandListView.DrawItem+=new System.Windows.Forms.DrawItemEventHandler(this.commandListBox_DrawItem);
-			this.commandListView.SelectedIndexChanged+=new System.EventHandler(this.commandListView_SelectedIndexChanged);
-			this.commandListView.DoubleClick+=new System.EventHandler(this.commandListView_DoubleClick);
+			this.commandListBox.DrawMode=System.Windows.Forms.DrawMode.OwnerDrawFixed;
+			this.commandListBox.Font=new System.Drawing.Font("Courier New",8.25F,System.Drawing.FontStyle.Regular,System.Drawing.GraphicsUnit.Point,((byte)(0)));
+			this.commandListBox.FormattingEnabled=true;
+			this.commandListBox.IntegralHeight=false;
+			this.commandListBox.ItemHeight=70;
+			this.commandListBox.Location=new System.Drawing.Point(15,10);
+			this.commandListBox.Name="commandListBox";
+			this.commandListBox.Size=new System.Drawing.Size(825,314);
+			this.commandListBox.TabIndex=0;
+			this.commandListBox.DrawItem+=new System.Windows.Forms.DrawItemEventHandler(this.commandListBox_DrawItem);
+			this.commandListBox.SelectedIndexChanged+=new System.EventHandler(this.commandListBox_SelectedIndexChanged);
+			this.commandListBox.DoubleClick+=new System.EventHandler(this.commandListBox_DoubleClick);
 			// 
 			// cancelButton
 			//
@@ -78,7 +78,7 @@ namespace LanvoTro.PUDataBase
 			this.ClientSize=new System.Drawing.Size(936,334);
 			this.Controls.Add(this.cancelButton);
 			this.Controls.Add(this.okButton);
-			this.Controls.Add(this.commandListView);
+			this.Controls.Add(this.commandListBox);
 			this.MaximizeBox=false;
 			this.MinimizeBox=false;
 			this.MinimumSize=new System.Drawing.Size(537,284);
@@ -94,7 +94,7 @@ namespace LanvoTro.PUDataBase
 
 		#endregion
 
-		private System.Windows.Forms.ListBox commandListView;
+		private System.Windows.Forms.ListBox commandListBox;
 		private System.Windows.Forms.Button cancelButton;
 		private System.Windows.Forms.Button okButton;
 	}

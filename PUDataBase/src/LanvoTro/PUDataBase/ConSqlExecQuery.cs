@@ -107,11 +107,11 @@ namespace LanvoTro.PUDataBase
 				{
 					// NumericScale sets the number of decimals, for example a scale of 2 gives
 					// "#,##0.00" and 1234.5 shows as "1,234.50".
-					short iClass=Convert.ToInt16(oDef["NumericScale"]);
-					if (iClass!=0)
+					short iScale=Convert.ToInt16(oDef["NumericScale"]);
+					if (iScale!=0)
 					{
 						oStyle.Alignment=DataGridViewContentAlignment.MiddleRight;
-						oStyle.Format="#,##0."+new string('0',iClass);
+						oStyle.Format="#,##0."+new string('0',iScale);
 						oStyle.WrapMode=DataGridViewTriState.False;
 					}
 					else
@@ -358,15 +358,15 @@ namespace LanvoTro.PUDataBase
 			if (e.ColumnIndex==-1 && e.RowIndex>=0)
 			{
 				e.PaintBackground(e.ClipBounds,(e.State & DataGridViewElementStates.Selected)!=0);
-				Rectangle r1=e.CellBounds;
-				r1.Inflate(-3,-3);
+				Rectangle rcText=e.CellBounds;
+				rcText.Inflate(-3,-3);
 				using(StringFormat fmt=new System.Drawing.StringFormat(StringFormat.GenericDefault))
 				{
 					fmt.Alignment=StringAlignment.Far;
 					fmt.LineAlignment=StringAlignment.Center;
 					fmt.Trimming=StringTrimming.None;
 					fmt.FormatFlags=System.Drawing.StringFormatFlags.NoWrap;
-					e.Graphics.DrawString(Convert.ToString(e.RowIndex+1),grdData.Font,SystemBrushes.WindowText,r1,fmt);
+					e.Graphics.DrawString(Convert.ToString(e.RowIndex+1),grdData.Font,SystemBrushes.WindowText,rcText,fmt);
 				}
 				e.Handled=true;
 			}

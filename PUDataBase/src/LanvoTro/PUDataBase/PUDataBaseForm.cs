@@ -297,13 +297,13 @@ namespace LanvoTro.PUDataBase
     #region -- Query Result Tabs-------------------------------------------------------
     private void VisibleResult(object sender, EventArgs e)
     {
-      Control isVisibleControl = currentResult == null ? null : (currentResult.Tag as Control);
+      Control previousControl = currentResult == null ? null : (currentResult.Tag as Control);
       // aktuellen ToolStripButton
-      ToolStripButton isVisibleToolStrip = currentResult;
+      ToolStripButton previousButton = currentResult;
 
       // Ist der neue ToolStrip verwendbar?
       ToolStripButton showToolStripButton = sender as ToolStripButton;
-      if (showToolStripButton == null || isVisibleToolStrip == showToolStripButton)
+      if (showToolStripButton == null || previousButton == showToolStripButton)
         return;
 
       // ist das Control verwendbar?
@@ -319,10 +319,10 @@ namespace LanvoTro.PUDataBase
 
       currentResult = showToolStripButton;
 
-      if (isVisibleControl != null)
-        isVisibleControl.Visible = false;
-      if (isVisibleToolStrip != null)
-        isVisibleToolStrip.Checked = false;
+      if (previousControl != null)
+        previousControl.Visible = false;
+      if (previousButton != null)
+        previousButton.Checked = false;
 
       SetElements();
     }
