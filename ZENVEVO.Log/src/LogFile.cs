@@ -77,8 +77,7 @@ namespace ZENVEVO.Log
         {
             // The text is used as a format string, so literal braces in it must be doubled or
             // Format throws.
-            string txt = string.Format(text, arg0);
-            Write(type, txt);
+            Write(type, string.Format(text, arg0));
         }
 
         /// <summary>
@@ -89,8 +88,7 @@ namespace ZENVEVO.Log
         /// <param name="args">The arguments.</param>
         public void Write(LogEntryType type, string text, params object[] args)
         {
-            string txt = string.Format(text, args);
-            Write(type, txt);
+            Write(type, string.Format(text, args));
         }
 
         /// <summary>
@@ -173,22 +171,22 @@ namespace ZENVEVO.Log
 
             int max = 0;
             string name;
-            string[] iSpl;
+            string[] parts;
             foreach (var item in files)
             {
                 name = Path.GetFileNameWithoutExtension(item);
                 // Splitting on '_' and '.' and taking the last part reads the number from names
                 // like "app_7"; names whose last part is not an integer are ignored, leaving max
                 // at 0 if none match.
-                iSpl = name.Split(new char[] { '_', '.' }, StringSplitOptions.RemoveEmptyEntries);
-                if (iSpl.Length > 1)
+                parts = name.Split(new char[] { '_', '.' }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length > 1)
                 {
-                    int myInt = 0;
-                    if (int.TryParse(iSpl[iSpl.Length -1], out myInt))
+                    int number = 0;
+                    if (int.TryParse(parts[parts.Length -1], out number))
                     {
-                        if (myInt > max)
+                        if (number > max)
                         {
-                            max = myInt;
+                            max = number;
                         }
                     }
                 }
