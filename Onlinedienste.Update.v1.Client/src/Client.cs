@@ -127,7 +127,7 @@ namespace Onlinedienste.Update.v1.Client
 				{
 					// The wrapper names the base address and keeps the caught exception as its
 					// inner exception, so the original cause stays reachable.
-					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress.ToString(), baseException);
+					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress, baseException);
 				}
 				throw baseException;
 			}
@@ -157,7 +157,7 @@ namespace Onlinedienste.Update.v1.Client
 				Exception ex = baseException.GetBaseException();
 				if (ex is WebException || ex is ArgumentException)
 				{
-					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress.ToString(), baseException);
+					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress, baseException);
 				}
 				throw baseException;
 			}
@@ -183,7 +183,7 @@ namespace Onlinedienste.Update.v1.Client
 				Exception ex = baseException.GetBaseException();
 				if (ex is WebException || ex is ArgumentException)
 				{
-					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress.ToString(), baseException);
+					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress, baseException);
 				}
 				throw baseException;
 			}
@@ -213,7 +213,7 @@ namespace Onlinedienste.Update.v1.Client
 				Exception ex = baseException.GetBaseException();
 				if (ex is WebException || ex is ArgumentException)
 				{
-					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress.ToString(), baseException);
+					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress, baseException);
 				}
 				throw baseException;
 			}
@@ -239,7 +239,7 @@ namespace Onlinedienste.Update.v1.Client
 				Exception ex = baseException.GetBaseException();
 				if (ex is WebException || ex is ArgumentException)
 				{
-					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress.ToString(), baseException);
+					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress, baseException);
 				}
 				throw baseException;
 			}
@@ -265,7 +265,7 @@ namespace Onlinedienste.Update.v1.Client
 				Exception ex = baseException.GetBaseException();
 				if (ex is WebException || ex is ArgumentException)
 				{
-					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress.ToString(), baseException);
+					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress, baseException);
 				}
 				throw baseException;
 			}
@@ -295,7 +295,7 @@ namespace Onlinedienste.Update.v1.Client
 				Exception ex = baseException.GetBaseException();
 				if (ex is WebException || ex is ArgumentException)
 				{
-					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress.ToString(), baseException);
+					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress, baseException);
 				}
 				throw baseException;
 			}
@@ -321,7 +321,7 @@ namespace Onlinedienste.Update.v1.Client
 				Exception ex = baseException.GetBaseException();
 				if (ex is WebException || ex is ArgumentException)
 				{
-					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress.ToString(), baseException);
+					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress, baseException);
 				}
 				throw baseException;
 			}
@@ -351,7 +351,7 @@ namespace Onlinedienste.Update.v1.Client
 				Exception ex = baseException.GetBaseException();
 				if (ex is WebException || ex is ArgumentException)
 				{
-					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress.ToString(), baseException);
+					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress, baseException);
 				}
 				throw baseException;
 			}
@@ -381,7 +381,7 @@ namespace Onlinedienste.Update.v1.Client
 				Exception ex = baseException.GetBaseException();
 				if (ex is WebException || ex is ArgumentException)
 				{
-					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress.ToString(), baseException);
+					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress, baseException);
 				}
 				throw baseException;
 			}
@@ -411,7 +411,7 @@ namespace Onlinedienste.Update.v1.Client
 				Exception ex = baseException.GetBaseException();
 				if (ex is WebException || ex is ArgumentException)
 				{
-					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress.ToString(), baseException);
+					throw new WebException("Verbindungsfehler mit " + Client.client.BaseAddress, baseException);
 				}
 				throw baseException;
 			}
