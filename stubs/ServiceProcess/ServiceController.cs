@@ -107,7 +107,7 @@ namespace System.ServiceProcess
 		public void Start()
 		{
 			var s = Current();
-			var start = FromKey(k => Convert.ToInt32(k.GetValue("Start", 3)));
+			var start = FromKey(k => Convert.ToInt32(k.GetValue("Start", (int)ServiceStartMode.Manual)));
 			var image = FromKey(k => (string)k.GetValue("ImagePath")) ?? "";
 			if (s.Status != ServiceState.Stopped)
 				throw Failed("start", 1056, "An instance of the service is already running.");

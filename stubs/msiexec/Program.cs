@@ -42,7 +42,7 @@ static class Program
 		string features = Property(args, "ADDLOCAL"), restart = Property(args, "ADMINARGS");
 		string folder = AppDomain.CurrentDomain.BaseDirectory;
 		if (features != null && Array.IndexOf(features.Split(','), "Cron") >= 0 && System.ServiceProcess.ServiceStore.Read("DorleNo_Cron") == null)
-			System.ServiceProcess.ServiceStore.Create("DorleNo_Cron", "\"" + System.IO.Path.Combine(folder, "Admin.Cron.exe") + "\"", "lanvotro Dienst für periodische Aufgaben", 2, null, "LocalSystem");
+			System.ServiceProcess.ServiceStore.Create("DorleNo_Cron", "\"" + System.IO.Path.Combine(folder, "Admin.Cron.exe") + "\"", "lanvotro Dienst für periodische Aufgaben", (int)System.ServiceProcess.ServiceStartMode.Automatic, null, "LocalSystem");
 		if (restart != null)
 			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(System.IO.Path.Combine(folder, "Admin.exe"), restart.Replace("\\", "\\\\")) { UseShellExecute = false }); // Mono splits with shell rules: keep the backslashes (vm\INSTANCE)
 		return 0;

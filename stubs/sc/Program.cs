@@ -36,7 +36,7 @@ static class Program
 			{
 				case "create":
 					ServiceStore.Create(name, options.TryGetValue("binPath", out value) ? value : "", options.TryGetValue("DisplayName", out value) ? value : name,
-						options.TryGetValue("start", out value) ? startModes[value] : 3, options.TryGetValue("depend", out value) ? value.Split('/') : null,
+						options.TryGetValue("start", out value) ? startModes[value] : (int)ServiceStartMode.Manual, options.TryGetValue("depend", out value) ? value.Split('/') : null,
 						options.TryGetValue("obj", out value) ? value : "LocalSystem");
 					return Success("CreateService");
 				case "config":
