@@ -100,17 +100,11 @@ namespace RaldaRix.Core.Ctrls
 		#region -- OnMouseXXX -------------------------------------------------------
 
 		/// <summary>
-		/// pt is relative to the cell; the cell's display position is added to it and to
-		/// GetContentBounds so both are compared in grid coordinates.
+		/// pt and GetContentBounds are both relative to the cell.
 		/// </summary>
 		private bool PointInButton(int rowIndex, Point pt)
 		{
-			Rectangle rcCell = DataGridView.GetCellDisplayRectangle(ColumnIndex, rowIndex, false);
-			pt.X += rcCell.Left;
-			pt.Y += rcCell.Top;
-			Rectangle rcButton = GetContentBounds(rowIndex);
-			rcButton.Offset(rcCell.Location);
-			return rcButton.Contains(pt);
+			return GetContentBounds(rowIndex).Contains(pt);
 		} // func PointInButton
 
 		/// <summary>
