@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Threading;
 using RaldaRix.Core.Data;
+using RaldaRix.Core.PPS2000;
 using Xunit;
 
 namespace Tests
@@ -109,6 +110,20 @@ namespace Tests
 			Assert.False(con.IsConnected);
 			Assert.Null(con.Connection);
 			Assert.Throws<InvalidOperationException>(() => con.CreateCommand("select 1"));
+
+			// PPS2000's connection string loses its driver attribute, also as the last one without ';'.
+			PPSMain.StandardProvider = "Mono.Data.Sqlite";
+			try
+			{
+				con.ConnectPPS("Data Source=" + Path.Combine(dir, "pps.db") + ";Driver={SQL Server}");
+				Assert.True(con.IsConnected);
+				Assert.False(con.ConnectionStringObject.ContainsKey("Driver"));
+				con.Connection.Close();
+			}
+			finally
+			{
+				PPSMain.StandardProvider = null;
+			}
 		}
 	}
 }

@@ -289,7 +289,7 @@ namespace RaldaRix.Core.PPS2000
 			{
 				int iIndexOfDelimiter = sConStr.IndexOf(';', idx);
 				if (iIndexOfDelimiter == -1)
-					iIndexOfDelimiter = sConStr.Length;
+					iIndexOfDelimiter = sConStr.Length - 1;
 				sConStr = sConStr.Remove(idx, iIndexOfDelimiter - idx + 1);
 			}
 			return sConStr;
