@@ -108,7 +108,7 @@ namespace RaldaRix.Core.Ctrls
 		protected override void OnDragDrop(DragEventArgs drgevent)
 		{
 			base.OnDragDrop (drgevent);
-			if(lAutoSelectOnDrag) tnDragOldSelectedNode=null;
+			if(lAutoSelectOnDrag) tnDragOldSelectedNode=SelectedNode;
 			SetDragTarget(null);
 		} // event OnDragDrop
 
