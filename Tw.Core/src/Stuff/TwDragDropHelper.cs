@@ -261,7 +261,7 @@ namespace RaldaRix.Core.Stuff
                         di.hbmpDragImage = bitmap.GetHbitmap();
 
                         // Pixels of this colour are drawn transparent in the drag image.
-                        di.crColorKey = e.ColorKey.ToArgb();
+                        di.crColorKey = ColorTranslator.ToWin32(e.ColorKey);
 
                         CreateDragDropHelper();
                         oDragSourceHelper.InitializeFromBitmap(ref di, (System.Runtime.InteropServices.ComTypes.IDataObject)(object)e.Data);
@@ -373,9 +373,8 @@ namespace RaldaRix.Core.Stuff
 
         private void ConvertPoint(int x, int y, ref POINT pt)
         {
-            // The shell helper expects screen coordinates. The DragEventArgs X and Y are passed
-            // through PointToScreen here.
-            var p = ctrl.PointToScreen(new Point(x, y));
+            // The shell helper expects screen coordinates, which the DragEventArgs X and Y already are.
+            var p = new Point(x, y);
 
             pt.x = p.X;
             pt.y = p.Y;
