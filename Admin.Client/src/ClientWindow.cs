@@ -686,6 +686,12 @@ namespace RaldaRix.Admin.Client
 
 		private void RestartApplication()
 		{
+			if (InvokeRequired)
+			{
+				Invoke(new Action(RestartApplication));
+				return;
+			}
+
 			// befehle kommen hinten dran
 			StringBuilder sb = new StringBuilder();
 			foreach (ICommand ic in Commands.ToArray())
