@@ -84,8 +84,8 @@ namespace RaldaRix.Admin.Commands.Module
 			if (pkgRemote == null)
 				throw new WizardException("Paket mit der ID {0} konnte nicht gefunden werden.", guidProductID);
 
-			// Refreshing the remote package raises PackagesUpdated; pkgLocal is only set by that
-			// handler, so it stays null until then.
+			// The remote package is only queued here; PackagesUpdated is raised when the collect task
+			// has run, and pkgLocal is only set by that handler, so it stays null until then.
 			oCollTask.UpdatePackage(pkgRemote);
 
 			// Throws from inside the event when the refreshed list lacks the product, which aborts
