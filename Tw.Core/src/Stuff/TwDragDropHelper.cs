@@ -374,10 +374,8 @@ namespace RaldaRix.Core.Stuff
         private void ConvertPoint(int x, int y, ref POINT pt)
         {
             // The shell helper expects screen coordinates, which the DragEventArgs X and Y already are.
-            var p = new Point(x, y);
-
-            pt.x = p.X;
-            pt.y = p.Y;
+            pt.x = x;
+            pt.y = y;
         } // proc ConvertPoint
 
         /// <summary>Initialize drop action</summary>
